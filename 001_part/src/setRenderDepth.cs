@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public partial class setRenderDepth : MonoBehaviour
+{
+    public setRenderDepth()
+    {
+    }
+
+    /// <summary>
+    /// Reading .material creates a per-object material instance, so only this object's queue
+    /// changes.
+    /// </summary>
+    public virtual void Start() => this.renderer.material.renderQueue = thisDepth;
+}

@@ -1,0 +1,17 @@
+/// <summary>
+/// One bounty entry in a player's match result; Value is summed into bounty points.
+/// </summary>
+public class BountyData
+{
+	public uint PlayerId;
+	public uint Value;
+	
+	public BountyData(){}
+	
+	public override string ToString ()
+	{
+		string returnString = "PlayerId [" + this.PlayerId + "][" + this.Value + "];";
+			
+		return returnString;
+	}
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// Star awarded to one commander in a match result; cloned field by field in
+/// GamePlayerResultData.Clone.
+/// </summary>
+public class CommanderStarData
+{
+	public uint CommanderId;
+	public ECommanderStarType StarType;
+	
+	public CommanderStarData(){}
+	
+	public override string ToString ()
+	{
+		string returnString = "CommanderId [" + this.CommanderId + "][" + this.StarType + "];";
+			
+		return returnString;
+	}
+}

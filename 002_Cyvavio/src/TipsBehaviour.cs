@@ -1,0 +1,10 @@
+using UnityEngine;
+using Cyvavio;
+using CyvavioUtilities;
+
+/// <summary>
+/// Adds nothing to BaseBehaviour; the scene uses only the base class's behaviour.
+/// </summary>
+public class TipsBehaviour : BaseBehaviour
+{
+}
