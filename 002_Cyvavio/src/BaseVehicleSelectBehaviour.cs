@@ -145,7 +145,7 @@
         {
             // The Contains check keeps a car that is reported again from showing up twice in the
             // list.
-            if (updateType == UpdateType.Added && !DiscoveredVehicles.Contains(vehicle))
+            if (updateType == UpdateType.Appeared && !DiscoveredVehicles.Contains(vehicle))
             {
                 DispatchMain(() =>
                 {

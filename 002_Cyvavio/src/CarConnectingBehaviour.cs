@@ -185,7 +185,7 @@ public class CarConnectingBehaviour : BaseBehaviour {
       DAS.Event("NavigationStack.LobbyFlow.CarConnecting", "Connected");
       PushScene(Navigator.GetCurrent().Next(), null);
     }
-    else if ((connectionState == ConnectionState.Disconnected) || (connectionState == ConnectionState.None)) {
+    else if ((connectionState == ConnectionState.Disconnected) || (connectionState == ConnectionState.Unavailable)) {
       DAS.Event("NavigationStack.LobbyFlow.CarConnecting", "Failed.Unavailable");
       HandleConnectionFailed();
     }

@@ -3,16 +3,8 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using Cyvavio;
-using Cyvavio.Asset;
-using Cyvavio.Audio;
 using Cyvavio.Bridge;
-using Cyvavio.Bridge.Data;
-using Cyvavio.Bridge.Animation;
-using Cyvavio.Bridge.Behaviors;
-using Cyvavio.Localization;
 using Cyvavio.Models;
-using DataPersistence;
-using Cyvavio.Idle;
 using UnityEngine;
 
 /// <summary>
@@ -117,7 +109,7 @@ public class CarPoolBehaviour : BaseBehaviour
 
 	protected virtual void HandlePoolContentsChanged(Cyvavio.UpdateType updateType, Vehicle vehicle) {
 		DAS.Info("CarPoolBehaviour", "Pool Contents Changed: " + vehicle.UuId);
-		if (updateType == UpdateType.Added) {
+		if (updateType == UpdateType.Appeared) {
 			DispatchMain(() =>
 			{
 				// Only close cars get a cell on discovery. Every added car is still observed, so a

@@ -5,7 +5,6 @@ using System.Collections;
 using Cyvavio;
 using Cyvavio.Bridge;
 using Cyvavio.UI;
-using Cyvavio.Localization;
 using Cyvavio.Models;
 
 

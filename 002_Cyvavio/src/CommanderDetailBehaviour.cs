@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Cyvavio.UI;
 using Cyvavio.Models;
 using Cyvavio.Bridge;
-using CGolf;
-using CGolf.Utils;
 using Cyvavio;
 
 /// <summary>
@@ -460,7 +458,7 @@ public class CommanderDetailBehaviour : BaseBehaviour {
 	private void HandlePoolContentsChanged(UpdateType updateType, Vehicle vehicle) {
 		DAS.Info("CommanderDetailBehaviour", "HandlePoolContentsChanged-updateType: " + updateType + "connectionState:" + vehicle.ConnectionState);
 		// Prevent duplicates
-		if (updateType == UpdateType.Discovered && !DiscoveredVehicles.Contains(vehicle)) {
+		if (updateType == UpdateType.Appeared && !DiscoveredVehicles.Contains(vehicle)) {
 			// Sometimes the HandlePoolContentsChanged is called on the incorrect thread
 			// Dispatch to main and make sure we are not adding a duplicate vehicle, since the AddVehicleToScrollView method of CarSelectBehaviour accepts duplicates
 			DispatchMain(delegate {

@@ -1,9 +1,7 @@
 using System;
 using Cyvavio.Models;
-using Cyvavio.Debug;
 using Cyvavio.UI;
 using UnityEngine;
-using DataTypes;
 
 /// <summary>
 /// Small results-grid cell showing a commander headshot and its challenge stars.

@@ -2,10 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Cyvavio.UI;
 using Cyvavio.Models;
-using CGolf;
-using CGolf.Models;
-using CGolf.Utils;
-using CGolf.Controller;
+using Cyvavio;
 
 
 /// <summary>

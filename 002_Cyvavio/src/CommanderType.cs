@@ -37,14 +37,14 @@ public class CommanderType
     {
         // The arrays are sized by the enum counts and indexed by enum value, so the getters below
         // take the enum and never a raw position.
-        Images = new string[(int)ECommanderImageType.ECIT_Count];
-        StarDescriptions = new string[(int)ECommanderStarType.ECST_Count];
-        StarRewardValues = new uint[(int)ECommanderStarType.ECST_Count];
+        Images = new string[(int)ECommanderImageType.eCIT_Max];
+        StarDescriptions = new string[(int)ECommanderStarType.eCST_Max];
+        StarRewardValues = new uint[(int)ECommanderStarType.eCST_Max];
     }
 
-    public string GetImageFullBody() { return Images[(int)ECommanderImageType.ECIT_FullBody]; }
-    public string GetImageHead() { return Images[(int)ECommanderImageType.ECIT_Head]; }
-    public string GetImageTorso() { return Images[(int)ECommanderImageType.ECIT_Torso]; }
+    public string GetImageFullBody() { return Images[(int)ECommanderImageType.eCIT_FullBody]; }
+    public string GetImageHead() { return Images[(int)ECommanderImageType.eCIT_Head]; }
+    public string GetImageTorso() { return Images[(int)ECommanderImageType.eCIT_Torso]; }
     public string GetImage(ECommanderImageType imageType) { return Images[(int)imageType]; }
     public string GetStarDescription(ECommanderStarType starType) { return StarDescriptions[(int)starType]; }
     public uint GetRewardValues(ECommanderStarType starType) { return StarRewardValues[(int)starType]; }
@@ -67,9 +67,9 @@ public class CommanderType
             + PreferenceVehicleId + " - PreferenceGameDefinitionId " 
             + PreferenceGameDefinitionId + " - PreferenceValueToReach " 
             + PreferenceValueToReach + " - Images [ " 
-            + Images[(int)ECommanderImageType.ECIT_FullBody] + " " 
-            + Images[(int)ECommanderImageType.ECIT_Head] + " " 
-            + Images[(int)ECommanderImageType.ECIT_Torso] + " ] - StarDescriptions[ ");
+            + Images[(int)ECommanderImageType.eCIT_FullBody] + " " 
+            + Images[(int)ECommanderImageType.eCIT_Head] + " " 
+            + Images[(int)ECommanderImageType.eCIT_Torso] + " ] - StarDescriptions[ ");
         for (int i = 0; i < StarDescriptions.Length; ++i)
         {
             sb.Append("[" + StarDescriptions[i] + "] ");
@@ -183,7 +183,7 @@ public class CommanderType
         type.PreferenceGameDefinitionId = NativeMetaGameCommanderGetPreferredGameType(type.CommanderId);
         type.PreferenceValueToReach = NativeMetaGameCommanderGetPreferredGameValueToReach(type.CommanderId);
         type.Name = GetCommanderTypeName(type.CommanderId);
-        for (int i = 0; i < (int)ECommanderImageType.ECIT_Count; ++i)
+        for (int i = 0; i < (int)ECommanderImageType.eCIT_Max; ++i)
         {
             type.Images[i] = GetCommanderTypeImageName(type.CommanderId, (ECommanderImageType)i);
         }
@@ -191,7 +191,7 @@ public class CommanderType
         uint count = 0;
         // Starts at 1, so star index 0 is neither counted nor filled. NumStarChallenges counts
         // only stars 1 to ECST_Count - 1 that report a challenge.
-        for (int i = 1; i < (int)ECommanderStarType.ECST_Count; ++i)
+        for (int i = 1; i < (int)ECommanderStarType.eCST_Max; ++i)
         {
             if (NativeMetaGameCommanderHasStarChallenge(type.CommanderId, (ECommanderStarType)i))
             {

@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CGolf.Models;
-using CGolf.Common;
-using CGolf;
 using Cyvavio.UI;
 using Cyvavio;
 using Cyvavio.Models;

@@ -113,7 +113,7 @@ public class DevCommanderStarsBehaviour : Cyvavio.BaseBehaviour
       // Step to the next star rank. When the current rank is the highest, adding one reaches
       // eST_COUNT, so the rank wraps back to eCST_Invalid.
       ECommanderStarType NextStarType = (ECommanderStarType) (((int)CommanderData.StarType)+1);
-      if ( NextStarType >= ECommanderStarType.eST_COUNT )
+      if ( NextStarType >= ECommanderStarType.eCST_Max )
       {
         NextStarType = ECommanderStarType.eCST_Invalid;
       }

@@ -1,4 +1,4 @@
-using Cyvavio.BaseBehaviour;
+using static Cyvavio.BaseBehaviour;
 using Cyvavio.UI;
 using UnityEngine;
 using System;

@@ -92,12 +92,12 @@ public class GameLobbyData
 		{
 			// A critically low battery blocks the start unless dev settings are enabled; a player
 			// on the charger always blocks it.
-			if(((gamePlayerData.BatteryState & Cyvavio.BatteryState.BATTERY_TEMP_CRITICALLY_LOW) == Cyvavio.BatteryState.BATTERY_TEMP_CRITICALLY_LOW) && (!BuildConfig.GetDevSettingsEnabled()))
+			if(((gamePlayerData.BatteryState & Cyvavio.BatteryState.Low) == Cyvavio.BatteryState.Low) && (!BuildConfig.GetDevSettingsEnabled()))
 			{
 				return false;
 			}
 
-			if((gamePlayerData.BatteryState & Cyvavio.BatteryState.BATTERY_ON_CHARGER) == Cyvavio.BatteryState.BATTERY_ON_CHARGER)
+			if((gamePlayerData.BatteryState & Cyvavio.BatteryState.OnCharger) == Cyvavio.BatteryState.OnCharger)
 			{
 				return false;
 			}
@@ -155,7 +155,7 @@ public class GameLobbyData
         {
             return true;
         }
-        if (pData.PlayerType != EPlayerType.USER)
+        if (pData.PlayerType != GamePlayerType.GamePlayerTypeHost)
         {
             return true;
         }
@@ -218,7 +218,7 @@ public class GameLobbyData
         {
             return true;
         }
-        if (pData.PlayerType != EPlayerType.USER)
+        if (pData.PlayerType != GamePlayerType.GamePlayerTypeHost)
         {
             return true;
         }

@@ -23,7 +23,11 @@ public class GameLogBehaviour : Cyvavio.BaseBehaviour
 	
 	[DllImport("rushhour")]
 	private static extern uint NativeMetaGameGetGameLogNames(
-		[Out] System.Text.StringBuilder[] sb, uint arraySize, uint stringSize);
+		[Out] System.IntPtr[] sb, uint arraySize, uint stringSize);
+	private static uint NativeMetaGameGetGameLogNames(System.Text.StringBuilder[] sb, uint arraySize, uint stringSize)
+	{
+		return StringBuilderArray.Call(sb, stringSize, buffers => NativeMetaGameGetGameLogNames(buffers, arraySize, stringSize));
+	}
 
 	/// <summary>
 	/// Fills logNames with the native log names; on zero logs the list is left empty and no name

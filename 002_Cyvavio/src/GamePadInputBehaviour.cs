@@ -310,7 +310,7 @@ public class GamePadInputBehaviour : BaseBehaviour
     GamepadDataSender.UserRespondedOK();
     AudioController.OnGameStarted();
 
-    if (CurrLobby.GameDefinitionId == (uint)GameType.GameTypeFreePlay)
+    if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
     {
       DemoPanel.SetActive(true);
     }
@@ -337,8 +337,8 @@ public class GamePadInputBehaviour : BaseBehaviour
 
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GameTypeRace:
-      case (uint)GameType.GameTypeDestructivePlay:
+      case (uint)GameType.GAME_DEFINITION_ID_RACE:
+      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
         DisabledPanel.SetActive(true);
         PopulateScoreboard();
         scoreButton.isPressed = true;
@@ -357,8 +357,8 @@ public class GamePadInputBehaviour : BaseBehaviour
 
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GameTypeRace:
-      case (uint)GameType.GameTypeDestructivePlay:
+      case (uint)GameType.GAME_DEFINITION_ID_RACE:
+      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
         DisabledViewModule module = DisabledPanel.GetComponent<DisabledViewModule>();
         module.HideDisabledItems(false);
         scoreButton.isPressed = false;
@@ -418,15 +418,15 @@ public class GamePadInputBehaviour : BaseBehaviour
     bool needsNumber = false;
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GameTypeRace:
+      case (uint)GameType.GAME_DEFINITION_ID_RACE:
         gameTypeString = Localization.Get("preGameLobby.gameDescLabel.race");
         needsNumber = true;
         break;
-      case (uint)GameType.GameTypeDestructivePlay:
+      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
         gameTypeString = Localization.Get("preGameLobby.gameDescLabel.battle");
         needsNumber = true;
         break;
-      case (uint)GameType.GameTypePractice:
+      case (uint)GameType.GAME_DEFINITION_ID_PRACTICE:
         gameTypeString = Localization.Get("preGameLobby.gameDescLabel.practice");
         needsNumber = true;
         break;
@@ -446,13 +446,13 @@ public class GamePadInputBehaviour : BaseBehaviour
     string gameTypeString = string.Empty;
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GameTypeRace:
+      case (uint)GameType.GAME_DEFINITION_ID_RACE:
         gameTypeString = Localization.Get("preGameLobby.gameTypeLabel.race");
         break;
-      case (uint)GameType.GameTypeDestructivePlay:
+      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
         gameTypeString = Localization.Get("preGameLobby.gameTypeLabel.battle");
         break;
-      case (uint)GameType.GameTypePractice:
+      case (uint)GameType.GAME_DEFINITION_ID_PRACTICE:
         gameTypeString = Localization.Get("preGameLobby.gameTypeLabel.practice");
         break;
     }
@@ -464,13 +464,13 @@ public class GamePadInputBehaviour : BaseBehaviour
     string disabledString = string.Empty;
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GameTypeRace:
+      case (uint)GameType.GAME_DEFINITION_ID_RACE:
         disabledString = Localization.Get("raceReport.gameTypeLabel.race");
         break;
-      case (uint)GameType.GameTypeDestructivePlay:
+      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
         disabledString = Localization.Get("raceReport.gameTypeLabel.battle");
         break;
-      case (uint)GameType.GameTypePractice:
+      case (uint)GameType.GAME_DEFINITION_ID_PRACTICE:
         disabledString = Localization.Get("preGameLobby.gameTypeLabel.practice");
         break;
       default:
@@ -813,7 +813,7 @@ public class GamePadInputBehaviour : BaseBehaviour
     {
       DAS.Info("GamePadInputBehaviour", "Received goal reached update event");
       AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiTrackCrowdWin);
-      if (CurrLobby.GameDefinitionId == (uint)GameType.GameTypeRace)
+      if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_RACE)
       {
         DispatchMain(() =>
         {
@@ -928,7 +928,7 @@ public class GamePadInputBehaviour : BaseBehaviour
 
         // In free play the local delocalization panel is shown if any pad is delocalized, not only
         // the local one.
-        if (numberOfDeloc > 0 && CurrLobby.GameDefinitionId == (uint)GameType.GameTypeFreePlay)
+        if (numberOfDeloc > 0 && CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
         {
           LocalDelocalizationPanel.SetActive(true);
         }       
@@ -1198,7 +1198,7 @@ public class GamePadInputBehaviour : BaseBehaviour
             {
               var body = string.Format(Localization.Get("gamepad.alertMessage.remoteVehicleDisconnected"), PlayerServiceUtils.GetPlayerName((byte)LocalPad.mPauseData.originatorId));
               pauseDialog.SetText(Localization.Get("gamepad.alertTitle.vehicleDisconnected"), body);
-              if (CurrLobby.GameDefinitionId == (uint)GameType.GameTypeFreePlay)
+              if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
               {
                 pauseDialog.SetText(Localization.Get("gamepad.alertTitle.vehicleDisconnected"), Localization.Get("gamepad.alertMessage.hostVehicleDisconnected"));
                 pauseDialog.ShowQuit(true);
@@ -1268,7 +1268,7 @@ public class GamePadInputBehaviour : BaseBehaviour
 
       // Free play pushes the home scene while other modes pop back to it. The branch matches the
       // navigation stack each mode builds.
-      if (CurrLobby.GameDefinitionId == (uint)GameType.GameTypeFreePlay)
+      if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
       {
         PushScene(Navigator.GetCurrent().Home(), null);
       }

@@ -155,7 +155,11 @@ public class GameType
     }
 
     [DllImport("rushhour", EntryPoint = "NativeMetaGameGetGameDefinitionDescriptions")]
-    private static extern uint NativeMetaGameGetGameDefinitionDescriptions(uint def, [Out] StringBuilder[] sb, uint arraySize, uint stringSize);
+    private static extern uint NativeMetaGameGetGameDefinitionDescriptions(uint def, [Out] System.IntPtr[] sb, uint arraySize, uint stringSize);
+    private static uint NativeMetaGameGetGameDefinitionDescriptions(uint def, StringBuilder[] sb, uint arraySize, uint stringSize)
+    {
+        return StringBuilderArray.Call(sb, stringSize, buffers => NativeMetaGameGetGameDefinitionDescriptions(def, buffers, arraySize, stringSize));
+    }
     /// <summary>
     /// Clears the list first so it holds only this mode's lines; the result is capped at five even
     /// if the native count is larger.

@@ -107,10 +107,10 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		// Types other than race and arena give an empty string.
 		switch(type.GameTypeId)
 		{
-		case (uint)GameType.GameTypeIds.BLAST_RACE:
+		case (uint)GameType.GAME_DEFINITION_ID_RACE:
 			typeText = "Racing";
 			break;
-		case (uint)GameType.GameTypeIds.BATTLE_ARENA:
+		case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
 			typeText = "Battling";
 			break;
 		}
@@ -123,10 +123,10 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		string typeText = string.Empty;
 		switch(type.GameTypeId)
 		{
-		case (uint)GameType.GameTypeIds.BLAST_RACE:
+		case (uint)GameType.GAME_DEFINITION_ID_RACE:
 			typeText = "Laps";
 			break;
-		case (uint)GameType.GameTypeIds.BATTLE_ARENA:
+		case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
 			typeText = "Points";
 			break;
 		}

@@ -319,7 +319,7 @@ public class GamepadDataReceiver
         }
 
         // This runs even when the receiver is gone, so the lobby still records how the game ended.
-        LobbyData currentLobby = GameServiceDataReceiver.CurrentLobbyData;
+        GameLobbyData currentLobby = GameServiceDataReceiver.CurrentLobbyData;
         currentLobby.GameEndState = gameEndState;
     }
 

@@ -215,7 +215,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
                         {
                             DispatchMain(() => 
                                 {
-                                    if (status == Cyvavio.OperationStatus.OS_NONE)
+                                    if (status == Cyvavio.OperationStatus.Success)
                                     {
                                         // Pressing button 1 in code dismisses the confirm dialog
                                         // the same way a cancel tap would.
@@ -248,12 +248,12 @@ public class GarageItemBayBehaviour : BaseBehaviour
                 });
             }
         }
-        else if (transactionItem.EquipState == ItemEquipState.IES_CAN_BE_EQUIPPED)
+        else if (transactionItem.EquipState == ItemEquipState.IES_CAN_EQUIP)
         {
             // Equips into the bay position being edited. On failure, the focus slot decides which
             // explanation is shown. The checks below assume FocusSlot.Item is not null when the
             // equip fails.
-            if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.OS_NONE)
+            if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.Success)
             {
                 AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiItemMountSecondary);
 
@@ -284,7 +284,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
             // another bay position, so equipping here moves it.
             if (slot.State == Cyvavio.UI.ItemBayGenericSlot.EquipState.Equipped)
             {
-                if (Vehicle.UnequipItem(transactionItem) == Cyvavio.OperationStatus.OS_NONE)
+                if (Vehicle.UnequipItem(transactionItem) == Cyvavio.OperationStatus.Success)
                 {
                     AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiItemMountSecondaryRemove);
 
@@ -302,7 +302,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
             }
             else if (slot.State == Cyvavio.UI.ItemBayGenericSlot.EquipState.Unequipped)
             {
-                if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.OS_NONE)
+                if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.Success)
                 {
                     AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiItemMountSecondary);
 
@@ -341,7 +341,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
             }
             else if (slot.State == Cyvavio.UI.ItemBayGenericSlot.EquipState.Unequipped)
             {
-                if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.OS_NONE)
+                if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.Success)
                 {
                     AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiItemMountSecondary);
 

@@ -3,7 +3,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections;
 using Cyvavio;
-using Cyvavio.Utilities;
 
 public class HomeBehaviour : Cyvavio.BaseBehaviour 
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cyvavio.Vector.ExternalInterface;
 
 public class LoadingBehaviour : Cyvavio.BaseBehaviour {
   private static readonly string VIBRATION_KEY = "Vibration";

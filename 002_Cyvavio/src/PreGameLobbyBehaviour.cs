@@ -1,15 +1,8 @@
 using UnityEngine;
 using Cyvavio;
 using Cyvavio.UI;
-using Cyvavio.Cozmo;
-using Cyvavio.Cozmo.ExternalInterface;
-using Cyvavio.Cozmo.Audio;
 using System.Collections.Generic;
 using System;
-using Cyvavio.Assets;
-using Cyvavio.Debug;
-using Cozmo;
-using Cyvavio.Threading;
 
 public class PreGameLobbyBehaviour : BaseBehaviour 
 {
@@ -92,7 +85,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       return false;
     }
     foreach (CommanderGameData commanderData in CommanderList) {
-      if (hintCommander != null && hintCommander.CommanderId == commanderData.Id && commanderData.StarType != TriggerType.NoStar) {
+      if (hintCommander != null && hintCommander.CommanderId == commanderData.Id && commanderData.StarType != ECommanderStarType.eCST_Invalid) {
         DAS.Info("PreGameLobbyBehaviour", "Player does not have 0 stars against this commander");
         return false;
       }
@@ -117,7 +110,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       return false;
     }
     foreach (CommanderGameData commanderData in CommanderList) {
-      if (hintCommander != null && hintCommander.CommanderId == commanderData.Id && commanderData.StarType != TriggerType.NoStar) {
+      if (hintCommander != null && hintCommander.CommanderId == commanderData.Id && commanderData.StarType != ECommanderStarType.eCST_Invalid) {
         DAS.Info("PreGameLobbyBehaviour", "Player does not have 0 stars against this commander");
         return false;
       }
@@ -229,7 +222,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       GameServiceDataSender.SendRemoveAI(playerData.GamePlayerId);
       playerModuleComponent.ModulePlayer = null;
       ClearEventListeners();
-      EmotionService.TriggerCommanderEmotion(Cyvavio.Cozmo.ECharacterEmotionEvent.CEE_CharacterRemovedFromMatch, playerData.CommanderId);
+      EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterRemovedFromMatch, playerData.CommanderId);
 
       // .Value throws if no commander id is found for this player.
       uint commanderId = PlayerServiceUtils.getCommanderId(playerData.GamePlayerId).Value;

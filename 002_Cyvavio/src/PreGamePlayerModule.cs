@@ -52,7 +52,7 @@ public class PreGamePlayerModule : MonoBehaviour {
       var status = gamePlayer.BatteryState;
       // BatteryState is a bit set, so low battery and on charger are tested independently and can
       // both be true.
-      isLowBattery = ((status & BatteryState.LowBattery) == BatteryState.LowBattery);
+      isLowBattery = ((status & BatteryState.Low) == BatteryState.Low);
       isOnCharger = ((status & BatteryState.OnCharger) == BatteryState.OnCharger);
     }
     else {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Cyvavio;
-using Cyvavio.Cozmo;
-using Cozmo.UI;
 
 public class ProfileBehaviour : BaseBehaviour {
   public UIButton BackButton;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Cyvavio;
-using CyvavioUtilities;
 using Cyvavio.Bridge;
-using ProfileData = GameData.ProfileData;
 
 /// <summary>
 /// Medal collection screen: one grid item per enabled medal type, in SortOrder, each showing how

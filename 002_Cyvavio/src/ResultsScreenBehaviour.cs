@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Cyvavio;
-using CyvavioUtilities;
-using Cyvavio.Overdrive.STM;
-using ProfileData = GameData.ProfileData;
 
 /// <summary>
 /// Post-race results screen. There is one tab per player, ordered by rank. The selected tab drives
@@ -279,7 +276,7 @@ public class ResultsScreenBehaviour : BaseBehaviour
             return;
         }
         // In game
-        if( lobby.State > GameLobbyState.GameLobbyStateNew && 
+        if( lobby.State > GameLobbyState.GameLobbyStateNone && 
             lobby.State < GameLobbyState.GameLobbyStateDone )
         {
             DAS.Info("ResultsScreenBehaviour", "disabling buttons");

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyvavio;
-using CyvavioUtilities;
 
 /// <summary>
 /// Adds nothing to BaseBehaviour; the scene uses only the base class's behaviour.

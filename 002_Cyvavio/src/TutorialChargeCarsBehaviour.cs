@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyvavio;
-using CyvavioUtilities;
 
 /// <summary>
 /// Tutorial step before choosing a nickname. OK pushes the create-profile scene onto the stack

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Cyvavio;
-using CyvavioUtilities;
-using ProfileData = GameData.ProfileData;
 
 public class TutorialCreateProfileBehaviour : BaseBehaviour
 {

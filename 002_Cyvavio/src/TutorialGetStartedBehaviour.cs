@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyvavio;
-using CyvavioUtilities;
 
 /// <summary>
 /// Tutorial step between the welcome scene and the charge-cars scene. Back pops to the welcome

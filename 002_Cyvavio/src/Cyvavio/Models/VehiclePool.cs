@@ -2,6 +2,7 @@ using Cyvavio.Bridge;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using AOT;
 
 namespace Cyvavio.Models
 {

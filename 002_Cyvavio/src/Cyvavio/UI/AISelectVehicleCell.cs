@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Cyvavio.Models;
-using Cyvavio.Cozmo;
 
 namespace Cyvavio.UI {
   public class AISelectVehicleCell : BaseVehicleCell {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Cyvavio.Models;
-using Cyvavio.Cozmo;
 
 namespace Cyvavio.UI {
   /// <summary>

@@ -1,0 +1,7 @@
+public partial class setRenderDepth
+{
+    /// <summary>
+    /// Render queue given to this object's material at Start.
+    /// </summary>
+    public int thisDepth;
+}

@@ -1,0 +1,6 @@
+public enum AIDifficultyLevel
+{
+  AI_DIFFICULTY_EASY,
+  AI_DIFFICULTY_MEDIUM,
+  AI_DIFFICULTY_HARD
+}

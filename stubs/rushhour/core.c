@@ -1,0 +1,17 @@
+/* Stand-in for the native game core "rushhour", core: resets every part's state (test hook). */
+#include "session.h"
+
+void rh_session_reset(void) {
+  rh_lobby_reset();
+  rh_race_reset();
+  rh_peers_reset();
+  rh_gamelog_reset();
+}
+
+/* Test hook: the whole stand-in back to its state at load (callback registrations are kept). */
+RH_API void RushhourStubReset(void) {
+  rh_session_reset();
+  rh_profile_reset();
+  rh_catalogue_reset();
+  rh_vehicles_reset();
+}

@@ -1,0 +1,62 @@
+// Test helper: runs the game as the player does, each time in a fresh load of the game's assemblies (so that the
+// game's statics start clean) over a reset native core stand-in. Commands are the player's (README.md).
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Runtime.Loader;
+using Xunit;
+
+[assembly: CollectionBehavior (DisableTestParallelization = true)]
+
+public sealed class Game {
+  private sealed class GameContext : AssemblyLoadContext {
+    protected override Assembly Load (AssemblyName name) {
+      string path = Path.Combine (AppContext.BaseDirectory, name.Name + ".dll");
+      return name.Name == "UnityEngine" || name.Name == "Cyvavio" || name.Name == "player" ? LoadFromAssemblyPath (path) : null;
+    }
+  }
+
+  [DllImport ("rushhour")]
+  private static extern void RushhourStubReset ();
+
+  private readonly Assembly _Game;
+  private readonly object _Player;
+  private readonly StringWriter _Output = new StringWriter ();
+
+  public Game () {
+    RushhourStubReset ();
+    Console.SetOut (_Output);
+    GameContext context = new GameContext ();
+    Assembly player = context.LoadFromAssemblyPath (Path.Combine (AppContext.BaseDirectory, "player.dll"));
+    _Game = context.LoadFromAssemblyPath (Path.Combine (AppContext.BaseDirectory, "Cyvavio.dll"));
+    _Player = Activator.CreateInstance (player.GetType ("GamePlayer"), (TextWriter)_Output);
+  }
+
+  /// The output so far: scene loads, DAS lines, what `show` printed.
+  public string Output { get { return _Output.ToString (); } }
+
+  /// Calls a static method of the game's code, as a test's own setup or check.
+  public object Call (string typeName, string method, params object[] args) {
+    return _Game.GetType (typeName, true).GetMethod (method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke (null, args);
+  }
+
+  public Game Start (string scene = "LoadingScene") {
+    _Player.GetType ().GetMethod ("Start").Invoke (_Player, new object[] { scene });
+    return this;
+  }
+
+  public Game Run (params string[] commands) {
+    foreach (string command in commands) {
+      _Player.GetType ().GetMethod ("Run").Invoke (_Player, new object[] { command });
+    }
+    return this;
+  }
+
+  /// What `show` prints now.
+  public string Screen () {
+    int start = _Output.GetStringBuilder ().Length;
+    Run ("show");
+    return _Output.ToString ().Substring (start);
+  }
+}
