@@ -25,6 +25,8 @@ static const char* const Emotions[] = {  /* ECharacterEmotionEvent, without the 
 static float MusicVolume = 1.0f, SoundVolume = 1.0f, VoVolume = 1.0f;
 static VolumeUpdateCallback VolumeCallback;
 
+void rh_audio_forget_callbacks(void) { VolumeCallback = NULL; }
+
 RH_API uint32_t NativeMetaGameGetGameDefinitionName(uint32_t def, char* sb, uint32_t size);
 RH_API uint32_t NativeMetaGameCommanderGetLocalizedNameOut(uint32_t commanderId, char* sb, uint32_t size);
 

@@ -8,10 +8,14 @@ void rh_session_reset(void) {
   rh_gamelog_reset();
 }
 
-/* Test hook: the whole stand-in back to its state at load (callback registrations are kept). */
+/* Test hook: the whole stand-in back to its state at load, with no callback registered. */
 RH_API void RushhourStubReset(void) {
   rh_session_reset();
   rh_profile_reset();
   rh_catalogue_reset();
   rh_vehicles_reset();
+  rh_lobby_forget_callbacks();
+  rh_race_forget_callbacks();
+  rh_profile_forget_callbacks();
+  rh_audio_forget_callbacks();
 }

@@ -30,6 +30,10 @@ static NewPlayerDataCallback newPlayerData;
 static ClientIdCallback clientId;
 static PlayerConnectionStateChangedCallback playerConnection;
 static PlayerAvatarIdChangedCallback playerAvatar;
+
+void rh_lobby_forget_callbacks(void) {
+  lobbyUpdate = NULL; lobbyEvent = NULL; newPlayerData = NULL; clientId = NULL; playerConnection = NULL; playerAvatar = NULL;
+}
 static rh_peer peers[RH_MAX_PEERS];
 static uint32_t peerCount;
 static int peersLoaded;

@@ -30,6 +30,8 @@ static struct {
 
 static ProfileUpdateCallback profileUpdate;
 
+void rh_profile_forget_callbacks(void) { profileUpdate = NULL; }
+
 static void profile_send(void) {
   if (profileUpdate) {
     profileUpdate(profile.profileId, profile.name[0] ? profile.name : NULL, profile.points, profile.distance,

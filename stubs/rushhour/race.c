@@ -75,6 +75,8 @@ static struct {
   ResultCallback result;
 } cb;
 
+void rh_race_forget_callbacks(void) { memset(&cb, 0, sizeof cb); }
+
 static uint32_t registrations, removals;
 
 static struct {

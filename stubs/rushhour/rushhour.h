@@ -14,6 +14,10 @@ void     rh_profile_add_points(uint64_t amount);
 int      rh_profile_corax_unlocked(void);      /* 1 when the profile has unlocked the Corax model */
 void     rh_profile_reset(void);               /* profile back to empty (no name) */
 void     rh_session_reset(void);               /* lobby, race, peers and game logs back to empty */
+void     rh_lobby_forget_callbacks(void);      /* the test hook drops every registered callback */
+void     rh_race_forget_callbacks(void);
+void     rh_profile_forget_callbacks(void);
+void     rh_audio_forget_callbacks(void);
 /* At a game's end N1 calls rh_commander_add_stars(commanderId, gameDefinitionId, n) for each AI commander the local player
  * beat (n = stars newly earned, maybe 0), then takes the unlocks and achievements for the local player's result; medals go
  * by the RH_MEDAL_* meanings, with rh_medal_reward points. */

@@ -21,6 +21,7 @@ public sealed class Game {
   private static extern void RushhourStubReset ();
 
   private readonly Assembly _Game;
+  private readonly Assembly _Engine;
   private readonly object _Player;
   private readonly StringWriter _Output = new StringWriter ();
 
@@ -30,15 +31,23 @@ public sealed class Game {
     GameContext context = new GameContext ();
     Assembly player = context.LoadFromAssemblyPath (Path.Combine (AppContext.BaseDirectory, "player.dll"));
     _Game = context.LoadFromAssemblyPath (Path.Combine (AppContext.BaseDirectory, "Cyvavio.dll"));
+    _Engine = context.LoadFromAssemblyPath (Path.Combine (AppContext.BaseDirectory, "UnityEngine.dll"));
     _Player = Activator.CreateInstance (player.GetType ("GamePlayer"), (TextWriter)_Output);
   }
 
   /// The output so far: scene loads, DAS lines, what `show` printed.
   public string Output { get { return _Output.ToString (); } }
 
-  /// Calls a static method of the game's code, as a test's own setup or check.
+  /// Calls a static method of the game's code or of the engine (e.g. "UnityEngine.PlayerPrefs"), as a test's own
+  /// setup or check.
   public object Call (string typeName, string method, params object[] args) {
-    return _Game.GetType (typeName, true).GetMethod (method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke (null, args);
+    Type type = _Game.GetType (typeName) ?? _Engine.GetType (typeName, true);
+    foreach (MethodInfo info in type.GetMethods (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)) {
+      if (info.Name == method && info.GetParameters ().Length == args.Length) {
+        return info.Invoke (null, args);
+      }
+    }
+    throw new MissingMethodException (typeName, method);
   }
 
   public Game Start (string scene = "LoadingScene") {
