@@ -14,6 +14,9 @@ public class GamePlayer {
     Host.SceneBehaviours["GameScene"] = "GameSceneBehaviour";
     Host.SceneBehaviours["OnBoardingVOScene"] = "OnBoardingVO";
     Host.SceneBehaviours["OnBoardingSoundScene"] = "OnBoardingSound";
+    Host.FieldTypes["CarSelectScene:ScrollView.ItemPrefab"] = "CarSelectVehicleCell";
+    Host.FieldTypes["AiScene:ScrollView.ItemPrefab"] = "AISelectVehicleCell";
+    Host.FieldTypes["GarageVehicleSelectScene:ScrollView.ItemPrefab"] = "GarageVehicleCell";
     Host.SceneLoaded += name => _Out.WriteLine ("Scene: " + name);
   }
 
@@ -89,6 +92,11 @@ public class GamePlayer {
 
   private bool Tap (GameObject target) {
     if (target == null) {
+      return false;
+    }
+    UICamera touch = Camera.main == null ? null : Get<UICamera> (Camera.main.gameObject);
+    if (touch != null && !touch.enabled) {
+      _Out.WriteLine ("error: touch is off");
       return false;
     }
     UIButton button = Get<UIButton> (target);

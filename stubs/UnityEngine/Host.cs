@@ -13,6 +13,10 @@ namespace UnityEngine
         public static float FrameTime = 1f / 30f;
         public static Assembly GameAssembly;
         public static readonly Dictionary<string, string> SceneBehaviours = new Dictionary<string, string>();
+        /// The concrete component type (by name) the scene would wire into a field of abstract type, keyed by
+        /// "Scene:Class.Field" or "Class.Field". A field the scene's own behaviour fits gets that behaviour.
+        public static readonly Dictionary<string, string> FieldTypes = new Dictionary<string, string>();
+        static Component _SceneBehaviour;
         public static event Action<string> SceneLoaded;
         public static string ResourcesPath = AppContext.BaseDirectory + "Resources";
 
@@ -128,7 +132,7 @@ namespace UnityEngine
                 camera.tag = "MainCamera";
                 _Attach(camera, typeof(Camera), false);
                 if (type == null) Debug.LogError("Scene " + scene + ": no behaviour " + typeName);
-                else _Fill(_Attach(root, type, true), 0);
+                else _Fill(_SceneBehaviour = _Attach(root, type, true), 0);
             }
             finally { _Suspended--; }
             // The placeholders (the screen's parts) wake and start before the scene's behaviour that drives them.
@@ -171,7 +175,13 @@ namespace UnityEngine
                 {
                     if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsInitOnly || _NotSerialized(field)
                         || field.IsDefined(typeof(HideInInspector)) || field.GetValue(component) != null) continue;
-                    object value = _Placeholder(component.gameObject, field.Name, field.FieldType, depth + 1);
+                    Type fieldType = field.FieldType;
+                    if (fieldType.IsAbstract && fieldType.IsInstanceOfType(_SceneBehaviour)) { field.SetValue(component, _SceneBehaviour); continue; }
+                    string concrete;
+                    if (fieldType.IsAbstract && (FieldTypes.TryGetValue(Application.loadedLevelName + ":" + t.Name + "." + field.Name, out concrete)
+                        || FieldTypes.TryGetValue(t.Name + "." + field.Name, out concrete)))
+                        fieldType = _FindBehaviourType(concrete) ?? fieldType;
+                    object value = _Placeholder(component.gameObject, field.Name, fieldType, depth + 1);
                     if (value != null) field.SetValue(component, value);
                 }
         }
