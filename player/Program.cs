@@ -17,7 +17,30 @@ public class GamePlayer {
     Host.FieldTypes["CarSelectScene:ScrollView.ItemPrefab"] = "CarSelectVehicleCell";
     Host.FieldTypes["AiScene:ScrollView.ItemPrefab"] = "AISelectVehicleCell";
     Host.FieldTypes["GarageVehicleSelectScene:ScrollView.ItemPrefab"] = "GarageVehicleCell";
-    Host.SceneLoaded += name => _Out.WriteLine ("Scene: " + name);
+    // Where the scenes put the parts that work together: grids and their centring under their scroll views.
+    foreach (string[] place in new[] {
+      new[] { "GameTypeSelectBehaviour.UIGrid", "under:UIScrollView" }, new[] { "GameTypeSelectBehaviour.UICenterOnChild", "on:UIGrid" },
+      new[] { "GameTypeSelectBehaviour.GameElementContainer", "on:UIGrid" },
+      new[] { "AvatarSelectBehaviour.AvatarGrid", "under:AvatarScrollView" }, new[] { "AvatarSelectBehaviour.GridCenterOnChild", "on:AvatarGrid" },
+      new[] { "CommanderSelectBehaviour.CommanderGrid", "under:CommanderScrollView" }, new[] { "CommanderSelectBehaviour.GridCenterOnChild", "on:CommanderGrid" },
+      new[] { "CommanderDetailBehaviour.FavoriteVehicleGrid", "under:FavoriteVehicleScrollView" },
+      new[] { "CommanderDetailBehaviour.FavoriteVehicleCenterOnChild", "on:FavoriteVehicleGrid" },
+      new[] { "CommanderUnlockOverlay.CommanderUnlockGrid", "under:UnlockScrollView" }, new[] { "CommanderUnlockOverlay.CenterOnChild", "on:CommanderUnlockGrid" },
+      new[] { "CommandersFavoriteVehicleModule.CommanderGrid", "under:CommanderScrollView" },
+      new[] { "CommandersFavoriteVehicleModule.GridCenterOnChild", "on:CommanderGrid" },
+      new[] { "num_selector.mUIGrid", "under:mUIScrollView" }, new[] { "num_selector.mUICenterOnChild", "on:mUIGrid" }, new[] { "num_selector.mContents", "on:mUIGrid" },
+      new[] { "ScrollView.NGUIScrollView", "with:Grid:UIGrid,UICenterOnChild" } }) {
+      Host.FieldPlaces[place[0]] = place[1];
+    }
+    Host.SceneLoaded += name => {
+      _Out.WriteLine ("Scene: " + name);
+      // The UI root's scale: a 200-unit cell is 3.2 world units, as the scroll views move by.
+      foreach (GameObject root in Host.Roots) {
+        if (root.name == name) {
+          root.transform.localScale = Vector3.one * 0.016f;
+        }
+      }
+    };
   }
 
   public void Start (string sceneName) {

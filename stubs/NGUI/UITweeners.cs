@@ -173,7 +173,7 @@ public class TweenAlpha : UITweener
       if (!_Cached)
       {
         _Cached = true;
-        _Rect = NGUITools.ExistingInChildren<UIRect>(gameObject);
+        _Rect = NGUITools.Existing<UIRect>(gameObject) ?? NGUITools.ExistingInChildren<UIRect>(gameObject);
       }
       return _Rect;
     }

@@ -16,6 +16,9 @@ namespace UnityEngine
         /// The concrete component type (by name) the scene would wire into a field of abstract type, keyed by
         /// "Scene:Class.Field" or "Class.Field". A field the scene's own behaviour fits gets that behaviour.
         public static readonly Dictionary<string, string> FieldTypes = new Dictionary<string, string>();
+        /// Where the scene puts a field's part, keyed "Class.Field": "under:Other" (a child of field Other's object),
+        /// "on:Other" (on field Other's object) or "with:Name:Type,Type" (the part gets a child Name with those components).
+        public static readonly Dictionary<string, string> FieldPlaces = new Dictionary<string, string>();
         static Component _SceneBehaviour;
         public static event Action<string> SceneLoaded;
         public static string ResourcesPath = AppContext.BaseDirectory + "Resources";
@@ -172,18 +175,57 @@ namespace UnityEngine
             if (depth >= PlaceholderDepth) return;
             for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    _FillField(component, t, field, depth);
+        }
+
+        static void _FillField(Component component, Type t, FieldInfo field, int depth)
+        {
+            if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsInitOnly || _NotSerialized(field)
+                || field.IsDefined(typeof(HideInInspector)) || field.GetValue(component) != null) return;
+            string place;
+            if (FieldPlaces.TryGetValue(t.Name + "." + field.Name, out place) && !place.StartsWith("with:"))
+            {
+                string[] parts = place.Split(':');
+                FieldInfo other = t.GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                _FillField(component, t, other, depth);
+                GameObject target = _ObjectOf(other.GetValue(component));
+                if (target != null)
                 {
-                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsInitOnly || _NotSerialized(field)
-                        || field.IsDefined(typeof(HideInInspector)) || field.GetValue(component) != null) continue;
-                    Type fieldType = field.FieldType;
-                    if (fieldType.IsAbstract && fieldType.IsInstanceOfType(_SceneBehaviour)) { field.SetValue(component, _SceneBehaviour); continue; }
-                    string concrete;
-                    if (fieldType.IsAbstract && (FieldTypes.TryGetValue(Application.loadedLevelName + ":" + t.Name + "." + field.Name, out concrete)
-                        || FieldTypes.TryGetValue(t.Name + "." + field.Name, out concrete)))
-                        fieldType = _FindBehaviourType(concrete) ?? fieldType;
-                    object value = _Placeholder(component.gameObject, field.Name, fieldType, depth + 1);
-                    if (value != null) field.SetValue(component, value);
+                    object part = parts[0] == "on" ? (field.FieldType == typeof(GameObject) ? target : (object)(target._Find(field.FieldType) ?? _Attach(target, field.FieldType, true)))
+                        : _Placeholder(target, field.Name, field.FieldType, depth + 1);
+                    if (part is Component && parts[0] == "on") _Fill((Component)part, depth + 1);
+                    field.SetValue(component, part);
+                    return;
                 }
+            }
+            Type fieldType = field.FieldType;
+            if (fieldType.IsAbstract && fieldType.IsInstanceOfType(_SceneBehaviour)) { field.SetValue(component, _SceneBehaviour); return; }
+            string concrete;
+            if (fieldType.IsAbstract && (FieldTypes.TryGetValue(Application.loadedLevelName + ":" + t.Name + "." + field.Name, out concrete)
+                || FieldTypes.TryGetValue(t.Name + "." + field.Name, out concrete)))
+                fieldType = _FindBehaviourType(concrete) ?? fieldType;
+            object value = _Placeholder(component.gameObject, field.Name, fieldType, depth + 1);
+            if (value != null) field.SetValue(component, value);
+            if (place != null && place.StartsWith("with:") && _ObjectOf(value) != null)
+            {
+                string[] parts = place.Split(':');
+                GameObject child = _PlaceholderObject(_ObjectOf(value), parts[1], depth + 1);
+                foreach (string typeName in parts[2].Split(',')) _Fill(_Attach(child, _FindComponentType(typeName), true), depth + 1);
+            }
+        }
+
+        static GameObject _ObjectOf(object part)
+        {
+            return part is GameObject ? (GameObject)part : part is Component ? ((Component)part).gameObject : null;
+        }
+
+        static Type _FindComponentType(string name)
+        {
+            foreach (Assembly assembly in new[] { GameAssembly, typeof(Object).Assembly })
+                if (assembly != null)
+                    foreach (Type type in assembly.GetTypes())
+                        if (type.Name == name && typeof(Component).IsAssignableFrom(type)) return type;
+            throw new ArgumentException("no component type " + name);
         }
 
         static object _Placeholder(GameObject owner, string name, Type type, int depth)
