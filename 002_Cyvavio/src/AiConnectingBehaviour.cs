@@ -55,7 +55,7 @@ public class AiConnectingBehaviour : CarConnectingBehaviour {
       bundle.PutObject(CommanderDetailBehaviour.COMMANDER_OBJECT_KEY, Commander);
     }
     // Trigger an emotion event for the commander
-    EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterCantJoinGenericFail, CommanderId);
+    AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterCantJoinGenericFail, CommanderId);
 
     base.PopScene(sceneName, bundle);
   }

@@ -52,11 +52,12 @@ public class AudioController
     UnityEngine.PlayerPrefs.Save();
   }
 
+  // Kept in a field so the delegate the native code holds stays alive.
+  private static readonly VolumeUpdateCallback VolumeUpdateDelegate = VolumeUpdate;
+
   public void SubscribeForUpdates()
   {
-    // The delegate made here from VolumeUpdate is not stored in any field, so nothing in this code
-    // keeps it alive while native code holds it.
-    SetVolumeUpdateCallback(VolumeUpdate);
+    SetVolumeUpdateCallback(VolumeUpdateDelegate);
   }
 
   [DllImport("rushhour", EntryPoint = "NativeAudioSetVolumeMusic")]

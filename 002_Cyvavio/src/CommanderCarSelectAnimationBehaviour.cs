@@ -51,9 +51,9 @@ private static readonly float TRANSITION_DELAY = 4.5f;
 
 		// update Commander's emotion state
 		if(PreferredVehicleUsed) {
-			EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterJoinsWithPreferredCar, CommanderId);
+			AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterJoinsWithPreferredCar, CommanderId);
 		} else {
-			EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterJoinsWithOtherCar, CommanderId);
+			AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterJoinsWithOtherCar, CommanderId);
 		}
 
 		CommanderType commanderType = CommanderType.GetCommanderType(CommanderId);

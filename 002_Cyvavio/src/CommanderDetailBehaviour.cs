@@ -203,7 +203,7 @@ public class CommanderDetailBehaviour : BaseBehaviour {
 	protected override void PopScene(string sceneName = null, Bundle bundle = null) {
 		DAS.Event("NavigationStack.Button", "CommanderDetail.Back");
 		// Every back press also fires the deselected emotion for this commander.
-		EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterDeselected, Commander.Id);
+		AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterDeselected, Commander.Id);
 		Bundle b = new Bundle();
 		b.PutUnsignedInt(CommanderSelectBehaviour.COMMANDER_SELECT_PREVIOUSLY_SELECTED_COMMANDER_ID_KEY, Commander.Id);
 		// If the previous scene is on the stack, pop back to it. Otherwise push it as a new scene.

@@ -163,7 +163,7 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 		DAS.Event("NavigationStack.Button", string.Format("CommanderSelect.Selected.{0}", commType.Name));
 		if (commander.Unlocked) {
 
-			EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterSelected, commander.Id);
+			AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterSelected, commander.Id);
 
 			Bundle b = new Bundle();
 			// CommanderDetailBehaviour reads the commander from this key in OnBundleAvailable.

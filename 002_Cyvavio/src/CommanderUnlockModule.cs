@@ -70,7 +70,7 @@ public class CommanderUnlockModule : MonoBehaviour
     {
       if (CommanderId != CommanderType.CommanderDefinitionIdInvalid)
       {
-        EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterUnlocked, CommanderId);
+        AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterUnlocked, CommanderId);
       }
       else
       {

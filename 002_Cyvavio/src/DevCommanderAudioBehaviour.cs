@@ -99,7 +99,7 @@ public class DevCommanderAudioBehaviour : BaseBehaviour {
 		// picked.
 		if (Commander != null) {
 			DAS.Info("GameLogBehaviour", "playing " + CharacterEmotion.ToString() + " " + Commander.Name);
-			EmotionService.TriggerCommanderEmotion(CharacterEmotion, Commander.CommanderId);
+			AudioController.PlayCommanderEmotionEvent(CharacterEmotion, Commander.CommanderId);
 		}
 	}
 

@@ -245,7 +245,7 @@ public class GamePadInputBehaviour : BaseBehaviour
 
       if (PlayerServiceUtils.isAI(player.GamePlayerId))
       {
-        EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterStartCountdown, PlayerServiceUtils.getCommanderId(player.GamePlayerId).Value);
+        AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterStartCountdown, PlayerServiceUtils.getCommanderId(player.GamePlayerId).Value);
       }
       playerCount++;
     }

@@ -59,7 +59,7 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		// The index points into the preferred type's ScoreOptions. If the value is not found, it
 		// is 0.
 		this.newThresholdIndex = GetGameTypeIndex(type, commander.PreferenceValueToReach);
-        EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterCantEarnStars, commander.CommanderId);
+        AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterCantEarnStars, commander.CommanderId);
 	}
 
 	/// <summary>
@@ -97,7 +97,7 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		this.newGameTypeId = commander.PreferenceGameDefinitionId;
 		// This is stored so that RightButtonPressed can apply the same type and index it showed.
 		this.newThresholdIndex = GetGameTypeIndex(type, commander.PreferenceValueToReach);
-        EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterCantEarnStars, commander.CommanderId);
+        AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterCantEarnStars, commander.CommanderId);
 	}
 	
 	//Gets the text used to describe the general number when thresholds not available

@@ -48,12 +48,13 @@ public class GamepadDataReceiver
 
     private delegate void EnergyCallback(uint playerId, float energyPercent, float velocityRatePercentPerSeconds, uint isReceivingDamage);
     /// <summary>
-    /// Each setter hands a managed delegate to native code. The shown code keeps no reference to
-    /// any of these delegates, so nothing here stops the garbage collector from collecting one that
-    /// native code may still call.
+    /// Each setter hands a managed delegate to native code; the constructor keeps them in
+    /// mNativeCallbacks so that the garbage collector leaves them while native code may call them.
     /// </summary>
     [DllImport("rushhour")]
     private static extern void NativeGamepadSetEnergyCallback(EnergyCallback callback);
+    private static readonly List<System.Delegate> mNativeCallbacks = new List<System.Delegate>();
+    private static T Keep<T>(T callback) where T : System.Delegate { mNativeCallbacks.Add(callback); return callback; }
 
     /// <summary>
     /// The native side reports that opponentId took playerId out with itemTypeId for duration
@@ -166,26 +167,27 @@ public class GamepadDataReceiver
         // This must be set before any callback is registered, since a callback may arrive while
         // the registrations below are still running.
         mWeakSelf = new System.WeakReference(this);
+        mNativeCallbacks.Clear();
 
         // Link state dependent callbacks
-        NativeGamepadSetEnergyCallback(new EnergyCallback(SetEnergy));
-        NativeGamepadSetDisabledCallback(new DisabledCallback(SetDisabled));
-        NativeGamepadSetItemListCallback(new ItemListCallback(SetItemList));
-        NativeGamepadSetItemUpdateCallback(new ItemUpdateCallback(ItemUpdate), new BayUpdateCallback(BayUpdate), new GamepadUpdateCallback(GamepadUpdate));
-        NativeGamepadSetThrottleCallback(new ThrottleEnabledCallback(ThrottleEnabled), new ThrottleValueChangedCallback(ThrottleChanged), new GameEndStateCallback(GameEndStateChanged));
-        NativeGamepadSetVehicleStateCallback(new VehicleDelocalizedCallback(VehicleDelocalized), new VehicleBatteryLowCallback(VehicleBatteryLow));
+        NativeGamepadSetEnergyCallback(Keep(new EnergyCallback(SetEnergy)));
+        NativeGamepadSetDisabledCallback(Keep(new DisabledCallback(SetDisabled)));
+        NativeGamepadSetItemListCallback(Keep(new ItemListCallback(SetItemList)));
+        NativeGamepadSetItemUpdateCallback(Keep(new ItemUpdateCallback(ItemUpdate)), Keep(new BayUpdateCallback(BayUpdate)), Keep(new GamepadUpdateCallback(GamepadUpdate)));
+        NativeGamepadSetThrottleCallback(Keep(new ThrottleEnabledCallback(ThrottleEnabled)), Keep(new ThrottleValueChangedCallback(ThrottleChanged)), Keep(new GameEndStateCallback(GameEndStateChanged)));
+        NativeGamepadSetVehicleStateCallback(Keep(new VehicleDelocalizedCallback(VehicleDelocalized)), Keep(new VehicleBatteryLowCallback(VehicleBatteryLow)));
 
         // Link game event callbacks
-        NativeGamepadSetGamePauseCallback(new GamePauseCallback(GamePause));
-        NativeGamepadSetGameResumeCallback(new GameResumeCallback(GameResume));
-        NativeGamepadSetGameQuitCallback(new GameQuitCallback(GameQuit));
-        NativeGamepadSetPromptUserStartGameCallback(new PromptUserStartGameCallback(PromptUserStartGame));
-        NativeGamepadSetScoreUpdateCallback(new BattleScoreUpdateCallback(BattleScoreUpdate), new RaceScoreUpdateCallback(RaceScoreUpdate));
-        NativeGamepadSetRankUpdateCallback(new RankUpdateCallback(RankUpdate), new GoalCompletedCallback(GoalCompletedUpdate));
-        NativeGamepadSetResultCallback(new ResultCallback(ResultData));
-        NativeGamePadSetDemoFinishedCallback(new DemoFinishedCallback(DemoFinished));
-        NativeGamePadSetTutorialOverlayCallback(new TutorialOverlayCallback(TutorialOverlay));
-        NativeGamePadRumbleCallback(new RumbleCallback(Rumble));
+        NativeGamepadSetGamePauseCallback(Keep(new GamePauseCallback(GamePause)));
+        NativeGamepadSetGameResumeCallback(Keep(new GameResumeCallback(GameResume)));
+        NativeGamepadSetGameQuitCallback(Keep(new GameQuitCallback(GameQuit)));
+        NativeGamepadSetPromptUserStartGameCallback(Keep(new PromptUserStartGameCallback(PromptUserStartGame)));
+        NativeGamepadSetScoreUpdateCallback(Keep(new BattleScoreUpdateCallback(BattleScoreUpdate)), Keep(new RaceScoreUpdateCallback(RaceScoreUpdate)));
+        NativeGamepadSetRankUpdateCallback(Keep(new RankUpdateCallback(RankUpdate)), Keep(new GoalCompletedCallback(GoalCompletedUpdate)));
+        NativeGamepadSetResultCallback(Keep(new ResultCallback(ResultData)));
+        NativeGamePadSetDemoFinishedCallback(Keep(new DemoFinishedCallback(DemoFinished)));
+        NativeGamePadSetTutorialOverlayCallback(Keep(new TutorialOverlayCallback(TutorialOverlay)));
+        NativeGamePadRumbleCallback(Keep(new RumbleCallback(Rumble)));
 
         // Loads the item lookup table up front, so that SetItemList can map native ids through
         // GameItem.GetItems.

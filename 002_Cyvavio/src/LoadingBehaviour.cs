@@ -12,6 +12,8 @@ public class LoadingBehaviour : Cyvavio.BaseBehaviour {
     ProfileServiceDataReceiver.Initialize ();
     ProfileServiceDataSender.RequestProfileData ();
     Cyvavio.Bridge.ApplicationServices.RegisterApplicationStateHandlers ();
+    AudioController.OnApplicationStarted (PlayerPrefs.GetFloat (AudioController.MUSIC_VOLUME_KEY, 1f), PlayerPrefs.GetFloat (AudioController.SOUND_FX_VOLUME_KEY, 1f), PlayerPrefs.GetFloat (AudioController.SOUND_VO_VOLUME_KEY, 1f));
+    new AudioController ().SubscribeForUpdates ();
   }
 
   private void LogSystemInfo() {

@@ -222,7 +222,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       GameServiceDataSender.SendRemoveAI(playerData.GamePlayerId);
       playerModuleComponent.ModulePlayer = null;
       ClearEventListeners();
-      EmotionService.TriggerCommanderEmotion(ECharacterEmotionEvent.CEE_CharacterRemovedFromMatch, playerData.CommanderId);
+      AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterRemovedFromMatch, playerData.CommanderId);
 
       // .Value throws if no commander id is found for this player.
       uint commanderId = PlayerServiceUtils.getCommanderId(playerData.GamePlayerId).Value;

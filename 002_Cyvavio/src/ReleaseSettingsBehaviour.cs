@@ -133,7 +133,7 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
         AudioController.SetVolumeVO(AudioController.SoundVOVolume);
 
         // Plays a commander emotion as a sample of the new voice volume.
-        EmotionService.TriggerCommanderEmotion(
+        AudioController.PlayCommanderEmotionEvent(
                 ECharacterEmotionEvent.CEE_CharacterSelected,
                 2u);
 

@@ -248,7 +248,9 @@ public class UIScrollView : MonoBehaviour
       _DragStarted = true;
       if (onDragStarted != null) onDragStarted();
     }
-    if (OnDraggingEvent != null) OnDraggingEvent(this, new Vector3(p.clipOffset.x, p.clipOffset.y, 0f), relative.x < 0 ? DragDirection.Left : DragDirection.Right);
+    // Reported to a hundredth of a unit: below that it is the float noise of the moves, not a position.
+    Vector3 offset = new Vector3(Mathf.Round(p.clipOffset.x * 100f) / 100f, Mathf.Round(p.clipOffset.y * 100f) / 100f, 0f);
+    if (OnDraggingEvent != null) OnDraggingEvent(this, offset, relative.x < 0 ? DragDirection.Left : DragDirection.Right);
   }
 
   /// <summary>Moves the content by a vector in world space.</summary>

@@ -17,13 +17,27 @@ namespace UnityEngine
         /// "Scene:Class.Field" or "Class.Field". A field the scene's own behaviour fits gets that behaviour.
         public static readonly Dictionary<string, string> FieldTypes = new Dictionary<string, string>();
         /// Where the scene puts a field's part, keyed "Class.Field": "under:Other" (a child of field Other's object),
-        /// "on:Other" (on field Other's object) or "with:Name:Type,Type" (the part gets a child Name with those components).
+        /// "on:Other" (on field Other's object; "Other.Part": field Part of that part), "scene:Other" (on the object of the scene behaviour's field Other),
+        /// "self" (on the component's own object), "with:Name:Type,Type" (the part gets a child Name with those
+        /// components) or "has:Type,Type" (the part holds them).
         public static readonly Dictionary<string, string> FieldPlaces = new Dictionary<string, string>();
+        /// How many blank entries the scene puts in a field's array or list, keyed "Scene:Class.Field" or "Class.Field".
+        public static readonly Dictionary<string, int> FieldCounts = new Dictionary<string, int>();
+        /// Parts the scene holds inactive until the code shows them, keyed "Class.Field" or "Scene:Class.Field".
+        public static readonly HashSet<string> InactiveFields = new HashSet<string>();
+        /// Parts that stand for prefabs, keyed "Class.Field" or "Scene:Class.Field": kept out of the scene (inactive, never
+        /// woken), while their copies come out active.
+        public static readonly HashSet<string> PrefabFields = new HashSet<string>();
+        /// The animation a part plays each time it is shown, keyed "Class.Field": "SECONDS:Method", the clip's length
+        /// and the animation event at its end, which calls Method on the scene's behaviour.
+        public static readonly Dictionary<string, string> FieldAnimations = new Dictionary<string, string>();
+        /// Behaviours a scene holds beside its own (keyed by scene), each on an object of its name under the scene's root.
+        public static readonly Dictionary<string, string[]> SceneParts = new Dictionary<string, string[]>();
         static Component _SceneBehaviour;
         public static event Action<string> SceneLoaded;
         public static string ResourcesPath = AppContext.BaseDirectory + "Resources";
 
-        const int PlaceholderDepth = 3;
+        const int PlaceholderDepth = 4;
         internal static readonly List<GameObject> _Objects = new List<GameObject>();
         static readonly List<MonoBehaviour> _Behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> _Coroutines = new List<Coroutine>();
@@ -136,6 +150,9 @@ namespace UnityEngine
                 _Attach(camera, typeof(Camera), false);
                 if (type == null) Debug.LogError("Scene " + scene + ": no behaviour " + typeName);
                 else _Fill(_SceneBehaviour = _Attach(root, type, true), 0);
+                string[] parts;
+                if (SceneParts.TryGetValue(scene, out parts))
+                    foreach (string part in parts) _Fill(_Attach(_PlaceholderObject(root, part, 1), _FindBehaviourType(part), true), 1);
             }
             finally { _Suspended--; }
             // The placeholders (the screen's parts) wake and start before the scene's behaviour that drives them.
@@ -161,7 +178,7 @@ namespace UnityEngine
 
         // ---- Placeholders: what the scene would have wired ----
 
-        static GameObject _PlaceholderObject(GameObject owner, string name, int depth)
+        internal static GameObject _PlaceholderObject(GameObject owner, string name, int depth)
         {
             GameObject go = new GameObject(name) { _Placeholder = true, _PlaceholderDepth = depth };
             go.transform._Parent = owner.transform;
@@ -183,17 +200,19 @@ namespace UnityEngine
             if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsInitOnly || _NotSerialized(field)
                 || field.IsDefined(typeof(HideInInspector)) || field.GetValue(component) != null) return;
             string place;
-            if (FieldPlaces.TryGetValue(t.Name + "." + field.Name, out place) && !place.StartsWith("with:"))
+            if (FieldPlaces.TryGetValue(t.Name + "." + field.Name, out place) && !place.StartsWith("with:") && !place.StartsWith("has:"))
             {
                 string[] parts = place.Split(':');
-                FieldInfo other = t.GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                _FillField(component, t, other, depth);
-                GameObject target = _ObjectOf(other.GetValue(component));
+                Component owner = parts[0] == "scene" ? _SceneBehaviour : component;
+                string[] path = parts.Length > 1 ? parts[1].Split('.') : new string[0];
+                FieldInfo other = path.Length > 0 ? owner.GetType().GetField(path[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+                if (other != null) _FillField(owner, other.DeclaringType, other, owner == component ? depth : 0);
+                GameObject target = place == "self" ? component.gameObject : other == null ? null : _ObjectOf(_PartOf(other.GetValue(owner), path));
                 if (target != null)
                 {
-                    object part = parts[0] == "on" ? (field.FieldType == typeof(GameObject) ? target : (object)(target._Find(field.FieldType) ?? _Attach(target, field.FieldType, true)))
+                    object part = parts[0] != "under" ? (field.FieldType == typeof(GameObject) ? target : (object)(target._Find(field.FieldType) ?? _Attach(target, field.FieldType, true)))
                         : _Placeholder(target, field.Name, field.FieldType, depth + 1);
-                    if (part is Component && parts[0] == "on") _Fill((Component)part, depth + 1);
+                    if (part is Component && parts[0] != "under") _Fill((Component)part, depth + 1);
                     field.SetValue(component, part);
                     return;
                 }
@@ -205,13 +224,53 @@ namespace UnityEngine
                 || FieldTypes.TryGetValue(t.Name + "." + field.Name, out concrete)))
                 fieldType = _FindBehaviourType(concrete) ?? fieldType;
             object value = _Placeholder(component.gameObject, field.Name, fieldType, depth + 1);
+            int count;
+            if (value is IList && (FieldCounts.TryGetValue(Application.loadedLevelName + ":" + t.Name + "." + field.Name, out count) || FieldCounts.TryGetValue(t.Name + "." + field.Name, out count)))
+            {
+                Type element = fieldType.IsArray ? fieldType.GetElementType() : fieldType.GetGenericArguments()[0];
+                IList items = fieldType.IsArray ? Array.CreateInstance(element, count) : (IList)value;
+                for (int i = 0; i < count; i++)
+                {
+                    object item = _Placeholder(component.gameObject, field.Name + i, element, depth + 1);
+                    if (fieldType.IsArray) items[i] = item; else items.Add(item);
+                }
+                value = items;
+            }
             if (value != null) field.SetValue(component, value);
+            string clip;
+            if (_ObjectOf(value) != null && (InactiveFields.Contains(t.Name + "." + field.Name) || InactiveFields.Contains(Application.loadedLevelName + ":" + t.Name + "." + field.Name)))
+                _ObjectOf(value)._ActiveSelf = false;
+            if (_ObjectOf(value) != null && (PrefabFields.Contains(t.Name + "." + field.Name) || PrefabFields.Contains(Application.loadedLevelName + ":" + t.Name + "." + field.Name)))
+            {
+                _ObjectOf(value)._ActiveSelf = false;
+                _ObjectOf(value)._Prefab = true;
+            }
+            if (_ObjectOf(value) != null && FieldAnimations.TryGetValue(t.Name + "." + field.Name, out clip))
+            {
+                SceneAnimation animation = (SceneAnimation)_Attach(_ObjectOf(value), typeof(SceneAnimation), false);
+                animation._Seconds = float.Parse(clip.Split(':')[0], System.Globalization.CultureInfo.InvariantCulture);
+                animation._Event = clip.Split(':')[1];
+                animation._Receiver = _SceneBehaviour;
+            }
+            if (place != null && place.StartsWith("has:") && _ObjectOf(value) != null)
+                foreach (string typeName in place.Substring(4).Split(',')) _Fill(_Attach(_ObjectOf(value), _FindComponentType(typeName), true), depth + 1);
             if (place != null && place.StartsWith("with:") && _ObjectOf(value) != null)
             {
                 string[] parts = place.Split(':');
                 GameObject child = _PlaceholderObject(_ObjectOf(value), parts[1], depth + 1);
                 foreach (string typeName in parts[2].Split(',')) _Fill(_Attach(child, _FindComponentType(typeName), true), depth + 1);
             }
+        }
+
+        // "Other.Part": the part in field Part of field Other's part.
+        static object _PartOf(object part, string[] path)
+        {
+            for (int i = 1; i < path.Length && part != null; i++)
+            {
+                FieldInfo field = part.GetType().GetField(path[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                part = field == null ? null : field.GetValue(part);
+            }
+            return part;
         }
 
         static GameObject _ObjectOf(object part)
@@ -368,6 +427,7 @@ namespace UnityEngine
             try
             {
                 clone = _CopyTree(source, null, map);
+                if (source._Prefab) clone._ActiveSelf = !(clone._Prefab = false);
                 clone.name = source.name + "(Clone)";
                 foreach (KeyValuePair<Object, Object> pair in map.ToArray())
                     if (pair.Key is Component && !(pair.Key is Transform)) _CopyFields(pair.Key, pair.Value, map);
@@ -382,7 +442,7 @@ namespace UnityEngine
             GameObject copy = new GameObject(source.name)
             {
                 layer = source.layer, tag = source.tag, _ActiveSelf = source._ActiveSelf,
-                _Placeholder = source._Placeholder, _PlaceholderDepth = source._PlaceholderDepth
+                _Placeholder = source._Placeholder, _PlaceholderDepth = source._PlaceholderDepth, _Prefab = source._Prefab
             };
             Transform from = source.transform, to = copy.transform;
             to.localPosition = from.localPosition; to.localRotation = from.localRotation; to.localScale = from.localScale;
@@ -451,6 +511,22 @@ namespace UnityEngine
                 ? Activator.CreateInstance(actual, true) : RuntimeHelpers.GetUninitializedObject(actual);
             _CopyFields(value, copy, map, depth + 1);
             return copy;
+        }
+
+        // A part's animation: it plays whenever the part is shown and, at its end, sends its event to the scene's behaviour.
+        sealed class SceneAnimation : MonoBehaviour
+        {
+            internal float _Seconds;
+            internal string _Event;
+            internal Component _Receiver;
+
+            void OnEnable() { StartCoroutine(Play()); }
+
+            IEnumerator Play()
+            {
+                yield return new WaitForSeconds(_Seconds);
+                if (_Receiver) _Receiver.SendMessage(_Event);
+            }
         }
 
         // ---- Coroutines ----

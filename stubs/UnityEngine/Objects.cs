@@ -74,7 +74,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> _Components = new List<Component>();
-        internal bool _ActiveSelf = true, _KeepOnLoad, _Placeholder;
+        internal bool _ActiveSelf = true, _KeepOnLoad, _Placeholder, _Prefab;
         internal int _PlaceholderDepth;
         readonly Transform _Transform;
         public int layer;
@@ -287,13 +287,17 @@ namespace UnityEngine
         public Transform GetChild(int index) { return _Children[index]; }
 
         // A slash path of child names, inactive children included.
+        // Under a placeholder a missing child is added, as the prefab would hold it.
         public Transform Find(string name)
         {
             Transform t = this;
             foreach (string part in name.Split('/'))
             {
-                t = t._Children.FirstOrDefault(c => c.name == part);
-                if (t == null) return null;
+                Transform child = t._Children.FirstOrDefault(c => c.name == part);
+                if (child == null && t.gameObject._Placeholder && !t.gameObject._Destroyed)
+                    child = Host._PlaceholderObject(t.gameObject, part, t.gameObject._PlaceholderDepth + 1).transform;
+                if (child == null) return null;
+                t = child;
             }
             return t;
         }

@@ -37,6 +37,9 @@ void rh_lobby_forget_callbacks(void) {
 static rh_peer peers[RH_MAX_PEERS];
 static uint32_t peerCount;
 static int peersLoaded;
+static int scanning;                 /* our hosted game is choosing its players */
+static int askingAgain[RH_MAX_PEERS]; /* guests we sent away, back on their join screens */
+static int hostBusy;                 /* the peer that hosts for us runs a game without us */
 
 /* ---- peers ---- */
 
@@ -80,6 +83,9 @@ static rh_peer* peer_find(uint8_t id) {
 void rh_peers_reset(void) {
   peerCount = 0;
   peersLoaded = 0;
+  scanning = 0;
+  hostBusy = 0;
+  memset(askingAgain, 0, sizeof askingAgain);
 }
 
 /* ---- players ---- */
@@ -144,7 +150,7 @@ void rh_lobby_release(rh_player* p) {
 }
 
 static int car_free(uint64_t uuid) {
-  if (!uuid || !rh_vehicle_exists(uuid)) {
+  if (!uuid || !rh_vehicle_in_reach(uuid)) {
     return 0;
   }
   for (uint32_t i = 0; i < rh_session.count; i++) {
@@ -155,7 +161,7 @@ static int car_free(uint64_t uuid) {
   return 1;
 }
 
-/* A listed car that exists and no lobby player holds starts connecting; any other fails. */
+/* A listed car in reach that no lobby player holds starts connecting; any other fails. */
 static void car_connect(rh_player* p, uint64_t uuid) {
   rh_lobby_release(p);
   int ok = car_free(uuid);
@@ -213,9 +219,25 @@ static void connections_advance(void) {
   guests_enter_lobby();
 }
 
+/* Before the game, a connected car the vehicles file no longer has in reach (switched off, carried away) drops its
+ * connection. */
+static void connections_lost(void) {
+  rh_vehicles_sense();
+  for (uint32_t i = 0; i < rh_session.count; i++) {
+    rh_player* p = &rh_session.players[i];
+    if (p->connection == RH_CAR_CONNECTED && !rh_vehicle_in_reach(p->uuid)) {
+      rh_vehicle_set_connected(p->uuid, 0);
+      p->connection = RH_CAR_DISCONNECTED;
+    }
+  }
+}
+
 /* ---- lobby ---- */
 
 void rh_lobby_send_update(void) {
+  if (rh_session.state == RH_LOBBY_COLLECTING) {
+    connections_lost();
+  }
   uint64_t uuid[RH_MAX_PLAYERS];
   uint8_t connection[RH_MAX_PLAYERS], battery[RH_MAX_PLAYERS], id[RH_MAX_PLAYERS], team[RH_MAX_PLAYERS];
   uint32_t client[RH_MAX_PLAYERS];
@@ -250,6 +272,9 @@ void rh_lobby_send_event(int32_t eventType) {
 }
 
 void rh_lobby_reset(void) {
+  if (rh_session.mode == RH_MODE_CLIENT && rh_session.count > 1) {
+    hostBusy = 1;                                      /* we left the host's game: it goes on without us */
+  }
   rh_race_stop();
   for (uint32_t i = 0; i < rh_session.count; i++) {
     rh_lobby_release(&rh_session.players[i]);
@@ -311,11 +336,13 @@ RH_API void NativeGameServiceCreateTutorialGame(void) {
   rh_lobby_send_update();
 }
 
-/* The first peer hosts: it is found and takes us in, selects its game and enters its lobby with its car. */
+/* The first peer hosts: it is found and takes us in, selects its game and enters its lobby with its car. A host
+ * that goes on without us (we left its game, or it left) is not found by the next search, but by the one after. */
 RH_API void NativeGameServiceCreateClientGame(void) {
   game_create(RH_MODE_CLIENT);
   peers_load();
-  if (peerCount == 0) {
+  if (peerCount == 0 || hostBusy) {
+    hostBusy = 0;
     rh_lobby_send_update();
     return;
   }
@@ -522,25 +549,43 @@ RH_API void NativePlayerServiceSetUpdateCallbacks(NewPlayerDataCallback newPlaye
   playerAvatar = playerAvatarIdChangedCallback;
 }
 
-/* Every peer not yet in the lobby is reported as a player who can be asked to join. */
+/* A peer on its join screen reaches for our game: a player who is connecting, until we invite or lose it. */
+static void peer_report_waiting(const rh_peer* peer) {
+  rh_player p = {0};
+  p.id = peer->id;
+  p.type = RH_PLAYER_REMOTE;
+  p.avatar = peer->avatar;
+  snprintf(p.name, sizeof p.name, "%s", peer->name);
+  snprintf(p.bundle, sizeof p.bundle, "%s", peer->bundle);
+  snprintf(p.group, sizeof p.group, "%s", peer->group);
+  rh_player_send_data(&p, RH_PEER_CONNECTING);
+}
+
+/* The guests we sent away asked to join again; the host hears them at its next request. */
+static void guests_ask_again(void) {
+  for (uint32_t i = 0; i < peerCount; i++) {
+    if (askingAgain[i] && scanning && !rh_player_find(peers[i].id)) {
+      peer_report_waiting(&peers[i]);
+    }
+    askingAgain[i] = 0;
+  }
+}
+
+/* Every peer not yet in the lobby waits for a host on its join screen and is found. */
 RH_API void NativePlayerServiceStartScanningForGuests(void) {
   peers_load();
+  scanning = rh_session.mode == RH_MODE_HOST;
+  memset(askingAgain, 0, sizeof askingAgain);
   for (uint32_t i = 0; i < peerCount; i++) {
     if (!rh_player_find(peers[i].id)) {
-      rh_player p = {0};
-      p.id = peers[i].id;
-      p.type = RH_PLAYER_REMOTE;
-      p.avatar = peers[i].avatar;
-      snprintf(p.name, sizeof p.name, "%s", peers[i].name);
-      snprintf(p.bundle, sizeof p.bundle, "%s", peers[i].bundle);
-      snprintf(p.group, sizeof p.group, "%s", peers[i].group);
-      rh_player_send_data(&p, RH_PEER_DISCONNECTED);
+      peer_report_waiting(&peers[i]);
     }
   }
 }
 
 /* The host is done choosing players and goes on to choose the game. */
 RH_API void NativePlayerServiceStopScanningForGuests(void) {
+  scanning = 0;
   for (uint32_t i = 0; i < peerCount; i++) {
     if (!rh_player_find(peers[i].id) && playerConnection) {
       playerConnection(peers[i].id, RH_PEER_UNAVAILABLE);
@@ -553,6 +598,7 @@ RH_API void NativePlayerServiceStopScanningForGuests(void) {
 }
 
 RH_API void NativePlayerServiceRequestConnect(uint8_t gamePlayerId) {
+  guests_ask_again();
   const rh_peer* peer = peer_find(gamePlayerId);
   if (!peer || rh_session.mode != RH_MODE_HOST || rh_player_find(gamePlayerId) ||
       rh_session.count >= RH_MAX_LOBBY_PLAYERS) {
@@ -567,7 +613,9 @@ RH_API void NativePlayerServiceRequestConnect(uint8_t gamePlayerId) {
   rh_lobby_send_update();
 }
 
+/* A guest sent away goes back to its join screen and asks again (see guests_ask_again). */
 RH_API void NativePlayerServiceRequestDisconnect(uint8_t gamePlayerId) {
+  guests_ask_again();
   rh_player* p = rh_player_find(gamePlayerId);
   if (!p || p->type != RH_PLAYER_REMOTE || p->id == rh_session.localId) {
     return;
@@ -575,6 +623,33 @@ RH_API void NativePlayerServiceRequestDisconnect(uint8_t gamePlayerId) {
   player_remove(p);
   if (playerConnection) {
     playerConnection(gamePlayerId, RH_PEER_DISCONNECTED);
+  }
+  const rh_peer* peer = peer_find(gamePlayerId);
+  if (peer) {
+    askingAgain[peer - peers] = 1;
+  }
+  rh_lobby_send_update();
+}
+
+/* Test hook: the host of our client game disconnects; the lobby fails with HostDisconnected. */
+RH_API void RushhourStubHostDisconnects(void) {
+  rh_player* host = NULL;
+  for (uint32_t i = 0; i < rh_session.count && rh_session.mode == RH_MODE_CLIENT; i++) {
+    if (rh_session.players[i].type == RH_PLAYER_HOST) {
+      host = &rh_session.players[i];
+    }
+  }
+  if (!host) {
+    return;
+  }
+  uint8_t id = host->id;
+  player_remove(host);
+  hostBusy = 1;
+  rh_race_stop();
+  rh_session.state = RH_LOBBY_FAILED;
+  rh_session.failedReason = 2;                         /* GameLobbyFailedReasonHostDisconnected */
+  if (playerConnection) {
+    playerConnection(id, RH_PEER_UNAVAILABLE);
   }
   rh_lobby_send_update();
 }

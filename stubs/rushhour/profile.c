@@ -1,6 +1,8 @@
 /* Stand-in for the native game core "rushhour", profile service: the local player's profile (name, avatar, points,
- * records, medals, Corax unlock), held in memory and empty (no name) at each run, and its push notifications. */
+ * records, medals, Corax unlock), held in memory and empty (no name) at each run, and its push notifications (those
+ * pending at start come from RUSHHOUR_PUSH, "title|message|dismiss|points", one per ';'). */
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include "session.h"
 
@@ -23,7 +25,7 @@ static struct {
   uint64_t raced[RH_MAX_RACED];
   uint32_t racedCount, avatarId, medalCount;
   uint16_t medalIds[RH_MAX_MEDALS], medalCounts[RH_MAX_MEDALS];
-  int      coraxOverride, pushDisabled;
+  int      coraxOverride, pushDisabled, pushLoaded;
   rh_push  push[RH_MAX_PUSH];
   uint32_t pushCount;
 } profile;
@@ -134,7 +136,27 @@ RH_API uint32_t NativeProfileServiceGetTotalNumStars(void) { return rh_commander
 
 RH_API uint32_t NativeProfileServiceGetMaxNumStars(void) { return rh_commander_max_stars(); }
 
+RH_API void RushhourStubQueuePushNotification(const char* title, const char* message, const char* dismissButtonText,
+                                              uint32_t points);
+
+/* The notifications pending at start, read once per run from RUSHHOUR_PUSH. */
+static void push_load(void) {
+  if (profile.pushLoaded) {
+    return;
+  }
+  profile.pushLoaded = 1;
+  const char* list = getenv("RUSHHOUR_PUSH");
+  char title[128], message[256], dismiss[64];
+  unsigned points;
+  for (const char* p = list; p && *p; p = strchr(p, ';') ? strchr(p, ';') + 1 : "") {
+    if (sscanf(p, "%127[^|;]|%255[^|;]|%63[^|;]|%u", title, message, dismiss, &points) == 4) {
+      RushhourStubQueuePushNotification(title, message, dismiss, points);
+    }
+  }
+}
+
 RH_API uint32_t NativeProfileServiceIsPushNotificationAvailable(void) {
+  push_load();
   return !profile.pushDisabled && profile.pushCount > 0;
 }
 

@@ -213,9 +213,9 @@ static void item_stop(rh_player* p, int bay) {
   send_item(p, bay);
 }
 
-/* An attack drains the target's energy unless its support item shields it; empty energy disables the car. */
+/* In a battle an attack drains the target's energy unless its support item shields it; empty energy disables the car. */
 static void attack(rh_player* a, rh_player* t) {
-  if (!t || t->bayState[BAY_SUPPORT] == ITEM_IN_USE) {
+  if (!t || !is_battle() || t->bayState[BAY_SUPPORT] == ITEM_IN_USE) {
     return;
   }
   if (race.firstHitter == 0xFFFFFFFFu) {
@@ -288,7 +288,7 @@ static void tick(void) {
         cb.raceScore(p->id, p->laps);
       }
     }
-    if (!is_local(p) && p->itemCount[BAY_ATTACK] && (race.ticks + 17 * i) % 100 == 0) {
+    if (is_battle() && !is_local(p) && p->itemCount[BAY_ATTACK] && (race.ticks + 17 * i) % 100 == 0) {
       item_start(p, BAY_ATTACK);
     }
     for (int b = 0; b < 2; b++) {

@@ -29,6 +29,8 @@ uint32_t rh_commander_total_stars(void);      /* sum of stars earned over all co
 uint32_t rh_commander_max_stars(void);
 void     rh_commander_add_stars(uint32_t commanderId, uint32_t gameDefinitionId, uint32_t stars);
 int      rh_vehicle_exists(uint64_t uuid);
+int      rh_vehicle_in_reach(uint64_t uuid);    /* a listed car whose signal is strong enough to connect */
+void     rh_vehicles_sense(void);              /* re-reads the cars' signal from the vehicles file (a car no longer there is out of reach) */
 /* requested by N1 (to be implemented by N2): */
 void     rh_vehicle_set_connected(uint64_t uuid, int connected); /* the lobby connected (1) / released (0) the car:
                                                                     its ConnectionState becomes Connected(3) / Disconnected(1) */

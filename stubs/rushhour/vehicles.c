@@ -11,6 +11,7 @@
 #define COUNT(a) (sizeof(a) / sizeof((a)[0]))
 #define CURRENT_FIRMWARE 0x2a10   /* the firmware this build carries for the cars */
 #define NAME_BYTES 12             /* what a car stores and advertises */
+#define REACH_RSSI -80            /* a weaker signal is out of reach: the car does not connect */
 
 enum { OS_SUCCESS = 0, OS_FAILURE = 1 };
 enum { CS_DISCONNECTED = 1, CS_CONNECTED = 3 };
@@ -170,7 +171,12 @@ static void ReadVehiclesFile(void)
       fprintf(stderr, "rushhour: %s: skipped line: %s", path, line);
       continue;
     }
-    if (rh_vehicle_exists(uuid)) continue;
+    Car* known = NULL;
+    for (uint32_t i = 0; i < CarCount; i++) if (Cars[i].uuid == uuid) known = &Cars[i];
+    if (known) {
+      known->rssi = rssi;   /* a listed car takes the signal the file gives it now */
+      continue;
+    }
     Car* c = &Cars[CarCount++];
     memset(c, 0, sizeof *c);
     c->uuid = uuid;
@@ -200,6 +206,14 @@ static Car* FindCar(uint64_t uuid)
     if (Cars[i].uuid == uuid) return &Cars[i];
   }
   return NULL;
+}
+
+/* The cars as the vehicles file has them now: a listed car whose line is gone (switched off) is out of reach. */
+void rh_vehicles_sense(void)
+{
+  FindCar(0);
+  for (uint32_t i = 0; i < CarCount; i++) Cars[i].rssi = -127;
+  ReadVehiclesFile();
 }
 
 void rh_vehicles_reset(void)
@@ -321,6 +335,7 @@ void rh_vehicle_set_connected(uint64_t uuid, int connected)
   if (c) c->connection = connected ? CS_CONNECTED : CS_DISCONNECTED;
 }
 
+int rh_vehicle_in_reach(uint64_t uuid) { Car* c = FindCar(uuid); return c && c->rssi >= REACH_RSSI; }
 uint8_t rh_vehicle_battery(uint64_t uuid) { Car* c = FindCar(uuid); return c ? c->battery : 0; }
 uint8_t rh_vehicle_model(uint64_t uuid) { Car* c = FindCar(uuid); return c ? c->model->id : 0; }
 uint16_t rh_vehicle_bounty(uint64_t uuid) { Car* c = FindCar(uuid); return c ? Bounty(c) : 0; }
@@ -542,8 +557,10 @@ RH_API uint8_t VehicleServicesSetVehicleFilter(const uint64_t* vehicleIds, uint3
   return OS_SUCCESS;
 }
 
+/* The filter in force: none while it is disabled (the car pool's screen lists every car meanwhile). */
 RH_API uint32_t VehicleServicesGetVehicleFilter(uint32_t len, uint64_t* outVehicleIds)
 {
+  if (!FilterEnabled) return 0;
   for (uint32_t i = 0; outVehicleIds != NULL && i < len && i < FilterCount; i++) outVehicleIds[i] = Filter[i];
   return FilterCount;
 }
@@ -551,7 +568,7 @@ RH_API uint32_t VehicleServicesGetVehicleFilter(uint32_t len, uint64_t* outVehic
 RH_API uint8_t VehicleServicesSetDesiredConnectionState(uint64_t uuId, uint8_t connectionState, ConnectionStateHandler handler)
 {
   Car* c = FindCar(uuId);
-  uint8_t status = c && (connectionState == CS_CONNECTED || connectionState == CS_DISCONNECTED) ? OS_SUCCESS : OS_FAILURE;
+  uint8_t status = c && (connectionState == CS_DISCONNECTED || (connectionState == CS_CONNECTED && c->rssi >= REACH_RSSI)) ? OS_SUCCESS : OS_FAILURE;
   if (status == OS_SUCCESS) c->connection = connectionState;
   if (handler) handler(uuId, status);
   return status;

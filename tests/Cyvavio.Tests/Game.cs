@@ -62,6 +62,26 @@ public sealed class Game {
     return this;
   }
 
+  /// A new object of a game or engine type (e.g. "UnityEngine.Color"), for arguments the game's code takes.
+  public dynamic New (string typeName, params object[] args) {
+    return Activator.CreateInstance (_Game.GetType (typeName) ?? _Engine.GetType (typeName, true), args);
+  }
+
+  /// The component `typeName` placed as a prefab holds it: on a new object of the engine stand-in's placeholders
+  /// (the fields the prefab would wire get blank parts; missing sibling components are added on GetComponent),
+  /// woken and enabled now; its Start runs with the next frame.
+  public dynamic Place (string typeName) {
+    object gameObject = New ("UnityEngine.GameObject", typeName);
+    gameObject.GetType ().GetField ("_Placeholder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (gameObject, true);
+    Type type = _Game.GetType (typeName) ?? _Engine.GetType (typeName, true);
+    return gameObject.GetType ().GetMethod ("GetComponent", new[] { typeof (Type) }).Invoke (gameObject, new object[] { type });
+  }
+
+  /// The live component of a game type in the scene (the engine's FindObjectOfType), or null.
+  public dynamic Find (string typeName) {
+    return Call ("UnityEngine.Object", "FindObjectOfType", _Game.GetType (typeName, true));
+  }
+
   /// What `show` prints now.
   public string Screen () {
     int start = _Output.GetStringBuilder ().Length;

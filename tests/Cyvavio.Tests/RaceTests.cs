@@ -1,24 +1,19 @@
 using System;
 using Xunit;
-using Xunit.Abstractions;
 
 public class RaceTests {
-  private readonly ITestOutputHelper _Log;
-  public RaceTests (ITestOutputHelper log) { _Log = log; }
-
   [Fact]
   public void Scratch () {
+    var err = new System.IO.StringWriter (); Console.SetError (err);
     Game game = new Game ();
     game.Call ("ProfileServiceDataSender", "SetName", "ANN");
     game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
     game.Start ();
-    game.Call ("Navigator", "CreateNavigator", 0);
-    game.Call ("GameServiceDataSender", "SendSelectGameType", 6u, 0);
-    game.Call ("GameServiceDataSender", "SendConnectVehicleForLocalPlayer", 0x01c0f1a2b3c40001ul);
-    game.Call ("GameServiceDataSender", "SendAddAI", 1u, 0x02c0f1a2b3c40002ul);
-    game.Call ("GameServiceDataSender", "RequestLobbyUpdate", (byte)0);
-    game.Call ("UnityEngine.Application", "LoadLevel", "GamePadInputScene");
-    game.Run ("wait 1", "show", "wait 7", "show");
-    System.IO.File.WriteAllText ("/tmp/scratch/out.txt", game.Output);
+    string cmds = Environment.GetEnvironmentVariable ("RACE9") ?? "show";
+    foreach (string c in cmds.Split (';')) {
+      game.Run (c);
+      System.IO.File.WriteAllText ("/tmp/race9/out.txt", game.Output + "\n>>> " + c + "\n---stderr---\n" + err);
+    }
+    System.IO.File.WriteAllText ("/tmp/race9/out.txt", game.Output + "\n---stderr---\n" + err);
   }
 }

@@ -22,8 +22,15 @@ namespace Cyvavio
     // The next scene is built by Application.LoadLevel, so the bundle waits here until it starts.
     private static Bundle _PendingBundle;
 
-    // Set by a screen while Back must do nothing, e.g. during a connection or firmware update.
-    protected bool DeviceBackButtonIgnore;
+    // Set by a screen while Back must do nothing, e.g. during a connection or firmware update. A screen that turns
+    // Back on (false) and has no OnBackButtonPressed goes back a scene on it.
+    protected bool DeviceBackButtonIgnore
+    {
+      get { return _BackIgnored; }
+      set { _BackIgnored = value; _BackTurnedOn |= !value; }
+    }
+
+    private bool _BackIgnored, _BackTurnedOn;
 
     private bool _Leaving;
 
@@ -60,6 +67,10 @@ namespace Cyvavio
           if (handler != null)
           {
             handler.Invoke(this, null);
+          }
+          else if (_BackTurnedOn)
+          {
+            PopScene();
           }
         }
       }

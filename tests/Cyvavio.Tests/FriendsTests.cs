@@ -1,0 +1,130 @@
+using System.IO;
+using System.Runtime.InteropServices;
+using Xunit;
+
+public class FriendsTests {
+  [DllImport ("rushhour")]
+  private static extern void RushhourStubHostDisconnects ();
+  // The native stand-in reads RUSHHOUR_PEERS from the process environment, which Environment.Set... does not change.
+  [DllImport ("libc")]
+  private static extern int setenv (string name, string value, int overwrite);
+  [DllImport ("libc")]
+  private static extern int unsetenv (string name);
+
+  // From the program's start: a new profile, then Home's "play with friends".
+  private static Game ToHostSettings () {
+    return new Game ().Start ().Run ("tap GetStartedButton", "tap GetStartedButton", "tap OkButton", "type NameInput bob",
+                                     "tap HomeButton", "tap MultiplayerButton");
+  }
+
+  // Taps the row of the guest NAME on host setup (rows are counted as `show` lists them).
+  private static void TapGuest (Game game, string name) {
+    string screen = game.Screen ();
+    int row = 0;
+    foreach (string line in screen.Split ('\n')) {
+      row += line == "button AvailablePlayer(Clone)" ? 1 : 0;
+      if (line == "label PlayerName: " + name) {
+        game.Run ("tap AvailablePlayer(Clone)#" + row);
+        return;
+      }
+    }
+    Assert.Fail (name + " is not listed:\n" + screen);
+  }
+
+  private static string State (Game game, byte id) {
+    return ((dynamic)game.Call ("PlayerServiceUtils", "GetPlayer", id)).ConnectionState.ToString ();
+  }
+
+  private static int LobbySize (Game game) {
+    return ((dynamic)game.Call ("GameServiceDataReceiver", "get_CurrentLobbyData")).GamePlayers.Count;
+  }
+
+  [Fact]
+  public void HostInvitesKicksAndInvitesGuestsThenChoosesTheGame () {
+    Game game = ToHostSettings ().Run ("tap IWillButton");
+    string screen = game.Screen ();
+    string wifi = (string)game.Call ("Cyvavio.Bridge.ApplicationServices", "GetWifiSSIDName");
+    Assert.Contains (wifi == "" ? "PLEASE ENABLE WIFI" : "LOOKING FOR PLAYERS ON " + wifi, screen);
+    Assert.Contains ("label PlayerName: MAYA", screen);
+    Assert.Contains ("label PlayerName: TOBI", screen);
+    Assert.Contains ("button DoneButton (disabled)", screen);
+    Assert.Equal (7u, ((dynamic)game.Call ("PlayerServiceUtils", "GetPlayer", (byte)2)).AvatarId);
+
+    TapGuest (game, "MAYA");
+    Assert.Equal ("PlayerConnectionStateConnected", State (game, 2));
+    TapGuest (game, "MAYA");
+    Assert.Equal ("PlayerConnectionStateDisconnected", State (game, 2));
+    Assert.DoesNotContain ("MAYA", game.Screen ());
+    Assert.Equal (1, LobbySize (game));
+
+    TapGuest (game, "TOBI");
+    TapGuest (game, "MAYA");
+    Assert.Equal (3, LobbySize (game));
+    game.Run ("tap DoneButton");
+    Assert.Contains ("scene GameTypeSelectScene", game.Screen ());
+  }
+
+  [Fact]
+  public void GuestNotInvitedIsLostWhenTheHostStopsChoosingAndBackLeavesSetup () {
+    Game game = ToHostSettings ().Run ("tap IWillButton");
+    TapGuest (game, "TOBI");
+    game.Run ("tap DoneButton");
+    Assert.Equal ("PlayerConnectionStateUnavailable", State (game, 2));
+    Assert.Equal ("PlayerConnectionStateConnected", State (game, 3));
+
+    game.Run ("tap BackButton");
+    Assert.Contains ("label PlayerName: MAYA", game.Screen ());
+    game.Run ("tap BackButton");
+    Assert.Contains ("scene HostSettingsScene", game.Screen ());
+    Assert.Null (game.Call ("GameServiceDataReceiver", "get_CurrentLobbyData"));
+  }
+
+  [Fact]
+  public void GuestOnAnotherVersionGetsThePopupInsteadOfAnInvite () {
+    string peers = Path.GetTempFileName ();
+    File.WriteAllText (peers, "2 MAYA 7 0.9.0 rushhour\n");
+    setenv ("RUSHHOUR_PEERS", peers, 1);
+    try {
+      Game game = ToHostSettings ().Run ("tap IWillButton");
+      Assert.DoesNotContain ("OkButton", game.Screen ());
+      TapGuest (game, "MAYA");
+      Assert.Contains ("button OkButton", game.Screen ());
+      Assert.Equal ("PlayerConnectionStateConnecting", State (game, 2));
+      Assert.Equal (1, LobbySize (game));
+    } finally {
+      unsetenv ("RUSHHOUR_PEERS");
+      File.Delete (peers);
+    }
+  }
+
+  [Fact]
+  public void GuestFollowsTheHostToCarSelectAndBackReturnsToHostSettings () {
+    Game game = ToHostSettings ().Run ("tap MyFriendButton");
+    Assert.Contains ("scene CarSelectScene", game.Screen ());
+    Assert.Contains ("HostState: HostPreGameLobbyStatePlayerSelection", game.Output);
+    Assert.Equal ("MAYA", ((dynamic)game.Call ("PlayerServiceUtils", "GetPlayer", (byte)2)).PlayerName);
+
+    // The host we left goes on without us: the join screen waits, and back goes to host settings.
+    game.Run ("tap BackButton", "wait 2");
+    string screen = game.Screen ();
+    Assert.Contains ("scene JoinWaitScene", screen);
+    Assert.Matches ("TitleLabel: (WAITING|PLEASE ENABLE WIFI)", screen);
+    game.Run ("tap BackButton");
+    Assert.Contains ("scene HostSettingsScene", game.Screen ());
+
+    game.Run ("tap MyFriendButton");
+    Assert.Contains ("scene CarSelectScene", game.Screen ());
+  }
+
+  [Fact]
+  public void HostThatDisconnectsFailsTheLobbyAndTheGuestWaitsAgain () {
+    Game game = ToHostSettings ().Run ("tap MyFriendButton");
+    int mark = game.Output.Length;
+    RushhourStubHostDisconnects ();
+    game.Run ("wait 2");
+    Assert.Contains ("FailedReason: GameLobbyFailedReasonHostDisconnected", game.Output.Substring (mark));
+    Assert.Contains ("POP: CarSelectScene => JoinWaitScene", game.Output.Substring (mark));
+    Assert.Contains ("scene JoinWaitScene", game.Screen ());
+    Assert.Equal ("RemoteNavigator", game.Call ("Navigator", "GetCurrent").GetType ().Name);
+  }
+}
