@@ -57,6 +57,7 @@ public class GamePlayer {
     foreach (string part in new[] { "CommanderUnlockOverlayObject", "FinalCommanderDefeatedObject", "ResultsAnimationOverlay" }) {
       Host.InactiveFields.Add ("ResultsScreenBehaviour." + part);
     }
+    Host.InactiveFields.Add ("RewardsOverlayModule.Popup");
     Host.FieldAnimations["GamePadInputBehaviour.LightsObject"] = "3:OnAnimationFinished";
     Host.FieldCounts["VSCommander.BackgroundSpriteTextures"] = 4;
     // The commander screens' alerts, firmware popup and star overlay start hidden, their buttons and labels in them;
@@ -178,6 +179,17 @@ public class GamePlayer {
       held.SendMessage ("OnPress", true, SendMessageOptions.DontRequireReceiver);
       Host.Run (float.Parse (words.Length > 2 ? words[2] : "1", CultureInfo.InvariantCulture));
       held.SendMessage ("OnPress", false, SendMessageOptions.DontRequireReceiver);
+      break;
+    case "drag":
+      GameObject dragged = words.Length > 1 ? Find (words[1]) : null;
+      if (dragged == null) {
+        return;
+      }
+      dragged.SendMessage ("OnPress", true, SendMessageOptions.DontRequireReceiver);
+      UICamera.currentTouch.totalDelta = new Vector2 (float.Parse (words.Length > 2 ? words[2] : "0", CultureInfo.InvariantCulture), 0);
+      dragged.SendMessage ("OnDragOver", SendMessageOptions.DontRequireReceiver);
+      UICamera.currentTouch.totalDelta = Vector2.zero;
+      dragged.SendMessage ("OnPress", false, SendMessageOptions.DontRequireReceiver);
       break;
     case "wait":
       Host.Run (float.Parse (words.Length > 1 ? words[1] : "1", CultureInfo.InvariantCulture));

@@ -654,6 +654,17 @@ RH_API void RushhourStubHostDisconnects(void) {
   rh_lobby_send_update();
 }
 
+/* Test hook: the game service gives up on the game before it runs (its cars could not join): the lobby fails with
+ * GameFailed. */
+RH_API void RushhourStubGameFails(void) {
+  if (rh_session.mode == RH_MODE_NONE) {
+    return;
+  }
+  rh_session.state = RH_LOBBY_FAILED;
+  rh_session.failedReason = 1;                         /* GameLobbyFailedReasonGameFailed */
+  rh_lobby_send_update();
+}
+
 /* ---- playback ---- */
 
 void rh_lobby_playback(const rh_lobby* recorded) {

@@ -39,7 +39,7 @@ uint32_t NativeMetaGameCommanderGetPreferredGameType(uint32_t commanderId);
 int32_t  NativeMetaGameCommanderGetPreferredGameValueToReach(uint32_t commanderId);
 int32_t  NativeMetaGameCommanderHasStarChallenge(uint32_t commanderId, int32_t starType);
 
-#define RH_TICK_SECONDS 0.05f
+#define RH_TICK_SECONDS 0.025f         /* a pad sends its steering and its throttle every 50 ms */
 #define RH_LAPS_PER_TICK 0.02          /* a lap in 50 ticks at full throttle */
 #define RH_METERS_PER_LAP 5.0f
 #define RH_DISABLED_TICKS 60

@@ -1,19 +1,106 @@
-using System;
 using Xunit;
 
 public class RaceTests {
-  [Fact]
-  public void Scratch () {
-    var err = new System.IO.StringWriter (); Console.SetError (err);
+  /// A solo game of a type to its first target with the local car and an AI commander, set up through the game's own
+  /// calls, at the pre-game lobby; `tap StartGameButton` starts it and the race drives after 10 s of VS screen and lights.
+  internal static Game Lobby (uint gameType, uint commander, ulong car = 0x01c0f1a2b3c40001) {
     Game game = new Game ();
     game.Call ("ProfileServiceDataSender", "SetName", "ANN");
     game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
     game.Start ();
-    string cmds = Environment.GetEnvironmentVariable ("RACE9") ?? "show";
-    foreach (string c in cmds.Split (';')) {
-      game.Run (c);
-      System.IO.File.WriteAllText ("/tmp/race9/out.txt", game.Output + "\n>>> " + c + "\n---stderr---\n" + err);
-    }
-    System.IO.File.WriteAllText ("/tmp/race9/out.txt", game.Output + "\n---stderr---\n" + err);
+    game.Call ("Navigator", "CreateNavigator", 0);
+    game.Call ("GameServiceDataSender", "SendSelectGameType", gameType, 0);
+    game.Call ("GameServiceDataSender", "SendConnectVehicleForLocalPlayer", car);
+    game.Call ("GameServiceDataSender", "SendAddAI", commander, 0x02c0f1a2b3c40002ul);
+    game.Call ("GameServiceDataSender", "RequestLobbyUpdate", (byte)0);
+    ((dynamic)game.Call ("Cyvavio.UI.NavigationStack", "get_SharedInstance")).Push ("PreGameLobbyScene");
+    return game.Run ("wait 1");
+  }
+
+  [Fact]
+  public void ThrottleDrivesScoreAndRankToTheTargetAndResults () {
+    Game game = Lobby (6, 1).Run ("tap StartGameButton", "wait 5");
+    Assert.Contains ("label CommanderName: Rook", game.Screen ());
+    game.Run ("wait 5");                                                         // the lights are out: the AI leads
+    string waiting = game.Screen ();
+    Assert.Contains ("slider Throttle: 0.00", waiting);
+    Assert.Contains ("label PlaceValueLabel: 2\nlabel PlaceOrdinalLabel: ND", waiting);
+    Assert.DoesNotContain ("CommanderName", waiting);
+    game.Run ("slide Throttle 1", "wait 3");
+    Assert.Contains ("label PlaceValueLabel: 1\nlabel PlaceOrdinalLabel: ST\nlabel ScoreValueLabel: 2\nlabel ScoreMaxLabel: / 3",
+                     game.Screen ());
+    Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
+    game.Run ("wait 3");
+    Assert.Contains ("Scene: ResultsScreenScene", game.Output);
+  }
+
+  [Fact]
+  public void WeaponBayPauseResumeAndQuitHome () {
+    Game game = Lobby (1, 2).Run ("tap StartGameButton", "wait 10", "hold topBayButton 0.5");
+    Assert.Contains ("bay 1 item 1 state ItemActionStateInUse", game.Output);
+    Assert.Contains ("button topBayButton (disabled)", game.Screen ());      // cooling down
+    game.Run ("wait 2");
+    Assert.Contains ("button topBayButton\n", game.Screen ());
+    game.Run ("hold PauseButton 0.6");
+    Assert.Contains ("button ResumeButton\nbutton QuitButton\nlabel TitleLabel: PAUSED", game.Screen ());
+    game.Run ("tap ResumeButton");
+    Assert.DoesNotContain ("PAUSED", game.Screen ());
+    game.Run ("hold PauseButton 0.6", "tap QuitButton", "wait 1");
+    Assert.Contains ("Scene: HomeScene", game.Output);
+    Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
+  }
+
+  [Fact]
+  public void SwipesCycleTheBayItemsBothWays () {
+    Game game = Lobby (1, 2, 0x05c0f1a2b3c40004).Run ("tap StartGameButton", "wait 10");   // a Corax: Lance and Blaster
+    string lance = "label ScrollItemLabel: BLASTER\nlabel ScrollItemLabel: LANCE\nlabel ScrollItemLabel: BLASTER";
+    Assert.Contains (lance, game.Screen ());
+    game.Run ("drag topBayButton 80");
+    Assert.Contains ("label ScrollItemLabel: LANCE\nlabel ScrollItemLabel: BLASTER\nlabel ScrollItemLabel: LANCE", game.Screen ());
+    game.Run ("drag topBayButton 80");
+    Assert.Contains (lance, game.Screen ());
+    game.Run ("drag topBayButton -80", "drag topBayButton -80");
+    Assert.Contains (lance, game.Screen ());
+    Assert.Contains ("bay 1 item 1 state", game.Output);
+  }
+
+  [Fact]
+  public void NativeCallbacksReachTheLocalPadAndPickThePauseDialog () {
+    Game game = Lobby (1, 2).Run ("tap StartGameButton", "wait 10");
+    game.Call ("GamepadDataReceiver", "RankUpdate", 250u, 2u);
+    game.Call ("GamepadDataReceiver", "BattleScoreUpdate", 250u, 0u, 100u, 4u);
+    game.Call ("GamepadDataReceiver", "BattleScoreUpdate", 250u, 100u, 0u, 3u);   // scored by the AI: not ours
+    string screen = game.Run ("wait 0.1").Screen ();
+    Assert.Contains ("label PlaceValueLabel: 3\nlabel PlaceOrdinalLabel: RD\nlabel ScoreValueLabel: 4", screen);
+
+    game.Call ("GamepadDataReceiver", "GamePause", 250u, 100u, 100u, 0u, 4);     // the AI's car lost, no resume
+    screen = game.Run ("wait 0.1").Screen ();
+    Assert.Contains ("button QuitButton\nlabel TitleLabel: AI DISCONNECTED", screen);
+    Assert.DoesNotContain ("ResumeButton", screen);
+    game.Call ("GamepadDataReceiver", "GamePause", 250u, 100u, 100u, 1u, 1);     // another player paused
+    screen = game.Run ("wait 0.1").Screen ();
+    Assert.Contains ("label DescriptionLabel: Vega paused the game.", screen);
+    Assert.DoesNotContain ("QuitButton", screen);
+    game.Call ("GamepadDataReceiver", "GamePause", 250u, 0u, 0u, 1u, 3);         // our car lost, it may come back
+    Assert.Contains ("button ResumeButton\nbutton QuitButton\nlabel TitleLabel: VEHICLE DISCONNECTED",
+                     game.Run ("wait 0.1").Screen ());
+  }
+
+  [Fact]
+  public void ResultsNeedTheNormalEndAndEveryResult () {
+    Game game = Lobby (6, 1).Run ("tap StartGameButton", "wait 10");
+    game.Call ("GamepadDataReceiver", "GameEndStateChanged", 5);                // the end alone: results still missing
+    game.Run ("slide Throttle 1", "wait 1");
+    Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
+    game.Run ("wait 8");
+    Assert.Contains ("Scene: ResultsScreenScene", game.Output);
+
+    game = Lobby (6, 1).Run ("tap StartGameButton", "wait 10");
+    game.Call ("GamepadDataReceiver", "GameEndStateChanged", 1);                // crashed: a popup that only quits
+    string screen = game.Run ("wait 0.1").Screen ();
+    Assert.Contains ("button QuitButton\nlabel TitleLabel: GAME ENDED", screen);
+    Assert.DoesNotContain ("ResumeButton", screen);
+    game.Run ("tap QuitButton", "wait 1");
+    Assert.Contains ("Scene: HomeScene", game.Output);
   }
 }

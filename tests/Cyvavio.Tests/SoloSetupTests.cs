@@ -1,29 +1,112 @@
-using System;
+using System.Collections.Generic;
 using Xunit;
 
 public class SoloSetupTests {
-  [Fact]
-  public void Scratch () {
+  // A named player at home (the first start is another issue's).
+  private static Game Home () {
     Game game = new Game ();
-    var err = new System.IO.StringWriter (); Console.SetError (err);
     game.Call ("ProfileServiceDataSender", "SetName", "ANN");
     game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
-    game.Start ();
-    string cmds = Environment.GetEnvironmentVariable ("SCRATCH") ?? "show";
-    foreach (string c in cmds.Split (';')) {
-      if (c.StartsWith ("!")) { System.Diagnostics.Process.Start ("/bin/sh", new[] { "-c", c.Substring (1) }).WaitForExit (); continue; }
-      game.Run (c);
-      if (Environment.GetEnvironmentVariable ("PROBE") != null) {
-        dynamic grid = game.Call ("UnityEngine.Host", "FindActive", "Grid");
-        if (grid != null) {
-          string line = "PROBE";
-          foreach (dynamic child in grid.transform) line += " " + child.localPosition.x.ToString ("R");
-          dynamic sv = game.Call ("UnityEngine.Host", "FindActive", "NGUIScrollView");
-          line += " sv " + sv.transform.localPosition.x.ToString ("R");
-          Console.WriteLine (line);
-        }
-      }
+    return game.Start ();
+  }
+
+  private static Game ToCarSelect () {
+    return Home ().Run ("tap SinglePlayerButton", "tap NextButton");
+  }
+
+  [Fact]
+  public void PlaySoloChoosesGameAndTargetThenConnectsTheCarAndEntersTheLobby () {
+    Game game = Home ().Run ("tap SinglePlayerButton");
+    string types = game.Screen ();
+    Assert.Contains ("label gameName: Battle\nlabel gameDescription: Hit your opponents to score. Most points at the target wins.\n" +
+                     "label gameSettings: Points\nlabel numPlayers: 2 OR MORE PLAYERS\nlabel mValue: 5\nlabel mValue: 10", types);
+    Assert.Contains ("label gameName: Practice", types);
+
+    game.Run ("tap RightArrow", "tap mRightArrow#2", "tap NextButton");
+    Assert.Contains ("GameTypeSelected: Practice to 5", game.Output);
+    string cars = game.Screen ();
+    Assert.Contains ("scene CarSelectScene", cars);
+    Assert.Contains ("label ModelLabel: KOURAI\nlabel VehicleNameLabel: RED KOURAI", cars);
+    Assert.Contains ("button StartButton\n", cars);
+
+    game.Run ("tap StartButton");
+    Assert.Contains ("scene CarConnectingScene", game.Screen ());
+    game.Run ("wait 4");
+    string lobby = game.Screen ();
+    Assert.Contains ("scene PreGameLobbyScene", lobby);
+    Assert.Contains ("label gameTypeButtonLabel: PRACTICE", lobby);
+    Assert.Contains ("GameDefinitionId: 2 GameTypeName: Practice ValueToReach: 5", game.Output);
+    Assert.Contains ("VehicleConnectionUUID: 0x1C0F1A2B3C40001 ConnectionStates: Connected", game.Output);
+  }
+
+  [Fact]
+  public void BackFromCarSelectGoesToGameTypeAndFromThereHome () {
+    Game game = ToCarSelect ().Run ("tap BackButton");
+    Assert.Contains ("scene GameTypeSelectScene", game.Screen ());
+    game.Run ("tap BackButton");
+    Assert.Contains ("scene HomeScene", game.Screen ());
+    Assert.Null (game.Call ("Navigator", "GetCurrent"));
+    Assert.Null (game.Call ("GameServiceDataReceiver", "get_CurrentLobbyData"));
+  }
+
+  // The cars of stubs/rushhour/vehicles.txt in their order: the centred cell's state and the start button's.
+  [Fact]
+  public void CellsShowFirmwareLockBatteryAndAppStatesAndStartFollowsThem () {
+    Game game = ToCarSelect ().Run ("tap ScrollViewButtonRight", "tap ScrollViewButtonRight");
+    string katal = game.Screen ();
+    Assert.Contains ("label StartButtonLabel: UPDATE", katal);
+    Assert.Contains ("label StatusLabel: VEHICLE UPDATE AVAILABLE\nlabel VehicleNameLabel: KATAL", katal);
+    game.Run ("tap StartButton");
+    Assert.Contains ("UpdateFirmware.Complete: Success", game.Output);
+    game.Run ("wait 2");
+    Assert.Contains ("label StartButtonLabel: SELECT", game.Screen ());
+
+    game.Run ("tap ScrollViewButtonRight");
+    string corax = game.Screen ();
+    Assert.Contains ("button StartButton (disabled)", corax);
+    Assert.Contains ("label StartButtonLabel: LOCKED", corax);
+    Assert.Contains ("label StatusLabel: DEFEAT CORAX TO UNLOCK", corax);
+
+    game.Run ("tap ScrollViewButtonRight");
+    string rho = game.Screen ();
+    Assert.Contains ("button StartButton (disabled)", rho);
+    Assert.Contains ("label StatusLabel: LOW BATTERY\nlabel VehicleNameLabel: RHO", rho);
+
+    for (int i = 0; i < 3; i++) {
+      game.Run ("tap ScrollViewButtonRight");
     }
-    System.IO.File.WriteAllText ("/tmp/scratch/out.txt", game.Output + "\n---stderr---\n" + err);
+    string nova = game.Screen ();
+    Assert.Contains ("button StartButton (disabled)", nova);
+    Assert.Contains ("label StatusLabel: APP UPDATE REQUIRED\nlabel VehicleNameLabel: NOVA", nova);
+    Assert.DoesNotContain ("ScrollViewButtonRight", nova);
+  }
+
+  [Fact]
+  public void CarOutOfReachFailsToConnectAndBringsBackCarSelect () {
+    Game game = ToCarSelect ();
+    for (int i = 0; i < 6; i++) {
+      game.Run ("tap ScrollViewButtonRight");
+    }
+    Assert.Contains ("label VehicleNameLabel: SPEKTRIX", game.Screen ());
+    game.Run ("tap StartButton", "wait 3.5");
+    Assert.Contains ("label StatusLabel: CONNECTION FAILED", game.Screen ());
+    game.Run ("wait 2");
+    string cars = game.Screen ();
+    Assert.Contains ("scene CarSelectScene", cars);
+    Assert.Contains ("label VehicleNameLabel: SPEKTRIX", cars);
+  }
+
+  // The developers' car pool filter (its own issue sets it) narrows the list to its cars.
+  [Fact]
+  public void CarPoolFilterListsOnlyItsCars () {
+    Game game = Home ();
+    game.Call ("Cyvavio.Bridge.VehicleServices", "SetFilter", new List<ulong> { 0x02c0f1a2b3c40002, 0x06c0f1a2b3c40006 });
+    game.Run ("tap SinglePlayerButton", "tap NextButton");
+    Assert.Contains ("label VehicleNameLabel: BLUE BOSON", game.Screen ());
+    game.Run ("tap ScrollViewButtonRight");
+    string cars = game.Screen ();
+    Assert.Contains ("label VehicleNameLabel: HADION", cars);
+    Assert.DoesNotContain ("KOURAI", cars);
+    Assert.DoesNotContain ("ScrollViewButtonRight", cars);
   }
 }

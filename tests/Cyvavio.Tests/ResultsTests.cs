@@ -1,0 +1,78 @@
+using System;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class ResultsTests {
+  private static int Label (string screen, string name) {
+    return int.Parse (Regex.Match (screen, "label " + name + ": (\\d+)").Groups[1].Value);
+  }
+
+  [Fact]
+  public void TabsPerPlayerRematchToTheLobbyAndHomeWithThePoints () {
+    Game game = RaceTests.Lobby (6, 1).Run ("tap StartGameButton", "wait 10", "slide Throttle 1", "wait 6");
+    string first = game.Screen ();
+    Assert.Matches ("label TabText: ANN\n(.|\n)*label TabText: ROOK", first);       // one tab per player, by rank
+    int points = Label (first, "PointsLabel");
+    Assert.Equal (points, Label (first, "StarsBountyLabel") + Label (first, "MedalsBountyLabel") + Label (first, "BountyValueLabel"));
+    Assert.Contains ("label StarsBountyLabel: 100", first);                          // Rook's first star
+    Assert.Equal (3, Regex.Matches (first, "label CountLabel: X 1").Count);          // survivor, speedster, champion
+    string rook = game.Run ("tap TabObject(Clone)#2").Screen ();
+    Assert.Contains ("label PointsLabel: 0", rook);
+    Assert.DoesNotContain ("CountLabel", rook);
+
+    game.Run ("tap RematchButton", "wait 1");
+    Assert.Contains ("scene PreGameLobbyScene", game.Screen ());
+    game.Run ("tap StartGameButton", "wait 10", "slide Throttle 1", "wait 6");
+    string second = game.Screen ();
+    Assert.Contains ("label NameLabel: Talon", second);                              // two stars unlock Talon
+    points += Label (second, "PointsLabel");
+    game.Run ("tap HomeButton", "wait 1");
+    Assert.Contains ("scene HomeScene", game.Screen ());
+    Assert.Contains ("label PointsLabel: " + points, game.Screen ());
+  }
+
+  [Fact]
+  public void BattleTabsShowKillsAndAQuitEarnsNothing () {
+    Game game = RaceTests.Lobby (1, 2).Run ("tap StartGameButton", "wait 14", "hold PauseButton 0.6", "tap QuitButton", "wait 1");
+    Assert.Contains ("Scene: HomeScene", game.Output);
+    Assert.Contains ("label PointsLabel: 0", game.Screen ());
+
+    Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", "1");
+    try {
+      game = RaceTests.Lobby (1, 2).Run ("tap StartGameButton", "wait 14");                  // Vega has hit us once
+      game.Run ("tap EnergyLabelButton", "tap EnergyLabelButton", "tap EnergyLabelButton", "tap EndGameButton", "wait 1");
+      System.IO.File.WriteAllText ("/tmp/race9/out.txt", game.Screen ());
+      Assert.Matches ("label SubTabText: Score: 1\nlabel TabText: VEGA\n(.|\n)*label SubTabText: Score: 0\nlabel TabText: ANN",
+                      game.Screen ());
+    } finally {
+      Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", null);
+    }
+  }
+
+  [Fact]
+  public void StarsAndUnlocksPlayBeforeTheTallyAndTheFinalCommanderFirst () {
+    Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", "1");
+    try {
+      string[] devEnd = { "tap StartGameButton", "wait 10", "tap EnergyLabelButton", "tap EnergyLabelButton", "tap EnergyLabelButton" };
+      Game game = RaceTests.Lobby (6, 1).Run (devEnd).Run ("tap EndGameThreeStarsButton", "wait 1");
+      string cards = game.Screen ();
+      Assert.Equal (3, Regex.Matches (cards, "Challenge1Label: Beat Rook").Count);   // a card per star, then the unlock
+      Assert.Contains ("label NameLabel: Talon\nlabel InfoLabel: Level 3 Brawler", cards);
+      Assert.DoesNotContain ("TotalScoreLabel", cards);
+      game.Run ("wait 18");
+      Assert.Contains ("Starting Tally Animation", game.Output);
+      Assert.Contains ("label StarsLabel: 600", game.Screen ());
+
+      game = RaceTests.Lobby (6, 1).Run (devEnd).Run ("tap EndGameFakeDataButton", "wait 1");
+      string final = game.Screen ();
+      Assert.Contains ("label StarsInfo: 0 / 18\nbutton ContinueButton", final);
+      Assert.DoesNotContain ("CORAX", final);
+      game.Run ("tap ContinueButton");
+      Assert.Contains ("label NameLabel: CORAX\nlabel InfoLabel: You can now Command Corax!", game.Screen ());
+      game.Run ("wait 4");
+      Assert.Contains ("Starting Tally Animation", game.Output);
+    } finally {
+      Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", null);
+    }
+  }
+}
