@@ -59,6 +59,13 @@ public class GamePlayer {
     }
     Host.InactiveFields.Add ("RewardsOverlayModule.Popup");
     Host.FieldAnimations["GamePadInputBehaviour.LightsObject"] = "3:OnAnimationFinished";
+    foreach (string prefab in new[] { "GamePadInputBehaviour.VSCommanderModule", "GamePadInputBehaviour.ScoreBoardItem",
+      "EnergyBarModule.gem", "ResultsScreenBehaviour.TabObject", "ResultsScreenBehaviour.MedalObject",
+      "ResultsScreenBehaviour.CommanderObject", "RewardsOverlayModule.MedalPrefab", "RewardsOverlayModule.BountyObjectPrefab",
+      "CommanderScoreTallyOverlay.MedalObject", "CommanderScoreTallyOverlay.CommanderObject", "CommanderUnlockOverlay.UnlockPrefab",
+      "CommanderUnlockOverlay.ChallengePrefab" }) {
+      Host.PrefabFields.Add (prefab);
+    }
     Host.FieldCounts["VSCommander.BackgroundSpriteTextures"] = 4;
     // The commander screens' alerts, firmware popup and star overlay start hidden, their buttons and labels in them;
     // a commander's star row holds three stars.

@@ -1,17 +1,21 @@
+using System;
 using Xunit;
 
 public class RaceTests {
-  /// A solo game of a type to its first target with the local car and an AI commander, set up through the game's own
-  /// calls, at the pre-game lobby; `tap StartGameButton` starts it and the race drives after 10 s of VS screen and lights.
+  /// A solo game of a type to its first target with the local car and an AI commander (the tutorial, type 4: its own
+  /// game, alone), set up through the game's own calls, at the pre-game lobby; `tap StartGameButton` starts it and the
+  /// race drives after 10 s of VS screen and lights.
   internal static Game Lobby (uint gameType, uint commander, ulong car = 0x01c0f1a2b3c40001) {
     Game game = new Game ();
     game.Call ("ProfileServiceDataSender", "SetName", "ANN");
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
+    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", gameType == 4 ? 0 : 1);
     game.Start ();
-    game.Call ("Navigator", "CreateNavigator", 0);
-    game.Call ("GameServiceDataSender", "SendSelectGameType", gameType, 0);
+    game.Call ("Navigator", "CreateNavigator", gameType == 4 ? 3 : 0);
+    if (gameType != 4) {
+      game.Call ("GameServiceDataSender", "SendSelectGameType", gameType, 0);
+      game.Call ("GameServiceDataSender", "SendAddAI", commander, 0x02c0f1a2b3c40002ul);
+    }
     game.Call ("GameServiceDataSender", "SendConnectVehicleForLocalPlayer", car);
-    game.Call ("GameServiceDataSender", "SendAddAI", commander, 0x02c0f1a2b3c40002ul);
     game.Call ("GameServiceDataSender", "RequestLobbyUpdate", (byte)0);
     ((dynamic)game.Call ("Cyvavio.UI.NavigationStack", "get_SharedInstance")).Push ("PreGameLobbyScene");
     return game.Run ("wait 1");
@@ -41,6 +45,8 @@ public class RaceTests {
     Assert.Contains ("button topBayButton (disabled)", game.Screen ());      // cooling down
     game.Run ("wait 2");
     Assert.Contains ("button topBayButton\n", game.Screen ());
+    game.Run ("tap EnergyLabelButton", "tap EnergyLabelButton", "tap EnergyLabelButton");   // no developer settings
+    Assert.DoesNotContain ("EndGameButton", game.Screen ());
     game.Run ("hold PauseButton 0.6");
     Assert.Contains ("button ResumeButton\nbutton QuitButton\nlabel TitleLabel: PAUSED", game.Screen ());
     game.Run ("tap ResumeButton");
@@ -84,6 +90,37 @@ public class RaceTests {
     game.Call ("GamepadDataReceiver", "GamePause", 250u, 0u, 0u, 1u, 3);         // our car lost, it may come back
     Assert.Contains ("button ResumeButton\nbutton QuitButton\nlabel TitleLabel: VEHICLE DISCONNECTED",
                      game.Run ("wait 0.1").Screen ());
+  }
+
+  [Fact]
+  public void AlertsForALowBatteryAndADelocalizedCar () {
+    Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", "1");                 // a low battery may start
+    try {
+      Game game = Lobby (6, 1, 0x03c0f1a2b3c40005).Run ("tap StartGameButton");       // the Rho's battery is low
+      Assert.NotNull (game.Call ("UnityEngine.Host", "FindActive", "LowBatteryModule"));
+      Assert.Null (game.Call ("UnityEngine.Host", "FindActive", "LocalDelocalizationPanel"));
+      game.Call ("GamepadDataReceiver", "VehicleDelocalized", 100u, 1u);
+      game.Call ("GamepadDataReceiver", "VehicleDelocalized", 0u, 1u);
+      game.Run ("wait 0.1");
+      Assert.NotNull (game.Call ("UnityEngine.Host", "FindActive", "DelocalizedModule"));
+      Assert.NotNull (game.Call ("UnityEngine.Host", "FindActive", "LocalDelocalizationPanel"));
+      Assert.Contains ("Showing delocalized for player: GamePlayerTypeAi", game.Output);
+    } finally {
+      Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", null);
+    }
+  }
+
+  [Fact]
+  public void TheTutorialShowsItsOverlaysAndEndsAtHome () {
+    Game game = Lobby (4, 0, 0x02c0f1a2b3c40002).Run ("tap StartGameButton", "wait 10");
+    Assert.Contains ("TutorialOverlayCallback State: TUT_OVERLAY_THROTTLE_UP", game.Output);
+    Assert.Null (game.Call ("UnityEngine.Host", "FindActive", "RotateLeftOverlay"));
+    game.Run ("slide Throttle 1");
+    Assert.NotNull (game.Call ("UnityEngine.Host", "FindActive", "RotateLeftOverlay"));   // throttle up done: tilt left
+    game.Run ("wait 3");
+    Assert.Contains ("Scene: HomeScene", game.Output);
+    Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
+    Assert.Equal (1, game.Call ("UnityEngine.PlayerPrefs", "GetInt", "TutorialCompleted"));
   }
 
   [Fact]
