@@ -4,10 +4,7 @@ using Xunit;
 public class AiOpponentTests {
   // A named player at the solo lobby (Battle to 5) on the first car, Red Kourai.
   private static Game ToLobby () {
-    Game game = new Game ();
-    game.Call ("ProfileServiceDataSender", "SetName", "BOB");
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
-    return game.Start ().Run ("tap SinglePlayerButton", "tap NextButton", "tap StartButton", "wait 5");
+    return new Game ().AtHome ("BOB").Run ("tap SinglePlayerButton", "tap NextButton", "tap StartButton", "wait 5");
   }
 
   private static string Lobby (Game game) {

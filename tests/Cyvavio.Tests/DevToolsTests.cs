@@ -18,10 +18,7 @@ public class DevToolsTests : IDisposable {
 
   // Home with a profile, then its developer button.
   private static Game DevMenu () {
-    Game game = new Game ();
-    game.Call ("ProfileServiceDataSender", "SetName", "ANN");
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
-    return game.Start ().Run ("tap DevSettingsButton");
+    return new Game ().AtHome ("ANN").Run ("tap DevSettingsButton");
   }
 
   // The tap on the car pool's row whose identifier shows TEXT (each row has one identifier label).

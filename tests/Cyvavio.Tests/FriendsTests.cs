@@ -5,11 +5,6 @@ using Xunit;
 public class FriendsTests {
   [DllImport ("rushhour")]
   private static extern void RushhourStubHostDisconnects ();
-  // The native stand-in reads RUSHHOUR_PEERS from the process environment, which Environment.Set... does not change.
-  [DllImport ("libc")]
-  private static extern int setenv (string name, string value, int overwrite);
-  [DllImport ("libc")]
-  private static extern int unsetenv (string name);
 
   // From the program's start: a new profile, then Home's "play with friends".
   private static Game ToHostSettings () {
@@ -83,7 +78,7 @@ public class FriendsTests {
   public void GuestOnAnotherVersionGetsThePopupInsteadOfAnInvite () {
     string peers = Path.GetTempFileName ();
     File.WriteAllText (peers, "2 MAYA 7 0.9.0 rushhour\n");
-    setenv ("RUSHHOUR_PEERS", peers, 1);
+    Game.SetNativeEnvironment ("RUSHHOUR_PEERS", peers);
     try {
       Game game = ToHostSettings ().Run ("tap IWillButton");
       Assert.DoesNotContain ("OkButton", game.Screen ());
@@ -92,7 +87,7 @@ public class FriendsTests {
       Assert.Equal ("PlayerConnectionStateConnecting", State (game, 2));
       Assert.Equal (1, LobbySize (game));
     } finally {
-      unsetenv ("RUSHHOUR_PEERS");
+      Game.SetNativeEnvironment ("RUSHHOUR_PEERS", null);
       File.Delete (peers);
     }
   }

@@ -50,6 +50,28 @@ public sealed class Game {
     throw new MissingMethodException (typeName, method);
   }
 
+  /// Boots a profile named NAME that has done the tutorial: the game starts at home.
+  public Game AtHome (string name) {
+    Call ("ProfileServiceDataSender", "SetName", name);
+    Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
+    return Start ();
+  }
+
+  [DllImport ("libc")]
+  private static extern int setenv (string name, string value, int overwrite);
+  [DllImport ("libc")]
+  private static extern int unsetenv (string name);
+
+  /// Sets (or with null, unsets) a variable of the process environment that the native core stand-in reads:
+  /// Environment.SetEnvironmentVariable does not change what native code sees.
+  public static void SetNativeEnvironment (string name, string value) {
+    if (value == null) {
+      unsetenv (name);
+    } else {
+      setenv (name, value, 1);
+    }
+  }
+
   public Game Start (string scene = "LoadingScene") {
     _Player.GetType ().GetMethod ("Start").Invoke (_Player, new object[] { scene });
     return this;

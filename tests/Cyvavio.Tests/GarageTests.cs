@@ -6,10 +6,8 @@ public class GarageTests {
   // chiclets are Background#1 (armory) and #2-#5 (Combat, Chassis, Engine, Energy).
   internal static Game Garage (uint points, Game game = null) {
     game = game ?? new Game ();
-    game.Call ("ProfileServiceDataSender", "SetName", "ANN");
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
     game.Call ("ProfileServiceDataSender", "AddPoints", points);
-    return game.Start ().Run ("tap GarageButton");
+    return game.AtHome ("ANN").Run ("tap GarageButton");
   }
 
   // In the Combat tree the choices are #1 Standard Guns (default), #2 Hot Rounds (200), #3 Weapon Mount (200),

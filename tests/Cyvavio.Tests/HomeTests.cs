@@ -5,16 +5,9 @@ public class HomeTests {
   [DllImport ("rushhour")]
   private static extern void RushhourStubQueuePushNotification (string title, string message, string dismiss, uint points);
 
-  // A game at home: a named profile that has done the tutorial, booted from the start.
-  public static Game AtHome (Game game, string name = "ann") {
-    game.Call ("ProfileServiceDataSender", "SetName", name);
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
-    return game.Start ();
-  }
-
   [Fact]
   public void HomeShowsTheProfileAndEachButtonGoesToItsScreen () {
-    Game game = AtHome (new Game ());
+    Game game = new Game ().AtHome ("ann");
     string home = game.Screen ();
     foreach (string line in new[] { "label mProfile: ANN", "label PointsLabel: 0", "button ProfileButton", "button MultiplayerButton",
       "button SinglePlayerButton", "button GarageButton", "button GuideButton", "button SettingsButton", "button TutorialButton",
@@ -38,14 +31,14 @@ public class HomeTests {
 
   [Fact]
   public void APendingNotificationShowsAndGrantsItsPointsOnce () {
-    Game none = AtHome (new Game ());
+    Game none = new Game ().AtHome ("ann");
     none.Run ("wait 2");
     Assert.DoesNotContain ("ResumeButton", none.Screen ());
     Assert.Contains ("label PointsLabel: 0", none.Screen ());
 
     Game game = new Game ();
     RushhourStubQueuePushNotification ("Bonus", "Ten points for you", "Great", 10);
-    AtHome (game).Run ("wait 3");
+    game.AtHome ("ann").Run ("wait 3");
     string popup = game.Screen ();
     foreach (string line in new[] { "label TitleLabel: BONUS", "label DescriptionLabel: Ten points for you", "label ResumeButtonLabel: GREAT",
       "label PointsLabel: 10" }) {

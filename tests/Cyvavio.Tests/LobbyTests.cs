@@ -5,19 +5,11 @@ using Xunit;
 public class LobbyTests {
   [DllImport ("rushhour")]
   private static extern void RushhourStubGameFails ();
-  // The native stand-in reads RUSHHOUR_VEHICLES from the process environment.
-  [DllImport ("libc")]
-  private static extern int setenv (string name, string value, int overwrite);
-  [DllImport ("libc")]
-  private static extern int unsetenv (string name);
 
   // A named player through Play solo: the game type (RightArrow taps from Battle), then the car (right taps from the
   // first), connected, in the lobby.
   private static Game ToLobby (int gameType, int car) {
-    Game game = new Game ();
-    game.Call ("ProfileServiceDataSender", "SetName", "ANN");
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
-    game.Start ().Run ("tap SinglePlayerButton");
+    Game game = new Game ().AtHome ("ANN").Run ("tap SinglePlayerButton");
     for (int i = 0; i < gameType; i++) {
       game.Run ("tap RightArrow");
     }
@@ -89,7 +81,7 @@ public class LobbyTests {
   public void LostCarShowsThePopupAndOkGoesBackToCarSelect () {
     string cars = Path.GetTempFileName ();
     File.WriteAllText (cars, "01c0f1a2b3c40001 1 Red_Kourai 2a10 normal\n02c0f1a2b3c40002 2 Blue_Boson 2a10 full\n");
-    setenv ("RUSHHOUR_VEHICLES", cars, 1);
+    Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", cars);
     try {
       Game game = ToLobby (0, 0);
       Assert.DoesNotContain ("OkButton", game.Screen ());
@@ -100,7 +92,7 @@ public class LobbyTests {
       game.Run ("tap OkButton");
       Assert.Contains ("scene CarSelectScene", game.Screen ());
     } finally {
-      unsetenv ("RUSHHOUR_VEHICLES");
+      Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", null);
       File.Delete (cars);
     }
   }

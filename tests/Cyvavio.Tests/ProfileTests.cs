@@ -13,7 +13,7 @@ public class ProfileTests {
   public void ProfileRenamesAndChoosesAnAvatarShownAtHome () {
     Game game = new Game ();
     rh_commander_add_stars (1, 1, 2);
-    HomeTests.AtHome (game).Run ("tap ProfileButton");
+    game.AtHome ("ann").Run ("tap ProfileButton");
     string profile = game.Screen ();
     foreach (string line in new[] { "label ProfileNameLabel: ANN", "label UpgradePointsValue: 0", "label StarCountLabel: 2/18" }) {
       Assert.Contains (line, profile);
@@ -34,7 +34,7 @@ public class ProfileTests {
 
   [Fact]
   public void AnEmptyOrBlankNameIsRefused () {
-    Game game = HomeTests.AtHome (new Game ()).Run ("tap ProfileButton", "tap EditNameButton", "type NameInput");
+    Game game = new Game ().AtHome ("ann").Run ("tap ProfileButton", "tap EditNameButton", "type NameInput");
     game.Run ("tap EditNameButton");
     dynamic input = game.Find ("EditNameModule").NameInput;
     input.value = "   ";
@@ -48,7 +48,7 @@ public class ProfileTests {
   public void MedalsShowWhatTheProfileEarnedAndItsRecords () {
     Game game = new Game ();
     rh_profile_game_completed (0, 5400f, 0x1C0F1A2B3C40001, new uint[] { 5 }, new uint[] { 2 }, 1);
-    HomeTests.AtHome (game).Run ("tap ProfileButton", "tap MedalsButton");
+    game.AtHome ("ann").Run ("tap ProfileButton", "tap MedalsButton");
     string medals = game.Screen ();
     Assert.Single (System.Text.RegularExpressions.Regex.Matches (medals, "label CountLabel: X 2"));
     Assert.Contains ("label StatsLabel: Distance Driven: 5m | Vehicles Raced: 1 | Games Completed: 1", medals);

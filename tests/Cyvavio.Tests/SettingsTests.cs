@@ -3,7 +3,7 @@ using Xunit;
 public class SettingsTests {
   [Fact]
   public void SettingsShowTheAppAndKeepVolumesAndToggles () {
-    Game game = HomeTests.AtHome (new Game ()).Run ("tap SettingsButton");
+    Game game = new Game ().AtHome ("ann").Run ("tap SettingsButton");
     string id = ((string)game.Call ("Cyvavio.Bridge.ApplicationServices", "GetDeviceID")).ToUpper ();
     string settings = game.Screen ();
     Assert.Contains ("label VersionLabel: V" + game.Call ("Cyvavio.Bridge.ApplicationServices", "GetAppDisplayVersion"), settings);
@@ -31,7 +31,7 @@ public class SettingsTests {
     Game game = new Game ();
     game.Call ("UnityEngine.PlayerPrefs", "SetFloat", "KEY_MUSIC", 0.2f);
     game.Call ("UnityEngine.PlayerPrefs", "SetFloat", "KEY_SOUND_VO", 0.6f);
-    HomeTests.AtHome (game).Run ("tap SettingsButton");
+    game.AtHome ("ann").Run ("tap SettingsButton");
     string settings = game.Screen ();
     Assert.Contains ("slider MusicSlider: 0.20", settings);
     Assert.Contains ("slider FXSlider: 1.00", settings);
@@ -44,7 +44,7 @@ public class SettingsTests {
 
   [Fact]
   public void TurningNotificationsOffAsksAndNoKeepsThemOn () {
-    Game game = HomeTests.AtHome (new Game ()).Run ("tap SettingsButton", "tap NotificationsCheckbox");
+    Game game = new Game ().AtHome ("ann").Run ("tap SettingsButton", "tap NotificationsCheckbox");
     Assert.Contains ("button ResumeButton", game.Screen ());
     game.Run ("tap ResumeButton");
     Assert.DoesNotContain ("button ResumeButton", game.Screen ());

@@ -4,10 +4,7 @@ using Xunit;
 public class SoloSetupTests {
   // A named player at home (the first start is another issue's).
   private static Game Home () {
-    Game game = new Game ();
-    game.Call ("ProfileServiceDataSender", "SetName", "ANN");
-    game.Call ("UnityEngine.PlayerPrefs", "SetInt", "TutorialCompleted", 1);
-    return game.Start ();
+    return new Game ().AtHome ("ANN");
   }
 
   private static Game ToCarSelect () {
