@@ -75,6 +75,12 @@ public class FriendsTests {
   }
 
   [Fact]
+  public void AfterBackingOutOfHostingBackOnOtherScreensGoesOneStep () {
+    Game game = ToHostSettings ().Run ("tap IWillButton", "tap BackButton", "tap BackButton", "tap ProfileButton", "tap MedalsButton", "tap BackButton");
+    Assert.Contains ("scene ProfileScene", game.Screen ());
+  }
+
+  [Fact]
   public void GuestOnAnotherVersionGetsThePopupInsteadOfAnInvite () {
     string peers = Path.GetTempFileName ();
     File.WriteAllText (peers, "2 MAYA 7 0.9.0 rushhour\n");

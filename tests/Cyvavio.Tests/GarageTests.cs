@@ -79,4 +79,11 @@ public class GarageTests {
     game.Run ("tap VehicleNameButton", "type NameInput", "wait 1");
     Assert.Contains ("label VehicleNameLabel: KOURAI", game.Screen ());
   }
+
+  [Fact]
+  public void LeavingTheGarageDisconnectsTheCarItConnected () {
+    Game game = Garage (0).Run ("tap Background#2", "wait 1", "back", "wait 1", "back", "wait 1", "tap SinglePlayerButton", "tap NextButton");
+    Assert.Contains ("label VehicleNameLabel: RED KOURAI", game.Screen ());
+    Assert.Contains ("button StartButton\n", game.Screen ());
+  }
 }

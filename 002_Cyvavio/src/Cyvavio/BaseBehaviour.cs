@@ -7,8 +7,8 @@ namespace Cyvavio
 {
   /// <summary>
   /// Base of every screen. When its scene starts it gets the bundle the previous screen sent, then
-  /// WillTransitionIn and DidTransitionIn; PushScene and PopScene run WillTransitionOut and
-  /// DidTransitionOut before the next scene loads. A TransitionDelegate on the same object animates
+  /// WillTransitionIn and DidTransitionIn; PushScene and PopScene run WillTransitionOut, move the
+  /// navigation stack, then run DidTransitionOut before the next scene loads. A TransitionDelegate on the same object animates
   /// between the two hooks of each pair.
   /// </summary>
   public abstract class BaseBehaviour : MainThreadBehaviour
@@ -83,8 +83,8 @@ namespace Cyvavio
     }
 
     /// <summary>
-    /// Without a scene name it goes where the current navigator's Previous says, or else one step
-    /// back on the stack.
+    /// Without a scene name it goes where the current navigator's Previous says, or else (no
+    /// navigator, or one that does not know this scene) one step back on the stack.
     /// </summary>
     protected virtual void PopScene(string sceneName = null, Bundle bundle = null)
     {
@@ -92,7 +92,7 @@ namespace Cyvavio
       {
         sceneName = Navigator.GetCurrent().Previous();
       }
-      if (sceneName == null)
+      if (sceneName == null || sceneName == Scene.ErrorScene.ToString())
       {
         Leave(bundle, () => NavigationStack.SharedInstance.Pop());
       }
@@ -127,9 +127,9 @@ namespace Cyvavio
       _Leaving = true;
       WillTransitionOut();
       Transition(NavigationTransitionType.Dismiss, () => {
-        DidTransitionOut();
         _PendingBundle = bundle;
         loadScene();
+        DidTransitionOut();
       });
     }
 
