@@ -88,13 +88,19 @@ public class GamePlayer {
       "ItemBayContainer.OverviewSlotPrefab", "ItemBayContainer.EditSlotPrefab" }) {
       Host.PrefabFields.Add (prefab);
     }
-    // The car lists' firmware popup (its label and bar in it), their turn-on alert, the garage's name editor and the
-    // connection-lost alerts start hidden; the garage shows the car's name above its cell, not in it.
+    // The car lists' firmware popup (its label and bar in it), their turn-on alert, the garage's name editor, the
+    // connection-lost alerts and an armory slot's details (its name, texts and action button in them) start hidden; the
+    // garage shows the car's name above its cell, not in it.
+    foreach (string part in new[] { "ItemNameLabel", "ItemTypeLabel", "ItemDescriptionLabel", "ActionButton", "AnimContainer" }) {
+      Host.FieldPlaces["ItemBayDetailSlot." + part] = "under:DetailContainer";
+    }
+    Host.FieldPlaces["ItemBayDetailSlot.ActionButtonLabel"] = "under:ActionButton";
     Host.FieldPlaces["BaseVehicleSelectBehaviour.OTALabel"] = "under:OTAPopup";
     Host.FieldPlaces["BaseVehicleSelectBehaviour.OTAProgressBar"] = "under:OTAPopup";
     foreach (string part in new[] { "BaseVehicleSelectBehaviour.OTAPopup", "BaseVehicleSelectBehaviour.TurnOnCarAlert",
       "GarageVehicleSelectBehaviour.ChangeVehicleNameModule", "GarageUpgradeCategoryBehaviour.ConnectionLostAlert",
-      "GarageItemBayBehaviour.ConnectionLostAlert", "GarageVehicleSelectScene:BaseVehicleCell.VehicleNameLabel" }) {
+      "GarageItemBayBehaviour.ConnectionLostAlert", "GarageVehicleSelectScene:BaseVehicleCell.VehicleNameLabel",
+      "ItemBayDetailSlot.DetailContainer" }) {
       Host.InactiveFields.Add (part);
     }
     // Home's decorative animation; the popups and the name editor of home, profile, medals and settings start hidden.

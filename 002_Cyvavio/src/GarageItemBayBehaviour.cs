@@ -183,6 +183,10 @@ public class GarageItemBayBehaviour : BaseBehaviour
     /// </summary>
     private void HandleTappedTransaction(ItemBayGenericSlot slot)
     {
+        // The slot collapsed itself on the tap: it is no longer the expanded one, and a drag no
+        // longer collapses it.
+        _ExpandedSlot = null;
+        slot.ItemBayScrollView.NGUIScrollView.ShouldStartDragging = null;
         // Picks the Weapon or Support suffix for the localization keys built from symbolicType
         // further down.
         string symbolicType = (slot.Item.Bay.Type == Cyvavio.Models.ItemBay.SymbolicType.Attack) ? "Weapon" : "Support";
