@@ -125,6 +125,12 @@ public class GamePlayer {
           root.transform.localScale = Vector3.one * 0.016f;
         }
       }
+      // The race's art: the start lights and the energy bar's gem.
+      GamePadInputBehaviour pad = UnityEngine.Object.FindObjectOfType<GamePadInputBehaviour> ();
+      if (pad != null) {
+        pad.LightsObject.GetComponent<UISprite> ().spriteName = "UI_driving-start-lights";
+        pad.EnergyBar.gem.GetComponent<EnergyBarGem> ().gemSprite.spriteName = "UI_driving-energy-gem";
+      }
       // The garage's scene data: the upgrade tree's grid is three rows high; the armory's bays start with the overview's
       // slot prefab, and it holds an animation per item.
       Cyvavio.UI.UpgradeCategoryGraph graph = UnityEngine.Object.FindObjectOfType<Cyvavio.UI.UpgradeCategoryGraph> ();
@@ -304,17 +310,27 @@ public class GamePlayer {
     BindClicks ();
     _Out.WriteLine ("scene " + Application.loadedLevelName);
     foreach (GameObject root in Host.Roots) {
-      Show (root.transform);
+      Show (root.transform, 1f);
     }
   }
 
-  private void Show (Transform node) {
-    if (!node.gameObject.activeInHierarchy) {
+  // Leaves out what is inactive or fully transparent (its alpha times that of the widgets and panels above it).
+  private void Show (Transform node, float alpha) {
+    foreach (UIRect rect in node.GetComponents<UIRect> ()) {
+      alpha *= rect.alpha;
+    }
+    if (!node.gameObject.activeInHierarchy || alpha <= 0.001f) {
       return;
     }
     UILabel label = Get<UILabel> (node.gameObject);
     if (label != null && !string.IsNullOrEmpty (label.text)) {
       _Out.WriteLine ("label " + node.name + ": " + label.text);
+    }
+    UIBasicSprite sprite = Get<UIBasicSprite> (node.gameObject);
+    UI2DSprite sprite2D = sprite as UI2DSprite;
+    string spriteName = sprite is UISprite ? ((UISprite)sprite).spriteName : sprite2D != null && sprite2D.sprite2D != null ? sprite2D.sprite2D.name : "";
+    if (sprite != null && sprite.enabled && spriteName != "") {
+      _Out.WriteLine ("sprite " + node.name + ": " + spriteName);
     }
     UIButton button = Get<UIButton> (node.gameObject);
     if (button != null) {
@@ -325,7 +341,7 @@ public class GamePlayer {
       _Out.WriteLine ("slider " + node.name + ": " + slider.value.ToString ("0.00", CultureInfo.InvariantCulture));
     }
     for (int i = 0; i < node.childCount; i++) {
-      Show (node.GetChild (i));
+      Show (node.GetChild (i), alpha);
     }
   }
 }

@@ -145,7 +145,7 @@ public class UISprite : UIBasicSprite
 {
   private UIAtlas _Atlas;
   private UISpriteData _Sprite;
-  private string _SpriteName = "";
+  [SerializeField] private string _SpriteName = "";
 
   /// <summary>The sprite's atlas; a sprite given none uses a blank atlas on its own object.</summary>
   public UIAtlas atlas

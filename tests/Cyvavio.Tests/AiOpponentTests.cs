@@ -24,7 +24,7 @@ public class AiOpponentTests {
     game.Run ("tap ChallengeButton", "wait 4.5");
     string vs = game.Screen ();
     Assert.Contains ("scene CommanderCarSelectAnimationScene", vs);
-    Assert.Contains ("label CommanderNameLabel: Rook\nlabel VehicleNameLabel: BLUE BOSON", vs);
+    Assert.Contains ("label CommanderNameLabel: Rook\nsprite CommanderSprite: commander_rook\nlabel VehicleNameLabel: BLUE BOSON", vs);
 
     game.Run ("wait 5");
     Assert.Contains ("scene PreGameLobbyScene", game.Screen ());

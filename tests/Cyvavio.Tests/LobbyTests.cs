@@ -25,7 +25,7 @@ public class LobbyTests {
     Game game = ToLobby (1, 0);
     string lobby = game.Screen ();
     Assert.Contains ("label ProfileLabel: ANN\nlabel VehicleLabel: LEVEL 4 [b]KOURAI\nbutton VehicleSelectButton\n" +
-                     "button VehicleSelectButton\nbutton VehicleSelectButton\nbutton VehicleSelectButton\n", lobby);
+                     "sprite CommanderHeadshotSprite: avatar_00\nbutton VehicleSelectButton\nbutton VehicleSelectButton\nbutton VehicleSelectButton\n", lobby);
     Assert.Contains ("label gameTypeButtonLabel: PRACTICE", lobby);
     Assert.Contains ("label StartStatusLabel: READY [FF0000]TO START[-]", lobby);
     game.Run ("tap StartGameButton");
@@ -112,7 +112,7 @@ public class LobbyTests {
     game.Call ("ProfileServiceDataSender", "SetName", "ANN");
     game.Start ().Run ("tap PlayButton", "tap StartButton", "wait 4");
     string lobby = game.Screen ();
-    Assert.Contains ("label VehicleLabel: LEVEL 4 [b]BOSON\nbutton VehicleSelectButton\nbutton VehicleSelectButton\n" +
+    Assert.Contains ("label VehicleLabel: LEVEL 4 [b]BOSON\nbutton VehicleSelectButton\nsprite CommanderHeadshotSprite: avatar_00\nbutton VehicleSelectButton\n" +
                      "label StartStatusLabel: [FF0000]TUTORIAL[-]", lobby);
     Assert.DoesNotContain ("gameTypeButton", lobby);
   }

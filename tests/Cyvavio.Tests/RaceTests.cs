@@ -59,10 +59,12 @@ public class RaceTests {
   [Fact]
   public void SwipesCycleTheBayItemsBothWays () {
     Game game = Lobby (1, 2, 0x05c0f1a2b3c40004).Run ("tap StartGameButton", "wait 10");   // a Corax: Lance and Blaster
-    string lance = "label ScrollItemLabel: BLASTER\nlabel ScrollItemLabel: LANCE\nlabel ScrollItemLabel: BLASTER";
+    string lance = "label ScrollItemLabel: BLASTER\nsprite ScrollItemSprite: UI_lance_icon\nlabel ScrollItemLabel: LANCE\n" +
+                   "sprite ScrollItemSprite: UI_blaster_icon\nlabel ScrollItemLabel: BLASTER";
     Assert.Contains (lance, game.Screen ());
     game.Run ("drag topBayButton 80");
-    Assert.Contains ("label ScrollItemLabel: LANCE\nlabel ScrollItemLabel: BLASTER\nlabel ScrollItemLabel: LANCE", game.Screen ());
+    Assert.Contains ("label ScrollItemLabel: LANCE\nsprite ScrollItemSprite: UI_blaster_icon\nlabel ScrollItemLabel: BLASTER\n" +
+                     "sprite ScrollItemSprite: UI_lance_icon\nlabel ScrollItemLabel: LANCE", game.Screen ());
     game.Run ("drag topBayButton 80");
     Assert.Contains (lance, game.Screen ());
     game.Run ("drag topBayButton -80", "drag topBayButton -80");

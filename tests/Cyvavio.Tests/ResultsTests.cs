@@ -10,7 +10,7 @@ public class ResultsTests {
   [Fact]
   public void TabsPerPlayerRematchToTheLobbyAndHomeWithThePoints () {
     Game game = RaceTests.Lobby (6, 1).Run ("tap StartGameButton", "wait 10", "slide Throttle 1", "wait 6");
-    string first = game.Screen ();
+    string first = game.Run ("tap MedalsButton").Screen ();                         // the rewards overlay shows
     Assert.Matches ("label TabText: ANN\n(.|\n)*label TabText: ROOK", first);       // one tab per player, by rank
     int points = Label (first, "PointsLabel");
     Assert.Equal (points, Label (first, "StarsBountyLabel") + Label (first, "MedalsBountyLabel") + Label (first, "BountyValueLabel"));
@@ -64,7 +64,7 @@ public class ResultsTests {
 
       game = RaceTests.Lobby (6, 1).Run (devEnd).Run ("tap EndGameFakeDataButton", "wait 1");
       string final = game.Screen ();
-      Assert.Contains ("label StarsInfo: 0 / 18\nbutton ContinueButton", final);
+      Assert.Contains ("label StarsInfo: 0 / 18\nsprite AvatarSprite: avatar_00\nbutton ContinueButton", final);
       Assert.DoesNotContain ("CORAX", final);
       game.Run ("tap ContinueButton");
       Assert.Contains ("label NameLabel: CORAX\nlabel InfoLabel: You can now Command Corax!", game.Screen ());

@@ -23,7 +23,7 @@ public class SoloSetupTests {
     Assert.Contains ("GameTypeSelected: Practice to 5", game.Output);
     string cars = game.Screen ();
     Assert.Contains ("scene CarSelectScene", cars);
-    Assert.Contains ("label ModelLabel: KOURAI\nlabel VehicleNameLabel: RED KOURAI", cars);
+    Assert.Contains ("label ModelLabel: KOURAI\nsprite VehicleImage: vehicle_kourai-side\nlabel VehicleNameLabel: RED KOURAI", cars);
     Assert.Contains ("button StartButton\n", cars);
 
     game.Run ("tap StartButton");
