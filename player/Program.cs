@@ -78,6 +78,11 @@ public class GamePlayer {
       Host.InactiveFields.Add (part);
     }
     Host.FieldCounts["CommanderStarsModule.Stars"] = 3;
+    // The commander and developer buttons the code copies stay out of the scenes; a settings checkbox is its own button.
+    foreach (string prefab in new[] { "DevCommanderAudioBehaviour.Button", "DevCommanderStarsBehaviour.Button", "CommanderSelectBehaviour.CommanderModulePrefab" }) {
+      Host.PrefabFields.Add (prefab);
+    }
+    Host.FieldPlaces["Checkbox.CheckboxButton"] = "self";
     // The garage's car cells hold a chiclet per upgrade category. The armory's bays list compact slots in the overview
     // and detail slots in a bay's edit mode. The prefabs the code copies stay out of the scenes.
     Host.FieldCounts["GarageVehicleSelectScene:BaseVehicleCell.CategoriesChiclets"] = 4;
