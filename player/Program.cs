@@ -17,7 +17,9 @@ public class GamePlayer {
     { "HomeBehaviour.DevSettingsButton", "OnDevSettingsTapped" },
     { "GarageVehicleSelectBehaviour.VehicleNameButton", "OnVehicleNameButtonPressed" }, { "GarageVehicleCell", "OnVehicleTapped" },
     { "CategoryChiclet.Background", "OnChicletTapped" }, { "ArmoryChiclet.Background", "OnChicletTapped" },
-    { "UpgradeCategoryChoice", "OnTapped" }, { "ItemBayGenericSlot", "OnTapped" }, { "ItemBayDetailSlot.ActionButton", "OnTransactionTapped" } };
+    { "UpgradeCategoryChoice", "OnTapped" }, { "ItemBayGenericSlot", "OnTapped" }, { "ItemBayDetailSlot.ActionButton", "OnTransactionTapped" },
+    { "GarageVehicleSelectBehaviour.BackButtonLabel", "OnBackButtonPressed" }, { "GarageUpgradeCategoryBehaviour.BackButtonLabel", "OnBackButtonPressed" },
+    { "GarageItemBayBehaviour.BackButtonLabel", "OnBackButtonPressed" } };
 
   public GamePlayer (TextWriter output) {
     _Out = output;
