@@ -189,6 +189,11 @@ public class GamePlayer {
       if (bar == null) {
         return;
       }
+      Collider touched = Get<Collider> (bar.gameObject);
+      if (touched != null && !touched.enabled) {
+        _Out.WriteLine ("error: " + bar.name + " is disabled");
+        return;
+      }
       bar.value = float.Parse (words.Length > 2 ? words[2] : "0", CultureInfo.InvariantCulture);
       break;
     case "hold":
