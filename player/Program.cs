@@ -17,7 +17,9 @@ public class GamePlayer {
     { "HomeBehaviour.DevSettingsButton", "OnDevSettingsTapped" },
     { "GarageVehicleSelectBehaviour.VehicleNameButton", "OnVehicleNameButtonPressed" }, { "GarageVehicleCell", "OnVehicleTapped" },
     { "CategoryChiclet.Background", "OnChicletTapped" }, { "ArmoryChiclet.Background", "OnChicletTapped" },
-    { "UpgradeCategoryChoice", "OnTapped" }, { "ItemBayGenericSlot", "OnTapped" }, { "ItemBayDetailSlot.ActionButton", "OnTransactionTapped" } };
+    { "UpgradeCategoryChoice", "OnTapped" }, { "ItemBayGenericSlot", "OnTapped" }, { "ItemBayDetailSlot.ActionButton", "OnTransactionTapped" },
+    { "GarageVehicleSelectBehaviour.BackButtonLabel", "OnBackButtonPressed" }, { "GarageUpgradeCategoryBehaviour.BackButtonLabel", "OnBackButtonPressed" },
+    { "GarageItemBayBehaviour.BackButtonLabel", "OnBackButtonPressed" } };
 
   public GamePlayer (TextWriter output) {
     _Out = output;
@@ -78,6 +80,11 @@ public class GamePlayer {
       Host.InactiveFields.Add (part);
     }
     Host.FieldCounts["CommanderStarsModule.Stars"] = 3;
+    // The commander and developer buttons the code copies stay out of the scenes; a settings checkbox is its own button.
+    foreach (string prefab in new[] { "DevCommanderAudioBehaviour.Button", "DevCommanderStarsBehaviour.Button", "CommanderSelectBehaviour.CommanderModulePrefab" }) {
+      Host.PrefabFields.Add (prefab);
+    }
+    Host.FieldPlaces["Checkbox.CheckboxButton"] = "self";
     // The garage's car cells hold a chiclet per upgrade category. The armory's bays list compact slots in the overview
     // and detail slots in a bay's edit mode. The prefabs the code copies stay out of the scenes.
     Host.FieldCounts["GarageVehicleSelectScene:BaseVehicleCell.CategoriesChiclets"] = 4;
@@ -131,6 +138,12 @@ public class GamePlayer {
           root.transform.localScale = Vector3.one * 0.016f;
         }
       }
+      // The race's art: the start lights and the energy bar's gem.
+      GamePadInputBehaviour pad = UnityEngine.Object.FindObjectOfType<GamePadInputBehaviour> ();
+      if (pad != null) {
+        pad.LightsObject.GetComponent<UISprite> ().spriteName = "UI_driving-start-lights";
+        pad.EnergyBar.gem.GetComponent<EnergyBarGem> ().gemSprite.spriteName = "UI_driving-energy-gem";
+      }
       // The garage's scene data: the upgrade tree's grid is three rows high; the armory's bays start with the overview's
       // slot prefab, and it holds an animation per item.
       Cyvavio.UI.UpgradeCategoryGraph graph = UnityEngine.Object.FindObjectOfType<Cyvavio.UI.UpgradeCategoryGraph> ();
@@ -180,6 +193,11 @@ public class GamePlayer {
     case "slide":
       UIProgressBar bar = Find<UIProgressBar> (words.Length > 1 ? words[1] : "");
       if (bar == null) {
+        return;
+      }
+      Collider touched = Get<Collider> (bar.gameObject);
+      if (touched != null && !touched.enabled) {
+        _Out.WriteLine ("error: " + bar.name + " is disabled");
         return;
       }
       bar.value = float.Parse (words.Length > 2 ? words[2] : "0", CultureInfo.InvariantCulture);
@@ -310,17 +328,27 @@ public class GamePlayer {
     BindClicks ();
     _Out.WriteLine ("scene " + Application.loadedLevelName);
     foreach (GameObject root in Host.Roots) {
-      Show (root.transform);
+      Show (root.transform, 1f);
     }
   }
 
-  private void Show (Transform node) {
-    if (!node.gameObject.activeInHierarchy) {
+  // Leaves out what is inactive or fully transparent (its alpha times that of the widgets and panels above it).
+  private void Show (Transform node, float alpha) {
+    foreach (UIRect rect in node.GetComponents<UIRect> ()) {
+      alpha *= rect.alpha;
+    }
+    if (!node.gameObject.activeInHierarchy || alpha <= 0.001f) {
       return;
     }
     UILabel label = Get<UILabel> (node.gameObject);
     if (label != null && !string.IsNullOrEmpty (label.text)) {
       _Out.WriteLine ("label " + node.name + ": " + label.text);
+    }
+    UIBasicSprite sprite = Get<UIBasicSprite> (node.gameObject);
+    UI2DSprite sprite2D = sprite as UI2DSprite;
+    string spriteName = sprite is UISprite ? ((UISprite)sprite).spriteName : sprite2D != null && sprite2D.sprite2D != null ? sprite2D.sprite2D.name : "";
+    if (sprite != null && sprite.enabled && spriteName != "") {
+      _Out.WriteLine ("sprite " + node.name + ": " + spriteName);
     }
     UIButton button = Get<UIButton> (node.gameObject);
     if (button != null) {
@@ -331,7 +359,7 @@ public class GamePlayer {
       _Out.WriteLine ("slider " + node.name + ": " + slider.value.ToString ("0.00", CultureInfo.InvariantCulture));
     }
     for (int i = 0; i < node.childCount; i++) {
-      Show (node.GetChild (i));
+      Show (node.GetChild (i), alpha);
     }
   }
 }
