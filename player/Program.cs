@@ -204,6 +204,9 @@ public class GamePlayer {
     case "back":
       Host.PressBack ();
       break;
+    case "tilt":
+      Host.Tilt (float.Parse (words.Length > 1 ? words[1] : "0", CultureInfo.InvariantCulture));
+      break;
     case "show":
       Show ();
       return;

@@ -89,6 +89,9 @@ namespace UnityEngine
 
         public static void PressBack() { _BackPressed = true; }
 
+        /// Tilts the phone sideways: Input.acceleration.x reads x until the next tilt.
+        public static void Tilt(float x) { Input._TiltX = x; }
+
         public static IEnumerable<GameObject> Roots { get { return _Objects.Where(go => !go._Destroyed && go.transform._Parent == null).ToList(); } }
 
         public static GameObject FindActive(string name)
@@ -103,7 +106,7 @@ namespace UnityEngine
         {
             foreach (GameObject root in Roots) _DestroyGameObject(root);
             _Objects.Clear(); _Behaviours.Clear(); _Coroutines.Clear(); _PendingDestroy.Clear();
-            _PendingScene = null; _BackPressed = false; Input._BackDown = false;
+            _PendingScene = null; _BackPressed = false; Input._BackDown = false; Input._TiltX = 0;
             PlayerPrefs.DeleteAll();
             Time._Time = Time._Unscaled = 0; Time.frameCount = 0; Time.timeScale = 1f;
             Random.Reset();

@@ -83,7 +83,9 @@ namespace UnityEngine
     public static class Input
     {
         internal static bool _BackDown;
-        public static Vector3 acceleration { get { return new Vector3(0, 0, -1); } }
+        internal static float _TiltX;
+        // The phone held level, tilted sideways by _TiltX (Host.Tilt).
+        public static Vector3 acceleration { get { return new Vector3(_TiltX, 0, -1); } }
         public static bool GetKeyDown(KeyCode key) { return key == KeyCode.Escape && _BackDown; }
         public static bool GetKey(KeyCode key) { return key == KeyCode.Escape && _BackDown; }
         public static bool GetKeyUp(KeyCode key) { return false; }

@@ -540,13 +540,15 @@ RH_API void NativeGamepadRemoveAllDelegates(void) {
 
 /* ---- requests ---- */
 
-static void tutorial_overlay(int stage, int32_t overlay) {
+static int tutorial_overlay(int stage, int32_t overlay) {
   if (rh_session.gameDefinitionId == RH_GAME_TUTORIAL && race.running && race.tutorialStage == stage) {
     race.tutorialStage++;
     if (cb.tutorialOverlay) {
       cb.tutorialOverlay(overlay);
     }
+    return 1;
   }
+  return 0;
 }
 
 RH_API void NativeGamepadRequestBayAction(uint32_t playerId, uint32_t bayType, uint32_t itemType, int32_t action) {
@@ -571,8 +573,8 @@ RH_API void NativeGamepadRequestSteeringChange(uint32_t playerId, int32_t steeri
     p->steering = (float)steeringDecision * absSteeringValue;
     if (p->steering <= -0.3f) {
       tutorial_overlay(2, 4);                          /* turned left: now tilt right */
-    } else if (p->steering >= 0.3f) {
-      tutorial_overlay(3, 0);
+    } else if (p->steering >= 0.3f && tutorial_overlay(3, 0) && cb.demoFinished) {
+      cb.demoFinished();                               /* tilted right: the overlays are through, the demo ends */
     }
   }
   tick();

@@ -111,12 +111,18 @@ public class RaceTests {
   }
 
   [Fact]
-  public void TheTutorialShowsItsOverlaysAndEndsAtHome () {
+  public void TheTutorialTakesThrottleAndTiltThroughItsOverlaysToTheDemosEndAndHome () {
     Game game = Lobby (4, 0, 0x02c0f1a2b3c40002).Run ("tap StartGameButton", "wait 10");
+    Func<string, bool> shown = name => game.Call ("UnityEngine.Host", "FindActive", name) != null;
     Assert.Contains ("TutorialOverlayCallback State: TUT_OVERLAY_THROTTLE_UP", game.Output);
-    Assert.Null (game.Call ("UnityEngine.Host", "FindActive", "RotateLeftOverlay"));
+    Assert.True (shown ("DemoPanel"));
+    Assert.False (shown ("RotateLeftOverlay"));
     game.Run ("slide Throttle 1");
-    Assert.NotNull (game.Call ("UnityEngine.Host", "FindActive", "RotateLeftOverlay"));   // throttle up done: tilt left
+    Assert.True (shown ("RotateLeftOverlay"));                                    // throttle up done: tilt left
+    game.Run ("tilt -0.5");
+    Assert.True (!shown ("RotateLeftOverlay") && shown ("RotateRightOverlay"));
+    game.Run ("tilt 0.5");
+    Assert.False (shown ("RotateRightOverlay") || shown ("DemoPanel"));          // the overlays are through: the demo ends
     game.Run ("wait 3");
     Assert.Contains ("Scene: HomeScene", game.Output);
     Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
