@@ -145,7 +145,7 @@ void rh_race_start(void) {
     p->throttle = p->steering = p->damageDealt = p->damageReceived = p->distance = 0;
     p->energy = p->lastEnergy = 1.0f;
     p->progress = 0;
-    p->laps = p->kills = p->deaths = p->finished = 0;
+    p->laps = p->kills = p->deaths = p->finished = p->delocalized = 0;
     p->rank = i;
     p->disabledTicks = p->receivingDamage = p->lastDamage = 0;
     for (int b = 0; b < 2; b++) {
@@ -257,8 +257,30 @@ static float pace_of(const rh_player* p) {
 
 static void end_game(int how);
 
+/* The cars as the vehicles file has them now: a car marked off the track is delocalized until the mark is gone; a lost
+ * car (its line gone, out of reach) pauses the game, as its player's or the AI's car disconnected. */
+static int cars_lost(void) {
+  rh_vehicles_changed();
+  for (uint32_t i = 0; i < rh_session.count; i++) {
+    rh_player* p = &rh_session.players[i];
+    uint32_t off = p->uuid && rh_vehicle_off_track(p->uuid);
+    if (off != p->delocalized && cb.delocalized) {
+      cb.delocalized(p->id, off);
+    }
+    p->delocalized = off;
+    if (p->uuid && !rh_vehicle_in_reach(p->uuid)) {
+      race.paused = 1;
+      if (cb.pause) {
+        cb.pause(RH_SEND_TO_ALL, p->id, p->id, 1, p->type == RH_PLAYER_AI ? 4 : 3);  /* (AI)VehicleDisconnected */
+      }
+      return 1;
+    }
+  }
+  return 0;
+}
+
 static void tick(void) {
-  if (!race.running || race.paused || race.ended) {
+  if (!race.running || race.paused || race.ended || cars_lost()) {
     return;
   }
   race.ticks++;

@@ -31,6 +31,8 @@ void     rh_commander_add_stars(uint32_t commanderId, uint32_t gameDefinitionId,
 int      rh_vehicle_exists(uint64_t uuid);
 int      rh_vehicle_in_reach(uint64_t uuid);    /* a listed car whose signal is strong enough to connect */
 void     rh_vehicles_sense(void);              /* re-reads the cars' signal from the vehicles file (a car no longer there is out of reach) */
+int      rh_vehicles_changed(void);            /* 1 when the vehicles file changed since last asked (its cars are sensed again) */
+int      rh_vehicle_off_track(uint64_t uuid);  /* 1 while the vehicles file marks the car offtrack */
 /* requested by N1 (to be implemented by N2): */
 void     rh_vehicle_set_connected(uint64_t uuid, int connected); /* the lobby connected (1) / released (0) the car:
                                                                     its ConnectionState becomes Connected(3) / Disconnected(1) */

@@ -38,7 +38,7 @@ typedef struct {
   /* race */
   float    throttle, steering, energy, lastEnergy, damageDealt, damageReceived, distance;
   double   progress;
-  uint32_t laps, kills, deaths, rank, finished;
+  uint32_t laps, kills, deaths, rank, finished, delocalized;
   int      disabledTicks, receivingDamage, lastDamage;
   uint32_t items[2][8], itemCount[2];
   int      bayState[2];          /* ItemActionState of the attack (0) and support (1) bay */

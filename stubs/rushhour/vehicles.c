@@ -12,6 +12,7 @@
 #define CURRENT_FIRMWARE 0x2a10   /* the firmware this build carries for the cars */
 #define NAME_BYTES 12             /* what a car stores and advertises */
 #define REACH_RSSI -80            /* a weaker signal is out of reach: the car does not connect */
+#define GONE_RSSI -127            /* the signal of a car whose line is gone */
 
 enum { OS_SUCCESS = 0, OS_FAILURE = 1 };
 enum { CS_DISCONNECTED = 1, CS_CONNECTED = 3 };
@@ -117,6 +118,7 @@ typedef struct {
   uint16_t firmware;
   uint8_t battery, connection, cacheId;
   int32_t rssi;
+  uint8_t lost, offTrack;                     /* lost: switched off or carried out of reach since seen; offTrack: marked so in the file */
   uint8_t owned[COUNT(Categories)][CHOICES];  /* upgrade choices owned */
   uint8_t bought[32];                         /* items bought, by item id */
   uint8_t slots[2][3];                        /* item id in each slot of the attack and support bays, 0 = empty */
@@ -128,6 +130,7 @@ static int Loaded;
 static uint64_t Filter[32];
 static uint32_t FilterCount;
 static int FilterEnabled = 1;
+static char FileSeen[8192];                   /* the vehicles file as last read by rh_vehicles_changed */
 
 static void SetCarName(Car* c, const char* name, size_t length)
 {
@@ -148,11 +151,27 @@ static uint8_t ParseBattery(char* text)
   return flags;
 }
 
-/* Adds the cars of the vehicles file not listed yet. Line: id (hex) model name firmware (hex) battery [rssi]. */
-static void ReadVehiclesFile(void)
+static const char* VehiclesPath(void)
 {
   const char* path = getenv("RUSHHOUR_VEHICLES");
-  if (path == NULL || *path == '\0') path = RUSHHOUR_SOURCE_DIR "/vehicles.txt";
+  return path == NULL || *path == '\0' ? RUSHHOUR_SOURCE_DIR "/vehicles.txt" : path;
+}
+
+/* Whether a word after a line's first five is "offtrack". */
+static int OffTrack(const char* line)
+{
+  char word[64];
+  int n;
+  for (int i = 0; sscanf(line, "%63s%n", word, &n) == 1; i++, line += n) {
+    if (i >= 5 && strcmp(word, "offtrack") == 0) return 1;
+  }
+  return 0;
+}
+
+/* Adds the cars of the vehicles file not listed yet. Line: id (hex) model name firmware (hex) battery [rssi] [offtrack]. */
+static void ReadVehiclesFile(void)
+{
+  const char* path = VehiclesPath();
   FILE* file = fopen(path, "r");
   if (file == NULL) {
     fprintf(stderr, "rushhour: no vehicles file %s\n", path);
@@ -174,7 +193,8 @@ static void ReadVehiclesFile(void)
     Car* known = NULL;
     for (uint32_t i = 0; i < CarCount; i++) if (Cars[i].uuid == uuid) known = &Cars[i];
     if (known) {
-      known->rssi = rssi;   /* a listed car takes the signal the file gives it now */
+      known->rssi = rssi;   /* a listed car takes the signal and the mark the file gives it now */
+      known->offTrack = (uint8_t)OffTrack(p);
       continue;
     }
     Car* c = &Cars[CarCount++];
@@ -186,6 +206,7 @@ static void ReadVehiclesFile(void)
     c->firmware = (uint16_t)firmware;
     c->battery = ParseBattery(battery);
     c->rssi = rssi;
+    c->offTrack = (uint8_t)OffTrack(p);
     c->connection = CS_DISCONNECTED;
     for (size_t k = 0; k < COUNT(Categories); k++) c->owned[k][0] = 1;
     int attackSlot = 0;
@@ -208,18 +229,42 @@ static Car* FindCar(uint64_t uuid)
   return NULL;
 }
 
-/* The cars as the vehicles file has them now: a listed car whose line is gone (switched off) is out of reach. */
+/* The cars as the vehicles file has them now: a listed car whose line is gone (switched off) is out of reach. A car
+ * gone, or gone out of reach, is lost until it is in reach again. */
 void rh_vehicles_sense(void)
 {
+  int32_t before[COUNT(Cars)];
   FindCar(0);
-  for (uint32_t i = 0; i < CarCount; i++) Cars[i].rssi = -127;
+  uint32_t seen = CarCount;
+  for (uint32_t i = 0; i < seen; i++) before[i] = Cars[i].rssi, Cars[i].rssi = GONE_RSSI, Cars[i].offTrack = 0;
   ReadVehiclesFile();
+  for (uint32_t i = 0; i < seen; i++) {
+    Car* c = &Cars[i];
+    c->lost = c->rssi == GONE_RSSI || (c->rssi < REACH_RSSI && (c->lost || before[i] >= REACH_RSSI));
+  }
 }
+
+int rh_vehicles_changed(void)
+{
+  char now[sizeof FileSeen] = "";
+  FILE* file = fopen(VehiclesPath(), "r");
+  if (file != NULL) {
+    now[fread(now, 1, sizeof now - 1, file)] = '\0';
+    fclose(file);
+  }
+  if (strcmp(now, FileSeen) == 0) return 0;
+  strcpy(FileSeen, now);
+  rh_vehicles_sense();
+  return 1;
+}
+
+int rh_vehicle_off_track(uint64_t uuid) { Car* c = FindCar(uuid); return c && c->offTrack; }
 
 void rh_vehicles_reset(void)
 {
   CarCount = 0;
   Loaded = 0;
+  FileSeen[0] = '\0';
   FilterCount = 0;
   FilterEnabled = 1;
 }
@@ -505,15 +550,18 @@ static int PassesFilter(uint64_t uuid)
   return 0;
 }
 
-/* Reports each listed car (that the filter lets through) as Appeared, from within this call. */
+/* Reports each listed car (that the filter lets through) as Appeared, from within this call; a lost car as seen before
+ * and gone now (then Disappeared). */
 RH_API uint8_t VehicleServicesStartDiscovery(DiscoveryHandler handler)
 {
   FindCar(0);
+  rh_vehicles_changed();
   for (uint32_t i = 0; i < CarCount && handler != NULL; i++) {
     AdvertisementData ad;
     if (!PassesFilter(Cars[i].uuid)) continue;
     Advertise(&Cars[i], &ad);
     handler(Cars[i].uuid, 0, &ad);
+    if (Cars[i].lost) handler(Cars[i].uuid, 1, &ad);
   }
   return OS_SUCCESS;
 }

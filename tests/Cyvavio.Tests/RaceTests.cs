@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 public class RaceTests {
@@ -127,6 +128,36 @@ public class RaceTests {
     Assert.Contains ("Scene: HomeScene", game.Output);
     Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
     Assert.Equal (1, game.Call ("UnityEngine.PlayerPrefs", "GetInt", "TutorialCompleted"));
+  }
+
+  // The cars file edited mid-race: a car marked offtrack is off the track until the mark goes; a car whose line goes is
+  // lost, which pauses the race until it is back, and lists it as not available.
+  [Fact]
+  public void TheCarsFileMidRaceDelocalizesAndLosesCars () {
+    string cars = Path.GetTempFileName ();
+    string kourai = "01c0f1a2b3c40001 1 Red_Kourai 2a10 normal\n", boson = "02c0f1a2b3c40002 2 Blue_Boson 2a10 full\n";
+    File.WriteAllText (cars, kourai + boson);
+    Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", cars);
+    try {
+      Game game = Lobby (6, 1).Run ("tap StartGameButton", "wait 10");
+      File.WriteAllText (cars, kourai.Replace ("normal", "normal offtrack") + boson);
+      Assert.NotNull (game.Run ("wait 0.2").Call ("UnityEngine.Host", "FindActive", "LocalDelocalizationPanel"));
+      File.WriteAllText (cars, kourai + boson);
+      Assert.Null (game.Run ("wait 0.2").Call ("UnityEngine.Host", "FindActive", "LocalDelocalizationPanel"));
+
+      File.WriteAllText (cars, kourai);
+      Assert.Contains ("button ResumeButton\nbutton QuitButton\nlabel TitleLabel: AI DISCONNECTED", game.Run ("wait 0.2").Screen ());
+      File.WriteAllText (cars, boson);                                            // the AI's car is back, ours is gone
+      Assert.Contains ("label TitleLabel: VEHICLE DISCONNECTED", game.Run ("tap ResumeButton").Screen ());
+      File.WriteAllText (cars, kourai + boson);
+      Assert.DoesNotContain ("TitleLabel", game.Run ("tap ResumeButton").Screen ());
+      File.WriteAllText (cars, boson);
+      game.Run ("wait 0.2", "tap QuitButton", "wait 1", "tap GarageButton");
+      Assert.Contains ("label StatusLabel: NOT AVAILABLE", game.Screen ());
+    } finally {
+      Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", null);
+      File.Delete (cars);
+    }
   }
 
   [Fact]
