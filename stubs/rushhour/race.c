@@ -41,7 +41,7 @@ int32_t  NativeMetaGameCommanderHasStarChallenge(uint32_t commanderId, int32_t s
 
 #define RH_TICK_SECONDS 0.025f         /* a pad sends its steering and its throttle every 50 ms */
 #define RH_LAPS_PER_TICK 0.02          /* a lap in 50 ticks at full throttle */
-#define RH_METERS_PER_LAP 5.0f
+#define RH_MILLIMETRES_PER_LAP 5000.0f /* distances are in millimetres, as the profile's total is read */
 #define RH_DISABLED_TICKS 60
 #define RH_ITEM_USE_TICKS 30
 #define RH_ITEM_COOLDOWN_TICKS 40
@@ -213,9 +213,9 @@ static void item_stop(rh_player* p, int bay) {
   send_item(p, bay);
 }
 
-/* In a battle an attack drains the target's energy unless its support item shields it; empty energy disables the car. */
+/* An attack drains the target's energy unless its support item shields it; empty energy disables the car. */
 static void attack(rh_player* a, rh_player* t) {
-  if (!t || !is_battle() || t->bayState[BAY_SUPPORT] == ITEM_IN_USE) {
+  if (!t || t->bayState[BAY_SUPPORT] == ITEM_IN_USE) {
     return;
   }
   if (race.firstHitter == 0xFFFFFFFFu) {
@@ -303,14 +303,14 @@ static void tick(void) {
     }
     double step = pace_of(p) * RH_LAPS_PER_TICK;
     p->progress += step;
-    p->distance += (float)step * RH_METERS_PER_LAP;
+    p->distance += (float)step * RH_MILLIMETRES_PER_LAP;
     if (!is_battle() && (uint32_t)p->progress > p->laps) {
       p->laps = (uint32_t)p->progress;
       if (cb.raceScore) {
         cb.raceScore(p->id, p->laps);
       }
     }
-    if (is_battle() && !is_local(p) && p->itemCount[BAY_ATTACK] && (race.ticks + 17 * i) % 100 == 0) {
+    if (!is_local(p) && p->itemCount[BAY_ATTACK] && (race.ticks + 17 * i) % 100 == 0) {
       item_start(p, BAY_ATTACK);
     }
     for (int b = 0; b < 2; b++) {
@@ -494,8 +494,9 @@ static void end_game(int how) {
   for (uint32_t i = 0; i < rh_session.count && cb.result; i++) {
     rh_player* p = &pl[i];
     rh_result* r = &results[i];
+    float time = p->finished ? race.ticks * RH_TICK_SECONDS : 0;     /* when it finished; 0: it did not finish */
     cb.result(p->id, p->damageDealt * 100, p->damageReceived * 100, p->deaths, p->kills, r->points, p->rank,
-              p->distance, race.ticks * RH_TICK_SECONDS, p->laps, r->starPoints, r->medalIds, r->medalCounts,
+              p->distance, time, p->laps, r->starPoints, r->medalIds, r->medalCounts,
               r->medalSize, r->achievements, r->achievementSize, r->bountyIds, r->bountyValues, r->bountySize,
               r->starIds, r->starTypes, r->starSize, r->unlocks, r->unlockSize);
   }

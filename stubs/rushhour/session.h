@@ -84,7 +84,7 @@ void       rh_gamelog_reset(void);
 /* profile.c */
 const char* rh_profile_name(void);
 uint32_t   rh_profile_avatar(void);
-void       rh_profile_game_completed(uint32_t points, float distance, uint64_t uuid, const uint32_t* medalIds, const uint32_t* medalCounts,
+void       rh_profile_game_completed(uint32_t points, float distance /* mm */, uint64_t uuid, const uint32_t* medalIds, const uint32_t* medalCounts,
                                      uint32_t medalSize);
 
 #endif

@@ -31,11 +31,14 @@ public class RaceTests {
     Assert.Contains ("slider Throttle: 0.00", waiting);
     Assert.Contains ("label PlaceValueLabel: 2\nlabel PlaceOrdinalLabel: ND", waiting);
     Assert.DoesNotContain ("CommanderName", waiting);
-    game.Run ("slide Throttle 1", "wait 3");
-    Assert.Contains ("label PlaceValueLabel: 1\nlabel PlaceOrdinalLabel: ST\nlabel ScoreValueLabel: 2\nlabel ScoreMaxLabel: / 3",
+    game.Run ("slide Throttle 1", "hold topBayButton 1.2", "wait 1.3");          // we shoot the AI empty first
+    string lead = "label PlaceValueLabel: 1\nlabel PlaceOrdinalLabel: ST\nlabel ScoreValueLabel: 2\nlabel ScoreMaxLabel: / 3";
+    Assert.Contains (lead, game.Screen ());
+    game.Run ("wait 1");                                                         // its shot back empties ours: no score
+    Assert.Contains ("label GameTypeLabel: RACE OF 3 LAPS\nlabel OpponentNameLabel: ROOK\nlabel DurationLabel: 1.5s\n" + lead,
                      game.Screen ());
     Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
-    game.Run ("wait 3");
+    game.Run ("wait 4");
     Assert.Contains ("Scene: ResultsScreenScene", game.Output);
   }
 

@@ -9,26 +9,30 @@ public class ResultsTests {
 
   [Fact]
   public void TabsPerPlayerRematchToTheLobbyAndHomeWithThePoints () {
-    Game game = RaceTests.Lobby (6, 1).Run ("tap StartGameButton", "wait 10", "slide Throttle 1", "wait 6");
+    string[] race = { "tap StartGameButton", "wait 10", "slide Throttle 1", "hold topBayButton 1.2", "wait 6" };
+    Game game = RaceTests.Lobby (6, 1).Run (race);
     string first = game.Screen ();
-    Assert.Matches ("label TabText: ANN\n(.|\n)*label TabText: ROOK", first);       // one tab per player, by rank
+    // One tab per player, by rank: the winner's time, the laps of the one who did not finish.
+    Assert.Matches ("label SubTabText: Time: 00:06\nlabel TabText: ANN\n(.|\n)*label SubTabText: Laps 2/3\nlabel TabText: ROOK", first);
     int points = Label (first, "PointsLabel");
     Assert.Equal (points, Label (first, "StarsBountyLabel") + Label (first, "MedalsBountyLabel") + Label (first, "BountyValueLabel"));
     Assert.Contains ("label StarsBountyLabel: 100", first);                          // Rook's first star
-    Assert.Equal (3, Regex.Matches (first, "label CountLabel: X 1").Count);          // survivor, speedster, champion
+    Assert.Equal (4, Regex.Matches (first, "label CountLabel: X 1").Count);          // first blood, survivor, speedster, champion
     string rook = game.Run ("tap TabObject(Clone)#2").Screen ();
-    Assert.Contains ("label PointsLabel: 0", rook);
-    Assert.DoesNotContain ("CountLabel", rook);
+    Assert.Contains ("label PointsLabel: 100", rook);                                // sharpshooter: its shot back dealt more
+    Assert.Single (Regex.Matches (rook, "CountLabel"));
 
     game.Run ("tap RematchButton", "wait 1");
     Assert.Contains ("scene PreGameLobbyScene", game.Screen ());
-    game.Run ("tap StartGameButton", "wait 10", "slide Throttle 1", "wait 6");
+    game.Run (race);
     string second = game.Screen ();
     Assert.Contains ("label NameLabel: Talon", second);                              // two stars unlock Talon
     points += Label (second, "PointsLabel");
     game.Run ("tap HomeButton", "wait 1");
     Assert.Contains ("scene HomeScene", game.Screen ());
     Assert.Contains ("label PointsLabel: " + points, game.Screen ());
+    game.Run ("tap ProfileButton", "tap MedalsButton");                              // two races of 3 laps of 5 m
+    Assert.Contains ("label StatsLabel: Distance Driven: 30m | Vehicles Raced: 1 | Games Completed: 2", game.Screen ());
   }
 
   [Fact]
