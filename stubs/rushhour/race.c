@@ -41,7 +41,7 @@ int32_t  NativeMetaGameCommanderHasStarChallenge(uint32_t commanderId, int32_t s
 
 #define RH_TICK_SECONDS 0.025f         /* a pad sends its steering and its throttle every 50 ms */
 #define RH_LAPS_PER_TICK 0.02          /* a lap in 50 ticks at full throttle */
-#define RH_METERS_PER_LAP 5.0f
+#define RH_MILLIMETRES_PER_LAP 5000.0f /* distances are in millimetres, as the profile's total is read */
 #define RH_DISABLED_TICKS 60
 #define RH_ITEM_USE_TICKS 30
 #define RH_ITEM_COOLDOWN_TICKS 40
@@ -145,7 +145,7 @@ void rh_race_start(void) {
     p->throttle = p->steering = p->damageDealt = p->damageReceived = p->distance = 0;
     p->energy = p->lastEnergy = 1.0f;
     p->progress = 0;
-    p->laps = p->kills = p->deaths = p->finished = 0;
+    p->laps = p->kills = p->deaths = p->finished = p->delocalized = 0;
     p->rank = i;
     p->disabledTicks = p->receivingDamage = p->lastDamage = 0;
     for (int b = 0; b < 2; b++) {
@@ -213,9 +213,9 @@ static void item_stop(rh_player* p, int bay) {
   send_item(p, bay);
 }
 
-/* In a battle an attack drains the target's energy unless its support item shields it; empty energy disables the car. */
+/* An attack drains the target's energy unless its support item shields it; empty energy disables the car. */
 static void attack(rh_player* a, rh_player* t) {
-  if (!t || !is_battle() || t->bayState[BAY_SUPPORT] == ITEM_IN_USE) {
+  if (!t || t->bayState[BAY_SUPPORT] == ITEM_IN_USE) {
     return;
   }
   if (race.firstHitter == 0xFFFFFFFFu) {
@@ -257,8 +257,30 @@ static float pace_of(const rh_player* p) {
 
 static void end_game(int how);
 
+/* The cars as the vehicles file has them now: a car marked off the track is delocalized until the mark is gone; a lost
+ * car (its line gone, out of reach) pauses the game, as its player's or the AI's car disconnected. */
+static int cars_lost(void) {
+  rh_vehicles_changed();
+  for (uint32_t i = 0; i < rh_session.count; i++) {
+    rh_player* p = &rh_session.players[i];
+    uint32_t off = p->uuid && rh_vehicle_off_track(p->uuid);
+    if (off != p->delocalized && cb.delocalized) {
+      cb.delocalized(p->id, off);
+    }
+    p->delocalized = off;
+    if (p->uuid && !rh_vehicle_in_reach(p->uuid)) {
+      race.paused = 1;
+      if (cb.pause) {
+        cb.pause(RH_SEND_TO_ALL, p->id, p->id, 1, p->type == RH_PLAYER_AI ? 4 : 3);  /* (AI)VehicleDisconnected */
+      }
+      return 1;
+    }
+  }
+  return 0;
+}
+
 static void tick(void) {
-  if (!race.running || race.paused || race.ended) {
+  if (!race.running || race.paused || race.ended || cars_lost()) {
     return;
   }
   race.ticks++;
@@ -281,14 +303,14 @@ static void tick(void) {
     }
     double step = pace_of(p) * RH_LAPS_PER_TICK;
     p->progress += step;
-    p->distance += (float)step * RH_METERS_PER_LAP;
+    p->distance += (float)step * RH_MILLIMETRES_PER_LAP;
     if (!is_battle() && (uint32_t)p->progress > p->laps) {
       p->laps = (uint32_t)p->progress;
       if (cb.raceScore) {
         cb.raceScore(p->id, p->laps);
       }
     }
-    if (is_battle() && !is_local(p) && p->itemCount[BAY_ATTACK] && (race.ticks + 17 * i) % 100 == 0) {
+    if (!is_local(p) && p->itemCount[BAY_ATTACK] && (race.ticks + 17 * i) % 100 == 0) {
       item_start(p, BAY_ATTACK);
     }
     for (int b = 0; b < 2; b++) {
@@ -472,8 +494,9 @@ static void end_game(int how) {
   for (uint32_t i = 0; i < rh_session.count && cb.result; i++) {
     rh_player* p = &pl[i];
     rh_result* r = &results[i];
+    float time = p->finished ? race.ticks * RH_TICK_SECONDS : 0;     /* when it finished; 0: it did not finish */
     cb.result(p->id, p->damageDealt * 100, p->damageReceived * 100, p->deaths, p->kills, r->points, p->rank,
-              p->distance, race.ticks * RH_TICK_SECONDS, p->laps, r->starPoints, r->medalIds, r->medalCounts,
+              p->distance, time, p->laps, r->starPoints, r->medalIds, r->medalCounts,
               r->medalSize, r->achievements, r->achievementSize, r->bountyIds, r->bountyValues, r->bountySize,
               r->starIds, r->starTypes, r->starSize, r->unlocks, r->unlockSize);
   }
@@ -540,13 +563,15 @@ RH_API void NativeGamepadRemoveAllDelegates(void) {
 
 /* ---- requests ---- */
 
-static void tutorial_overlay(int stage, int32_t overlay) {
+static int tutorial_overlay(int stage, int32_t overlay) {
   if (rh_session.gameDefinitionId == RH_GAME_TUTORIAL && race.running && race.tutorialStage == stage) {
     race.tutorialStage++;
     if (cb.tutorialOverlay) {
       cb.tutorialOverlay(overlay);
     }
+    return 1;
   }
+  return 0;
 }
 
 RH_API void NativeGamepadRequestBayAction(uint32_t playerId, uint32_t bayType, uint32_t itemType, int32_t action) {
@@ -571,8 +596,8 @@ RH_API void NativeGamepadRequestSteeringChange(uint32_t playerId, int32_t steeri
     p->steering = (float)steeringDecision * absSteeringValue;
     if (p->steering <= -0.3f) {
       tutorial_overlay(2, 4);                          /* turned left: now tilt right */
-    } else if (p->steering >= 0.3f) {
-      tutorial_overlay(3, 0);
+    } else if (p->steering >= 0.3f && tutorial_overlay(3, 0) && cb.demoFinished) {
+      cb.demoFinished();                               /* tilted right: the overlays are through, the demo ends */
     }
   }
   tick();

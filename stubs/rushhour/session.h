@@ -38,7 +38,7 @@ typedef struct {
   /* race */
   float    throttle, steering, energy, lastEnergy, damageDealt, damageReceived, distance;
   double   progress;
-  uint32_t laps, kills, deaths, rank, finished;
+  uint32_t laps, kills, deaths, rank, finished, delocalized;
   int      disabledTicks, receivingDamage, lastDamage;
   uint32_t items[2][8], itemCount[2];
   int      bayState[2];          /* ItemActionState of the attack (0) and support (1) bay */
@@ -84,7 +84,7 @@ void       rh_gamelog_reset(void);
 /* profile.c */
 const char* rh_profile_name(void);
 uint32_t   rh_profile_avatar(void);
-void       rh_profile_game_completed(uint32_t points, float distance, uint64_t uuid, const uint32_t* medalIds, const uint32_t* medalCounts,
+void       rh_profile_game_completed(uint32_t points, float distance /* mm */, uint64_t uuid, const uint32_t* medalIds, const uint32_t* medalCounts,
                                      uint32_t medalSize);
 
 #endif

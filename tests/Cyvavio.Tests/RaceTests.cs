@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 public class RaceTests {
@@ -30,11 +31,14 @@ public class RaceTests {
     Assert.Contains ("slider Throttle: 0.00", waiting);
     Assert.Contains ("label PlaceValueLabel: 2\nlabel PlaceOrdinalLabel: ND", waiting);
     Assert.DoesNotContain ("CommanderName", waiting);
-    game.Run ("slide Throttle 1", "wait 3");
-    Assert.Contains ("label PlaceValueLabel: 1\nlabel PlaceOrdinalLabel: ST\nlabel ScoreValueLabel: 2\nlabel ScoreMaxLabel: / 3",
+    game.Run ("slide Throttle 1", "hold topBayButton 1.2", "wait 1.3");          // we shoot the AI empty first
+    string lead = "label PlaceValueLabel: 1\nlabel PlaceOrdinalLabel: ST\nlabel ScoreValueLabel: 2\nlabel ScoreMaxLabel: / 3";
+    Assert.Contains (lead, game.Screen ());
+    game.Run ("wait 1");                                                         // its shot back empties ours: no score
+    Assert.Contains ("label GameTypeLabel: RACE OF 3 LAPS\nlabel OpponentNameLabel: ROOK\nsprite ItemSprite: car_Item_blaster\nlabel DurationLabel: 1.5s\n" + lead,
                      game.Screen ());
     Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
-    game.Run ("wait 3");
+    game.Run ("wait 4");
     Assert.Contains ("Scene: ResultsScreenScene", game.Output);
   }
 
@@ -113,16 +117,52 @@ public class RaceTests {
   }
 
   [Fact]
-  public void TheTutorialShowsItsOverlaysAndEndsAtHome () {
+  public void TheTutorialTakesThrottleAndTiltThroughItsOverlaysToTheDemosEndAndHome () {
     Game game = Lobby (4, 0, 0x02c0f1a2b3c40002).Run ("tap StartGameButton", "wait 10");
+    Func<string, bool> shown = name => game.Call ("UnityEngine.Host", "FindActive", name) != null;
     Assert.Contains ("TutorialOverlayCallback State: TUT_OVERLAY_THROTTLE_UP", game.Output);
-    Assert.Null (game.Call ("UnityEngine.Host", "FindActive", "RotateLeftOverlay"));
+    Assert.True (shown ("DemoPanel"));
+    Assert.False (shown ("RotateLeftOverlay"));
     game.Run ("slide Throttle 1");
-    Assert.NotNull (game.Call ("UnityEngine.Host", "FindActive", "RotateLeftOverlay"));   // throttle up done: tilt left
+    Assert.True (shown ("RotateLeftOverlay"));                                    // throttle up done: tilt left
+    game.Run ("tilt -0.5");
+    Assert.True (!shown ("RotateLeftOverlay") && shown ("RotateRightOverlay"));
+    game.Run ("tilt 0.5");
+    Assert.False (shown ("RotateRightOverlay") || shown ("DemoPanel"));          // the overlays are through: the demo ends
     game.Run ("wait 3");
     Assert.Contains ("Scene: HomeScene", game.Output);
     Assert.DoesNotContain ("Scene: ResultsScreenScene", game.Output);
     Assert.Equal (1, game.Call ("UnityEngine.PlayerPrefs", "GetInt", "TutorialCompleted"));
+  }
+
+  // The cars file edited mid-race: a car marked offtrack is off the track until the mark goes; a car whose line goes is
+  // lost, which pauses the race until it is back, and lists it as not available.
+  [Fact]
+  public void TheCarsFileMidRaceDelocalizesAndLosesCars () {
+    string cars = Path.GetTempFileName ();
+    string kourai = "01c0f1a2b3c40001 1 Red_Kourai 2a10 normal\n", boson = "02c0f1a2b3c40002 2 Blue_Boson 2a10 full\n";
+    File.WriteAllText (cars, kourai + boson);
+    Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", cars);
+    try {
+      Game game = Lobby (6, 1).Run ("tap StartGameButton", "wait 10");
+      File.WriteAllText (cars, kourai.Replace ("normal", "normal offtrack") + boson);
+      Assert.NotNull (game.Run ("wait 0.2").Call ("UnityEngine.Host", "FindActive", "LocalDelocalizationPanel"));
+      File.WriteAllText (cars, kourai + boson);
+      Assert.Null (game.Run ("wait 0.2").Call ("UnityEngine.Host", "FindActive", "LocalDelocalizationPanel"));
+
+      File.WriteAllText (cars, kourai);
+      Assert.Contains ("button ResumeButton\nbutton QuitButton\nlabel TitleLabel: AI DISCONNECTED", game.Run ("wait 0.2").Screen ());
+      File.WriteAllText (cars, boson);                                            // the AI's car is back, ours is gone
+      Assert.Contains ("label TitleLabel: VEHICLE DISCONNECTED", game.Run ("tap ResumeButton").Screen ());
+      File.WriteAllText (cars, kourai + boson);
+      Assert.DoesNotContain ("TitleLabel", game.Run ("tap ResumeButton").Screen ());
+      File.WriteAllText (cars, boson);
+      game.Run ("wait 0.2", "tap QuitButton", "wait 1", "tap GarageButton");
+      Assert.Contains ("label StatusLabel: NOT AVAILABLE", game.Screen ());
+    } finally {
+      Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", null);
+      File.Delete (cars);
+    }
   }
 
   [Fact]
