@@ -138,10 +138,12 @@ public class GamePlayer {
           root.transform.localScale = Vector3.one * 0.016f;
         }
       }
-      // The race's art: the start lights and the energy bar's gem.
+      // The race's art: the start lights, the off-track and tutorial demo panels and the energy bar's gem.
       GamePadInputBehaviour pad = UnityEngine.Object.FindObjectOfType<GamePadInputBehaviour> ();
       if (pad != null) {
         pad.LightsObject.GetComponent<UISprite> ().spriteName = "UI_driving-start-lights";
+        pad.LocalDelocalizationPanel.GetComponent<UISprite> ().spriteName = "UI_driving-off-track";
+        pad.DemoPanel.GetComponent<UISprite> ().spriteName = "UI_driving-demo";
         pad.EnergyBar.gem.GetComponent<EnergyBarGem> ().gemSprite.spriteName = "UI_driving-energy-gem";
       }
       // The garage's scene data: the upgrade tree's grid is three rows high; the armory's bays start with the overview's
