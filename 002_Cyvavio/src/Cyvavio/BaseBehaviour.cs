@@ -8,8 +8,8 @@ namespace Cyvavio
   /// <summary>
   /// Base of every screen. When its scene starts it gets the bundle the previous screen sent, then
   /// WillTransitionIn and DidTransitionIn; PushScene and PopScene run WillTransitionOut, move the
-  /// navigation stack, then run DidTransitionOut before the next scene loads. A TransitionDelegate on the same object animates
-  /// between the two hooks of each pair.
+  /// navigation stack, then run DidTransitionOut before the next scene loads. A TransitionDelegate
+  /// on the same object animates between the two hooks of each pair.
   /// </summary>
   public abstract class BaseBehaviour : MainThreadBehaviour
   {
