@@ -106,13 +106,14 @@
 
         protected override void WillTransitionOut()
         {
-            // Mirrors the subscriptions made in WillTransitionIn, so no handler fires after
-            // leaving and none doubles up on the next entry.
+            // Mirrors the subscriptions made in WillTransitionIn and those on the centred car, so
+            // no handler fires after leaving and none doubles up on the next entry.
             VehiclePool.StopDiscoveringVehicles();
             ScrollView.ItemNeedsSetupEvent -= HandleCellNeedsSetupEvent;
             ScrollView.DidScrollToItemEvent -= HandleDidScrollToCellEvent;
             ScrollView.NumberOfItemsEvent -= HandleNumberOfItemsEvent;
             VehiclePool.ContentsChangedEvent -= HandlePoolContentsChanged;
+            StopObservingVehicle(LastSelectedVehicle);
         }
 
         protected override void DidTransitionOut()
