@@ -47,6 +47,11 @@ public class GarageVehicleSelectBehaviour : BaseVehicleSelectBehaviour
     base.DidTransitionOut();
     DAS.SetGlobal("$phys", null);
 
+    // The car outlives this scene, so its handler goes on every exit; a return scrolls to the car
+    // and adds it again.
+    if (LastSelectedVehicle != null) {
+      LastSelectedVehicle.ConnectionStateEvent -= HandleSelectedVehicleConnectionStateEvent;
+    }
     // Only disconnects when this scene is no longer on the navigation stack; pushing upgrades or
     // item bays keeps the car connected for the next screen.
     if (!NavigationStack.SharedInstance.Contains(Application.loadedLevelName) && LastSelectedVehicle != null) {
@@ -62,7 +67,8 @@ public class GarageVehicleSelectBehaviour : BaseVehicleSelectBehaviour
     // to the new cell.
     _SelectedCell = (GarageVehicleCell)item;
     // The previous car is disconnected and unsubscribed only when the selection really changes;
-    // rescrolling to the same car keeps its connection and handler.
+    // rescrolling to the same car keeps its connection, and its handler is removed before it is
+    // added below, so it is subscribed once.
     if (LastSelectedVehicle != null && LastSelectedVehicle != ((GarageVehicleCell)item).Vehicle) {
       LastSelectedVehicle.SetDesiredConnectionState( DesiredConnectionState.Disconnected );
       LastSelectedVehicle.ConnectionStateEvent -= HandleSelectedVehicleConnectionStateEvent;
@@ -73,6 +79,7 @@ public class GarageVehicleSelectBehaviour : BaseVehicleSelectBehaviour
     // Tags logging with the car's id in hex, for example 3054 becomes "0xbee".
     DAS.SetGlobal("$phys", "0x" + LastSelectedVehicle.UuId.ToString("x"));
 
+    LastSelectedVehicle.ConnectionStateEvent -= HandleSelectedVehicleConnectionStateEvent;
     LastSelectedVehicle.ConnectionStateEvent += HandleSelectedVehicleConnectionStateEvent;
     // Called once by hand so the button and cell reflect the current state without waiting for the
     // next connection change.

@@ -1,4 +1,7 @@
 // The garage (issue 12): browse the cars, rename one, update its firmware, buy and sell upgrades with points.
+using System;
+using System.Linq;
+using System.Reflection;
 using Xunit;
 
 public class GarageTests {
@@ -13,6 +16,31 @@ public class GarageTests {
   // In the Combat tree the choices are #1 Standard Guns (default), #2 Hot Rounds (200), #3 Weapon Mount (200),
   // #4 Plasma Rounds (400, after Hot Rounds), #5 Twin Weapon Mount (400, after Weapon Mount); the category holds 3.
   internal static readonly string[] BuyHotRounds = { "tap ChoicePrefab(Clone)#2", "tap ActionButton1", "tap ActionButton2", "wait 1" };
+
+  // How many handlers the car ID holds on its event NAME whose object is of the type SCREEN (the car outlives screens).
+  internal static int Handlers (Game game, ulong id, string name, string screen) {
+    object car = game.Call ("Cyvavio.Models.Vehicle", "VehicleForUuId", id);
+    Delegate handlers = (Delegate)car.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (car);
+    return handlers == null ? 0 : handlers.GetInvocationList ().Count (handler => handler.Target != null && handler.Target.GetType ().Name == screen);
+  }
+
+  internal static readonly string[] CarEvents = { "ConnectionStateEvent", "FirmwareVersionEvent", "BatteryStateEvent", "ItemBaysEvent",
+    "UpgradesCategoriesEvent" };
+
+  [Fact]
+  public void TheCentredCarHoldsTheGarageHandlersOnceAndNoneAfterTheGarageIsLeft () {
+    const ulong RedKourai = 0x01c0f1a2b3c40001;
+    Game game = Garage (0);
+    // The connection state feeds three handlers of the garage: the cell's refresh, the firmware hook and the name button.
+    Assert.Equal (3, Handlers (game, RedKourai, "ConnectionStateEvent", "GarageVehicleSelectBehaviour"));
+    game.Run ("tap Background#2", "wait 1");
+    Assert.All (CarEvents, name => Assert.Equal (0, Handlers (game, RedKourai, name, "GarageVehicleSelectBehaviour")));
+    game.Run ("back", "wait 1");
+    Assert.Equal (3, Handlers (game, RedKourai, "ConnectionStateEvent", "GarageVehicleSelectBehaviour"));
+    game.Run ("back", "wait 1");
+    Assert.Contains ("scene HomeScene", game.Screen ());
+    Assert.All (CarEvents, name => Assert.Equal (0, Handlers (game, RedKourai, name, "GarageVehicleSelectBehaviour")));
+  }
 
   [Fact]
   public void RenameUpdateFirmwareAndBuyAndSellAnUpgradeFromHome () {
