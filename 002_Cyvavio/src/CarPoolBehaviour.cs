@@ -113,11 +113,13 @@ public class CarPoolBehaviour : BaseBehaviour
 			DispatchMain(() =>
 			{
 				// Only close cars get a cell on discovery. Every added car is still observed, so a
-				// later change to Close adds its cell through HandleVehicleChangedEvent.
+				// later change to Close adds its cell through HandleVehicleChangedEvent, and kept in
+				// VehiclesById, so WillTransitionOut stops observing it too.
 				if (vehicle.Proximity == Proximity.Close) {
 					AddVehicle(vehicle);
 					UpdateCellForVehicle(vehicle);
 				}
+				VehiclesById[vehicle.UuId] = vehicle;
 				StartObservingVehicle(vehicle);
 			});
 		}
@@ -145,6 +147,8 @@ public class CarPoolBehaviour : BaseBehaviour
 	}
 
 	void StartObservingVehicle(Vehicle vehicle) {
+		// A car is reported again on each sighting, so its handlers are removed before they are added.
+		StopObservingVehicle(vehicle);
 		vehicle.NameEvent += HandleVehicleChangedEvent;
 		vehicle.FirmwareVersionEvent += HandleVehicleChangedEvent;
 		vehicle.ConnectionStateEvent += HandleVehicleChangedEvent;
