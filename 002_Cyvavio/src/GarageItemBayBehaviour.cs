@@ -602,9 +602,13 @@ public class GarageItemBayBehaviour : BaseBehaviour
             {
                 var tap = TweenAlpha.Begin(ProTipView.gameObject, _TweenTime, 1);
                 tap.SetStartToCurrentValue();
-                // Touch is turned back on only when the pro tip finishes fading in. If ProTipView
-                // is missing, this branch never turns touch back on.
+                // Touch is turned back on only when the pro tip finishes fading in; without a pro
+                // tip it is turned back on straight away.
                 EventDelegate.Add(tap.onFinished, new EventDelegate(() => TurnOnTouch()), true);
+            }
+            else
+            {
+                TurnOnTouch();
             }
         }
         else

@@ -65,4 +65,13 @@ public class ArmoryTests {
     game.Run (Act (3)).Run ("wait 1");
     Assert.Contains ("label TitleLabel: FIXED SLOT", game.Screen ());
   }
+
+  [Fact]
+  public void AnArmoryWithoutAProTipTakesTapsAgainBackInTheOverview () {
+    Game game = GarageTests.Garage (0).Run ("tap Background#1", "wait 1");
+    game.Find ("GarageItemBayBehaviour").ProTipView = null;
+    game.Run ("tap OverviewSlotPrefab(Clone)#1", "wait 1", "back", "wait 1", "tap OverviewSlotPrefab(Clone)#4", "wait 1");
+    Assert.DoesNotContain ("error: touch is off", game.Output);
+    Assert.StartsWith ("SHIELD UNEQUIP", Items (game));
+  }
 }
