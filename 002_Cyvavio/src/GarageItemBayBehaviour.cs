@@ -254,9 +254,8 @@ public class GarageItemBayBehaviour : BaseBehaviour
         }
         else if (transactionItem.EquipState == ItemEquipState.IES_CAN_EQUIP)
         {
-            // Equips into the bay position being edited. On failure, the focus slot decides which
-            // explanation is shown. The checks below assume FocusSlot.Item is not null when the
-            // equip fails.
+            // Equips into the bay position being edited. On failure, a hard-equipped item in the
+            // focus slot gets its own explanation; an empty or other focus slot gets the plain error.
             if (Vehicle.EquipItem(ItemBayContainer.FocusSlot.Index, transactionItem) == Cyvavio.OperationStatus.Success)
             {
                 AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiItemMountSecondary);
@@ -264,7 +263,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
                 slot.State = Cyvavio.UI.ItemBayGenericSlot.EquipState.Equipped;
                 ItemBayContainer.OperationMode = ItemBayContainer.Mode.Overview;
             }
-            else if (ItemBayContainer.FocusSlot.Item.EquipState == ItemEquipState.IES_HARD_EQUIPPED)
+            else if (ItemBayContainer.FocusSlot.Item != null && ItemBayContainer.FocusSlot.Item.EquipState == ItemEquipState.IES_HARD_EQUIPPED)
             {
                 DisplayDialog(
                     Localization.Get("armoryBaySlotAlert.title.equipInFixedSlotTitle").ToUpper(),
@@ -276,7 +275,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
             {
                 DisplayDialog(
                     Localization.Get("armory.errorAlert.title").ToUpper(),
-                    string.Format(Localization.Get("armory.errorAlertMessage.equip"), ItemBayContainer.FocusSlot.Item.LocalizedName),
+                    string.Format(Localization.Get("armory.errorAlertMessage.equip"), transactionItem.LocalizedName),
                     Localization.Get("armoryBay.button.back").ToUpper()
                 );
             }
@@ -317,7 +316,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
                 {
                     DisplayDialog(
                         Localization.Get("armory.errorAlert.title").ToUpper(),
-                        string.Format(Localization.Get("armory.errorAlertMessage.move"), ItemBayContainer.FocusSlot.Item.LocalizedName),
+                        string.Format(Localization.Get("armory.errorAlertMessage.move"), transactionItem.LocalizedName),
                         Localization.Get("armoryBay.button.back").ToUpper()
                     );
                 }
