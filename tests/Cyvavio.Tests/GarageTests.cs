@@ -24,7 +24,7 @@ public class GarageTests {
     return handlers == null ? 0 : handlers.GetInvocationList ().Count (handler => handler.Target != null && handler.Target.GetType ().Name == screen);
   }
 
-  internal static readonly string[] CarEvents = { "ConnectionStateEvent", "FirmwareVersionEvent", "BatteryStateEvent", "ItemBaysEvent",
+  static readonly string[] CarEvents = { "ConnectionStateEvent", "FirmwareVersionEvent", "BatteryStateEvent", "ItemBaysEvent",
     "UpgradesCategoriesEvent" };
 
   [Fact]
