@@ -64,13 +64,16 @@ public class CommanderUnlockOverlay : MonoBehaviour
   public void SetupAnimation(List<uint> unlocks, List<CommanderStarData> commanders, bool coraxUnlocked)
   {
     // Contents are the same as in Setup, but the actual animation driven by this Overlay is slightly different
-    DAS.Event("NavigationStack.AlertView","Results.CommanderUnlockPopup.Show");
+    // Setup logs the show event.
     Setup(unlocks, commanders, coraxUnlocked, true);
     hideCloseButton = true;
     SetCloseButton();
     // One three-second step per grid child; when the counter reaches zero the root receives
     // InitTallyOverlay.
     showCounter = CommanderUnlockGrid.GetChildList().Count;
+    showIndex = 0;
+    // The first card is in view from the start, so its audio plays now.
+    if ((UnlockModules.Count > 0) && (null != UnlockModules[0])) UnlockModules[0].WillTransitionIn();
     StartCoroutine("ShowObjectForTime");
   }
 
@@ -85,14 +88,12 @@ public class CommanderUnlockOverlay : MonoBehaviour
     showCounter--;
     if (getCurrentIndex() < (CommanderUnlockGrid.GetChildList().Count - 1))
     {
-      // showIndex is never reset here, so it keeps counting from its earlier value when setup runs
-      // again.
+      // showIndex starts at the first card on each SetupAnimation.
       int newIndex = ++showIndex;
       if ((newIndex < UnlockModules.Count) && (newIndex >= 0))
       {
         CommanderUnlockModule module = UnlockModules[newIndex];
-        // Audio plays for the card being scrolled to; the first card gets no WillTransitionIn
-        // call.
+        // Audio plays for the card being scrolled to; SetupAnimation plays the first card's.
         if (null != module) module.WillTransitionIn();
       }
       UnlockScrollView.MoveXRight();
@@ -135,8 +136,8 @@ public class CommanderUnlockOverlay : MonoBehaviour
     else
     {
       CloseButton.gameObject.SetActive(true);
-      // Each call adds another delegate, so repeated setups add repeated close handlers.
-      CloseButton.onClick.Add(new EventDelegate(this, "CloseButtonPressed"));
+      // EventDelegate.Add skips an equal delegate, so repeated setups keep one close handler.
+      EventDelegate.Add(CloseButton.onClick, new EventDelegate(this, "CloseButtonPressed"));
     }
   }
 
@@ -147,8 +148,8 @@ public class CommanderUnlockOverlay : MonoBehaviour
     {
       children.Add(child.gameObject);
     }
-    // Destroy is deferred to end of frame, so Reposition in the same Setup call may still count
-    // the old children.
-    children.ForEach(child => Destroy(child));
+    // NGUITools.Destroy takes each child out of the grid at once (the destroy itself waits for the
+    // end of the frame), so Reposition in the same Setup call counts only the new cards.
+    children.ForEach(child => NGUITools.Destroy(child));
   }
 }

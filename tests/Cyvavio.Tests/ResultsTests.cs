@@ -78,4 +78,22 @@ public class ResultsTests {
       Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", null);
     }
   }
+
+  [Fact]
+  public void TheCommandersCardsAfterTheAnimationStartAtTheFirstCell () {
+    Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", "1");
+    try {
+      Game game = RaceTests.Lobby (6, 1).Run ("tap StartGameButton", "wait 10", "tap EnergyLabelButton", "tap EnergyLabelButton",
+                                              "tap EnergyLabelButton", "tap EndGameThreeStarsButton", "wait 19");
+      Assert.Contains ("Starting Tally Animation", game.Output);
+      game.Run ("tap CommandersButton", "wait 0.1");                                   // the same four cards again
+      dynamic overlay = game.Find ("CommanderUnlockOverlay");
+      dynamic grid = overlay.CommanderUnlockGrid;
+      Assert.Equal (4, (int)grid.transform.childCount);
+      Assert.Equal (0f, (float)grid.transform.GetChild (0).localPosition.x);
+      Assert.InRange ((int)overlay.getCurrentIndex (), 0, 3);                           // a card of this setup is centred
+    } finally {
+      Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", null);
+    }
+  }
 }
