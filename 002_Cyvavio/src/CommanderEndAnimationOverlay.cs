@@ -24,26 +24,30 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
     Challenges = new List<CommanderStarData>();
     Unlocks = new List<uint>();
 
-    // Each entry is added and shown at once, so the queue never holds more than one item and every
-    // module fades in at the same moment.
+    // Every entry is queued first; the modules are then shown one at a time, each after the one
+    // before has faded out.
     foreach (CommanderStarData commander in commanders)
     {
       Challenges.Add(commander);
-      ShowChallengeObject();
     }
     foreach (uint unlock in unlocks)
     {
       Unlocks.Add(unlock);
-      ShowUnlockObject();
     }
     if (coraxUnlocked)
     {
       isCoraxUnlocked = coraxUnlocked;
-      ShowCoraxUnlock();
     }
-    // Runs in the same frame as the modules above, so the tally starts while they are still on
-    // screen.
-    ShowNextOverlay();
+    // The tally starts only once the queue is empty.
+    ShowNextObject();
+  }
+
+  private void ShowNextObject()
+  {
+    if (Challenges.Count > 0) ShowChallengeObject();
+    else if (Unlocks.Count > 0) ShowUnlockObject();
+    else if (isCoraxUnlocked) ShowCoraxUnlock();
+    else ShowNextOverlay();
   }
 
   private void ShowChallengeObject()
@@ -77,6 +81,7 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
     CommanderUnlockModule unlockModule = (CommanderUnlockModule)unlock.GetComponent<CommanderUnlockModule>();
 
     unlockModule.SetupCorax(false);
+    isCoraxUnlocked = false;
     StartCoroutine(ShowObjectForTime(unlock));
   }
 
@@ -86,15 +91,14 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
     ScoreOverlay.SetActive(true);
     CommanderScoreTallyOverlay scoreOverlay = (CommanderScoreTallyOverlay)ScoreOverlay.GetComponent<CommanderScoreTallyOverlay>();
     scoreOverlay.InitBountyAnim();
-    // Deactivating this object stops its coroutines, so the pending fade-out and destroy for the
-    // spawned modules may never run.
+    // Every module has faded out and been destroyed by now.
     gameObject.SetActive(false);
   }
 
   IEnumerator ShowObjectForTime(GameObject module)
   {
     // Three seconds visible, then a two-second fade; destruction waits three seconds so the fade
-    // finishes first.
+    // finishes first, and the next module follows it.
     yield return new WaitForSeconds(3.0f);
     StartCoroutine(RemoveObjectInTime(module));
   }
@@ -104,6 +108,7 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
     TweenAlpha.Begin(module, 2.0f, 0.0f);
     yield return new WaitForSeconds(3.0f);
     NGUITools.Destroy(module);
+    ShowNextObject();
   }
 
   private GameObject AddObjectToScene(GameObject obj)

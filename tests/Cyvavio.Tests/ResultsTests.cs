@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -95,5 +98,32 @@ public class ResultsTests {
     } finally {
       Environment.SetEnvironmentVariable ("CYVAVIO_DEV_SETTINGS", null);
     }
+  }
+
+  [Fact]
+  public void TheEndAnimationShowsEachModuleInTurnThenTheTally () {
+    Game game = new Game ().AtHome ("ANN");
+    dynamic overlay = game.Place ("CommanderEndAnimationOverlay");
+    Type tally = ((object)overlay).GetType ().Assembly.GetType ("CommanderScoreTallyOverlay");
+    object score = ((dynamic)overlay.ScoreOverlay).GetComponent (tally);          // the results screen's tally of this match
+    tally.GetField ("data", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (score, game.New ("GamePlayerResultData"));
+    dynamic star = game.New ("CommanderStarData");
+    star.CommanderId = 1u;
+    star.StarType = (dynamic)Enum.ToObject (((object)star.StarType).GetType (), 1);
+    IList stars = (IList)Activator.CreateInstance (typeof (List<>).MakeGenericType (((object)star).GetType ()));
+    stars.Add ((object)star);
+    overlay.Setup (new List<uint> { 3u }, (dynamic)stars, true);                  // Rook's first star, Talon, Corax
+
+    string[] shown = { "Challenge1Label: Beat Rook", "NameLabel: Talon", "NameLabel: CORAX" };
+    for (int i = 0; i < shown.Length; i++) {
+      string screen = game.Run ("wait " + (i == 0 ? 2.5 : 6)).Screen ();          // each fades in, stays, fades out
+      for (int j = 0; j < shown.Length; j++) {
+        Assert.Equal (i == j, screen.Contains (shown[j]));
+      }
+      Assert.DoesNotContain ("Starting Tally Animation", game.Output);
+    }
+    game.Run ("wait 6");
+    Assert.Contains ("Starting Tally Animation", game.Output);
+    Assert.Equal (0, Regex.Matches (game.Screen (), "Challenge1Label|NameLabel").Count);
   }
 }
