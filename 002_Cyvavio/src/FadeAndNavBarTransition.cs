@@ -41,14 +41,14 @@ public class FadeAndNavBarTransition : Cyvavio.UI.TransitionDelegate {
       if (NavigationBar != null) {
         tweensPending++;
 
-        // Only y is animated; x is kept from the current position and is also used for z.
+        // Only y is animated; x and z are kept from the current position.
         Vector3 fromPosition = new Vector3(NavigationBar.transform.position.x,
                                            kOnscreenPos,
-                                           NavigationBar.transform.position.x);
+                                           NavigationBar.transform.position.z);
 
         Vector3 toPosition = new Vector3(NavigationBar.transform.position.x,
                                          kOffscreenPos,
-                                         NavigationBar.transform.position.x);
+                                         NavigationBar.transform.position.z);
 
         TweenPosition tweenPosition = TweenPosition.Begin(NavigationBar,
                                                           kTransitionDuration,
@@ -73,11 +73,11 @@ public class FadeAndNavBarTransition : Cyvavio.UI.TransitionDelegate {
 
         Vector3 fromPosition = new Vector3(NavigationBar.transform.position.x,
                                            kOffscreenPos,
-                                           NavigationBar.transform.position.x);
+                                           NavigationBar.transform.position.z);
 
         Vector3 toPosition = new Vector3(NavigationBar.transform.position.x,
                                          kOnscreenPos,
-                                         NavigationBar.transform.position.x);
+                                         NavigationBar.transform.position.z);
 
         TweenPosition tweenPosition = TweenPosition.Begin(NavigationBar, kTransitionDuration, toPosition);
         tweenPosition.from = fromPosition;
