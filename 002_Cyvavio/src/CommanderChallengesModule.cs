@@ -22,8 +22,7 @@ public class CommanderChallengesModule : MonoBehaviour {
 		// first use.
 		CommanderType commander = CommanderType.GetCommanderType(data.CommanderId);	
 		
-		// Each Setup call adds another close handler unless hidden, so repeated calls stack
-		// handlers; only the first press has an effect, since the object is then inactive.
+		// Repeated Setup calls keep one close handler, since EventDelegate.Add skips an equal one.
 		SetCloseButton();
 		SetSprite(commander.GetImageHead());
 		SetStarData(data.StarType, commander);
@@ -106,7 +105,7 @@ public class CommanderChallengesModule : MonoBehaviour {
 		}
 		else
 		{
-			CloseButton.onClick.Add(new EventDelegate(this, "CloseButtonPressed"));
+			EventDelegate.Add(CloseButton.onClick, new EventDelegate(this, "CloseButtonPressed"));
 		}
 	}
 	
