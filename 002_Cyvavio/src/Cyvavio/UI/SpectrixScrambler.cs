@@ -36,6 +36,11 @@ namespace Cyvavio.UI
     {
       StopAllCoroutines();
     }
+
+    private void OnDestroy()
+    {
+      Destroy(_Material);
+    }
   
     void OnRenderImage(RenderTexture inputTexture, RenderTexture outputTexture)
     {
