@@ -25,14 +25,13 @@ public class GenericTweenTransition : TransitionDelegate {
     int tweenersCount = Tweeners.Length;
 
     foreach (var tweener in Tweeners) {
-      // AddOnFinished is called on every transition, so the same tweener keeps earlier callbacks
-      // from previous transitions.
-      tweener.AddOnFinished(() => {
+      // One-shot, so each transition's callback leaves the tweener once it has run.
+      EventDelegate.Add(tweener.onFinished, () => {
         tweenersCount--;
         if (tweenersCount == 0) {
           completionBlock();
         }
-      });
+      }, true);
 
       tweener.enabled = true;
       if (transitionType == Cyvavio.BaseBehaviour.NavigationTransitionType.Reveal) {
