@@ -100,6 +100,7 @@ public class ResultsTests {
     }
   }
 
+  // No screen holds the end animation overlay yet: it is placed as a prefab and set up as a results screen would.
   [Fact]
   public void TheEndAnimationShowsEachModuleInTurnThenTheTally () {
     Game game = new Game ().AtHome ("ANN");
