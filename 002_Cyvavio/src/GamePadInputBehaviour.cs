@@ -982,9 +982,8 @@ public class GamePadInputBehaviour : BaseBehaviour
   void ReceiveGameEndEvent()
   {
     DAS.Info("GamePadInputBehaviour", "Received game end event " + LocalPad.mGameEndState);
-    // These four states are abnormal ends and show a popup. Every other state goes to results and
-    // marks the end as received. GoToResults runs before the flag is set, so this call returns
-    // without navigating and results wait for ReceiveResultsEvent.
+    // These four states are abnormal ends and show a popup. Every other state marks the end as
+    // received and goes to results, which moves on once every result has arrived as well.
     if(LocalPad.mGameEndState == GameEndState.GameEndStateCrashed ||
        LocalPad.mGameEndState == GameEndState.GameEndStateNotEnoughPlayers ||
        LocalPad.mGameEndState == GameEndState.GameEndStateServerDisconnected ||
@@ -994,8 +993,8 @@ public class GamePadInputBehaviour : BaseBehaviour
     }
     else
     {
-      GoToResults();
       GameEndReceived = true;
+      GoToResults();
     }
   }
 

@@ -488,9 +488,6 @@ static void end_game(int how) {
     rh_profile_game_completed(r->points, local->distance, local->uuid, r->medalIds, r->medalCounts, r->medalSize);
   }
   rh_session.state = RH_LOBBY_RESULTS;
-  if (cb.gameEnd) {
-    cb.gameEnd(5);                                    /* GameEndState Normal */
-  }
   for (uint32_t i = 0; i < rh_session.count && cb.result; i++) {
     rh_player* p = &pl[i];
     rh_result* r = &results[i];
@@ -499,6 +496,9 @@ static void end_game(int how) {
               p->distance, time, p->laps, r->starPoints, r->medalIds, r->medalCounts,
               r->medalSize, r->achievements, r->achievementSize, r->bountyIds, r->bountyValues, r->bountySize,
               r->starIds, r->starTypes, r->starSize, r->unlocks, r->unlockSize);
+  }
+  if (cb.gameEnd) {                                   /* the end state after the results: either order goes */
+    cb.gameEnd(5);                                    /* GameEndState Normal */
   }
   rh_gamelog_record(summary);
   rh_session.state = RH_LOBBY_DONE;
