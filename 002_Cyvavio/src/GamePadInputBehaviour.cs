@@ -1121,8 +1121,9 @@ public class GamePadInputBehaviour : BaseBehaviour
         var isHost = PlayerServiceUtils.isLocalPlayerHost();
         var canResume = LocalPad.mPauseData.canResume;
         // This stops every coroutine on the behaviour: throttle and steering sending, low-battery
-        // loops, damage flash, the disabled-view timer and the dev auto-drive. That is why the
-        // low-battery flags are reset here and why ReceiveResumeEvent restarts the send loops.
+        // loops, damage flash, the disabled-view timer, the versus-screen wait and the dev
+        // auto-drive. That is why the low-battery flags are reset here and why ReceiveResumeEvent
+        // restarts the send loops and an unfinished versus-screen wait.
         StopAllCoroutines();
         DamageFlashSprite.alpha = 0;
         AILowBatteryPlaying = false;
@@ -1248,6 +1249,10 @@ public class GamePadInputBehaviour : BaseBehaviour
         // after a resume.
         StartCoroutine(SendThrottle());
         StartCoroutine(SendSteering());
+        if (!VSScreenTimeHit)
+        {
+          StartCoroutine("WaitForVSScreen");
+        }
       }
       );
   }
