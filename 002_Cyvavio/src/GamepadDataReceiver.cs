@@ -320,9 +320,13 @@ public class GamepadDataReceiver
             }
         }
 
-        // This runs even when the receiver is gone, so the lobby still records how the game ended.
+        // This runs even when the receiver is gone, so the lobby, while there is one, still records
+        // how the game ended.
         GameLobbyData currentLobby = GameServiceDataReceiver.CurrentLobbyData;
-        currentLobby.GameEndState = gameEndState;
+        if (currentLobby != null)
+        {
+            currentLobby.GameEndState = gameEndState;
+        }
     }
 
     [AOT.MonoPInvokeCallback(typeof(ThrottleEnabledCallback))]

@@ -182,4 +182,22 @@ public class RaceTests {
     game.Run ("tap QuitButton", "wait 1");
     Assert.Contains ("Scene: HomeScene", game.Output);
   }
+
+  [Fact]
+  public void APauseDuringTheVsScreenStillLetsTheLightsStartAfterTheResume () {
+    Game game = Lobby (6, 1).Run ("tap StartGameButton", "wait 2", "hold PauseButton 0.6");
+    Assert.Contains ("label TitleLabel: PAUSED", game.Screen ());
+    game.Run ("tap ResumeButton", "wait 10");
+    Assert.Contains ("GamePadInput.LightsPopup.Show", game.Output);
+    Assert.DoesNotContain ("CommanderName", game.Screen ());
+  }
+
+  // A quit ends the game; its end state may still come from the core after the lobby is gone.
+  [Fact]
+  public void AnEndStateAfterAQuitHomeIsTakenQuietly () {
+    Game game = Lobby (6, 1).Run ("tap StartGameButton", "wait 10", "hold PauseButton 0.6", "tap QuitButton", "wait 1");
+    Assert.Null (game.Call ("GameServiceDataReceiver", "get_CurrentLobbyData"));
+    game.Call ("GamepadDataReceiver", "GameEndStateChanged", 5);
+    Assert.Contains ("scene HomeScene", game.Run ("wait 0.1").Screen ());
+  }
 }
