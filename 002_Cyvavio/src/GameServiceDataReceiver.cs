@@ -34,13 +34,17 @@ static class GameServiceDataReceiver
 		CurrentCommanderData = new List<CommanderGameData>();
 	}
 	
+    // Kept in fields so the delegates the native side holds as callbacks stay alive.
+    private static readonly GameLobbyUpdateCallback GameLobbyUpdateDelegate = GameLobbyUpdate;
+    private static readonly GameLobbyEventCallback GameLobbyEventDelegate = GameLobbyEventUpdate;
+
     /// <summary>
     /// Call once before lobby updates are expected; the native side holds these delegates as
     /// callbacks.
     /// </summary>
     public static void Initialize()
     {
-        NativeGameServiceSetUpdateCallback(GameLobbyUpdate, GameLobbyEventUpdate);
+        NativeGameServiceSetUpdateCallback(GameLobbyUpdateDelegate, GameLobbyEventDelegate);
     }
 	
 	delegate void GameLobbyEventCallback(GameServiceEventType eventType);

@@ -31,11 +31,15 @@ public class PlayerServiceDataReceiver
 	private delegate void PlayerAvatarIdChangedCallback(byte gamePlayerId, uint avatarId);
 	
 	/// <summary>
-	/// The core holds these delegates; they are passed as method groups, so each call creates a
-	/// fresh delegate the managed side keeps no reference to.
+	/// The core holds these delegates; the fields below keep them referenced so they stay alive
+	/// while it may call them.
 	/// </summary>
 	[DllImport ("rushhour", EntryPoint="NativePlayerServiceSetUpdateCallbacks")]
 	private static extern void SetUpdateCallbacks(NewPlayerDataCallback newPlayerDataCallback, ClientIdCallback clientIdCallback, PlayerConnectionStateChangedCallback playerConnectionStateChangedCallback, PlayerAvatarIdChangedCallback playerAvatarIdChangedCallback);
+	private static readonly NewPlayerDataCallback NewPlayerDataDelegate = NewPlayerDataUpdate;
+	private static readonly ClientIdCallback ClientIdDelegate = ClientIdUpdate;
+	private static readonly PlayerConnectionStateChangedCallback PlayerConnectionStateChangedDelegate = PlayerConnectionStateChangedUpdate;
+	private static readonly PlayerAvatarIdChangedCallback PlayerAvatarIdChangedDelegate = PlayerAvatarIdChangedUpdate;
 	
 	public static Dictionary<byte, PlayerData> GetPlayerDataDict()
 	{
@@ -76,7 +80,7 @@ public class PlayerServiceDataReceiver
 	/// </summary>
 	public static void Initialize()
 	{
-		SetUpdateCallbacks(NewPlayerDataUpdate, ClientIdUpdate, PlayerConnectionStateChangedUpdate, PlayerAvatarIdChangedUpdate);
+		SetUpdateCallbacks(NewPlayerDataDelegate, ClientIdDelegate, PlayerConnectionStateChangedDelegate, PlayerAvatarIdChangedDelegate);
 	}
 	
 	/// <summary>
