@@ -298,9 +298,8 @@ public class GamepadDataReceiver
             DAS.Info("GamepadDataReceiver", "GamepadUpdateCallback enabled " + enabled);
             GamepadDataReceiver self = (GamepadDataReceiver)mWeakSelf.Target;
             GamepadData gamepad = self.mGamepads[playerId];
-            // The stored flag is true when the native value equals UNITY_TRUE, whatever the native
-            // argument is called.
-            gamepad.mIsControllerDisabled = (enabled == UNITY_TRUE);
+            // The controller is disabled when the native side reports it not enabled.
+            gamepad.mIsControllerDisabled = (enabled != UNITY_TRUE);
 
             gamepad.ReceiveGamePadUpdateEvent();
         }

@@ -237,7 +237,7 @@ static void attack(rh_player* a, rh_player* t) {
     cb.disabled(t->id, a->id, a->bayItem[BAY_ATTACK], RH_DISABLED_TICKS * RH_TICK_SECONDS);
   }
   if (cb.gamepadUpdate) {
-    cb.gamepadUpdate(t->id, 1);
+    cb.gamepadUpdate(t->id, 0);                        /* not enabled while disabled */
   }
   if (cb.throttleEnabled) {
     cb.throttleEnabled(t->id, 0);
@@ -293,7 +293,7 @@ static void tick(void) {
       if (--p->disabledTicks == 0) {
         p->energy = 1.0f;
         if (cb.gamepadUpdate) {
-          cb.gamepadUpdate(p->id, 0);
+          cb.gamepadUpdate(p->id, 1);
         }
         if (cb.throttleEnabled) {
           cb.throttleEnabled(p->id, 1);
