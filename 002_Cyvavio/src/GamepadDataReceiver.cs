@@ -196,12 +196,16 @@ public class GamepadDataReceiver
 
     /// <summary>
     /// This runs only once the receiver has been collected, so native callbacks may still arrive
-    /// until then. They are ignored because the weak reference is dead.
+    /// until then. They are ignored because the weak reference is dead. An older receiver collected
+    /// while a newer one is alive leaves the native callbacks, which are the newer one's now.
     /// </summary>
     ~GamepadDataReceiver()
     {
         DAS.Info("GamepadDataReceiver", "Destructor called");
-        NativeGamepadRemoveAllDelegates();
+        if (!mWeakSelf.IsAlive)
+        {
+            NativeGamepadRemoveAllDelegates();
+        }
     }
 
     // Handle callbacks
