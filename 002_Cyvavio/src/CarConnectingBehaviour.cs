@@ -109,11 +109,14 @@ public class CarConnectingBehaviour : BaseBehaviour {
       if (_State != OperationState.Finished) {
         // After the first reply this drops to 1 second, so the first poll waits 3 seconds and
         // later polls come every 1 second. Example: request at t=0 with no update ever arriving
-        // gives polls at about t=3, 4, 5 and so on until the watchdog.
+        // gives polls at about t=3, 4, 5 and so on until the watchdog. A poll is sent only once
+        // the lobby has a local player to ask for.
         if ((currTime - _LastLobbyUpdateTime) > _UpdateResponseTimeout) {
           _LastLobbyUpdateTime = Time.time;
           GameLobbyData currentLobbyData = GameServiceDataReceiver.CurrentLobbyData;
-          GameServiceDataSender.RequestLobbyUpdate(currentLobbyData.LocalPlayer.GamePlayerId);
+          if ((currentLobbyData != null) && (currentLobbyData.LocalPlayer != null)) {
+            GameServiceDataSender.RequestLobbyUpdate(currentLobbyData.LocalPlayer.GamePlayerId);
+          }
 
           _UpdateResponseTimeout = 1.0f;
         }
