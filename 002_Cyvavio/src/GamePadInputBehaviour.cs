@@ -982,9 +982,8 @@ public class GamePadInputBehaviour : BaseBehaviour
   void ReceiveGameEndEvent()
   {
     DAS.Info("GamePadInputBehaviour", "Received game end event " + LocalPad.mGameEndState);
-    // These four states are abnormal ends and show a popup. Every other state goes to results and
-    // marks the end as received. GoToResults runs before the flag is set, so this call returns
-    // without navigating and results wait for ReceiveResultsEvent.
+    // These four states are abnormal ends and show a popup. Every other state marks the end as
+    // received and goes to results, which moves on once every result has arrived as well.
     if(LocalPad.mGameEndState == GameEndState.GameEndStateCrashed ||
        LocalPad.mGameEndState == GameEndState.GameEndStateNotEnoughPlayers ||
        LocalPad.mGameEndState == GameEndState.GameEndStateServerDisconnected ||
@@ -994,8 +993,8 @@ public class GamePadInputBehaviour : BaseBehaviour
     }
     else
     {
-      GoToResults();
       GameEndReceived = true;
+      GoToResults();
     }
   }
 
@@ -1122,8 +1121,9 @@ public class GamePadInputBehaviour : BaseBehaviour
         var isHost = PlayerServiceUtils.isLocalPlayerHost();
         var canResume = LocalPad.mPauseData.canResume;
         // This stops every coroutine on the behaviour: throttle and steering sending, low-battery
-        // loops, damage flash, the disabled-view timer and the dev auto-drive. That is why the
-        // low-battery flags are reset here and why ReceiveResumeEvent restarts the send loops.
+        // loops, damage flash, the disabled-view timer, the versus-screen wait and the dev
+        // auto-drive. That is why the low-battery flags are reset here and why ReceiveResumeEvent
+        // restarts the send loops and an unfinished versus-screen wait.
         StopAllCoroutines();
         DamageFlashSprite.alpha = 0;
         AILowBatteryPlaying = false;
@@ -1249,6 +1249,10 @@ public class GamePadInputBehaviour : BaseBehaviour
         // after a resume.
         StartCoroutine(SendThrottle());
         StartCoroutine(SendSteering());
+        if (!VSScreenTimeHit)
+        {
+          StartCoroutine("WaitForVSScreen");
+        }
       }
       );
   }

@@ -196,12 +196,16 @@ public class GamepadDataReceiver
 
     /// <summary>
     /// This runs only once the receiver has been collected, so native callbacks may still arrive
-    /// until then. They are ignored because the weak reference is dead.
+    /// until then. They are ignored because the weak reference is dead. An older receiver collected
+    /// while a newer one is alive leaves the native callbacks, which are the newer one's now.
     /// </summary>
     ~GamepadDataReceiver()
     {
         DAS.Info("GamepadDataReceiver", "Destructor called");
-        NativeGamepadRemoveAllDelegates();
+        if (!mWeakSelf.IsAlive)
+        {
+            NativeGamepadRemoveAllDelegates();
+        }
     }
 
     // Handle callbacks
@@ -298,9 +302,8 @@ public class GamepadDataReceiver
             DAS.Info("GamepadDataReceiver", "GamepadUpdateCallback enabled " + enabled);
             GamepadDataReceiver self = (GamepadDataReceiver)mWeakSelf.Target;
             GamepadData gamepad = self.mGamepads[playerId];
-            // The stored flag is true when the native value equals UNITY_TRUE, whatever the native
-            // argument is called.
-            gamepad.mIsControllerDisabled = (enabled == UNITY_TRUE);
+            // The controller is disabled when the native side reports it not enabled.
+            gamepad.mIsControllerDisabled = (enabled != UNITY_TRUE);
 
             gamepad.ReceiveGamePadUpdateEvent();
         }
@@ -320,9 +323,13 @@ public class GamepadDataReceiver
             }
         }
 
-        // This runs even when the receiver is gone, so the lobby still records how the game ended.
+        // This runs even when the receiver is gone, so the lobby, while there is one, still records
+        // how the game ended.
         GameLobbyData currentLobby = GameServiceDataReceiver.CurrentLobbyData;
-        currentLobby.GameEndState = gameEndState;
+        if (currentLobby != null)
+        {
+            currentLobby.GameEndState = gameEndState;
+        }
     }
 
     [AOT.MonoPInvokeCallback(typeof(ThrottleEnabledCallback))]
