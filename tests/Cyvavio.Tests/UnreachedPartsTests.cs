@@ -122,5 +122,8 @@ public class UnreachedPartsTests {
     Assert.Contains ("[2]: Boson (image: vehicle_boson)", game.Output);
     Assert.Contains ("Category [1] name: Combat slots: 3", game.Output);
     Assert.Contains ("[11] 12,13", game.Output);
+    // A category with no upgrade edges dumps an empty tree.
+    game.Call ("Cyvavio.Bridge.MetaGameServicesTest", "DebugDumpUpgradeTree", (byte)1, (ushort)9);
+    Assert.Contains ("MetaGameServicesTest:  tree 0", game.Output);
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
@@ -78,13 +79,12 @@ namespace Cyvavio.Bridge
     }
 
     /// <summary>
-    /// GetVehicleUpgradeTree returns null when there are no edges, and tree.Count is read without a
-    /// check.
+    /// GetVehicleUpgradeTree returns null when there are no edges; that is dumped as an empty tree.
     /// </summary>
     public static void DebugDumpUpgradeTree(byte vehicleModelId, ushort categoryId)
     {
       uint choiceCount = 0;
-      var tree = MetaGameServices.GetVehicleUpgradeTree(vehicleModelId, categoryId, out choiceCount);
+      var tree = MetaGameServices.GetVehicleUpgradeTree(vehicleModelId, categoryId, out choiceCount) ?? new Dictionary<ushort, ushort[]>();
       DAS.Info("MetaGameServicesTest", " tree " + tree.Count);
       var sb = new StringBuilder();
       foreach(var edge in tree)
