@@ -341,6 +341,12 @@ namespace UnityEngine
         internal static Component _AddComponent(GameObject go, Type type, bool activate)
         {
             if (type == typeof(Transform)) return go.transform;
+            // As the engine: an object holds one renderer; adding another logs an error and gives null.
+            if (typeof(Renderer).IsAssignableFrom(type) && go._Find(typeof(Renderer)) != null)
+            {
+                Debug.LogError("Can't add component '" + type.Name + "' to " + go.name + " because such a component is already added to the game object!");
+                return null;
+            }
             int before = go._Components.Count;
             Component component = _Attach(go, type, true);
             if (activate && _Suspended == 0 && go.activeInHierarchy)

@@ -76,7 +76,8 @@ namespace Cyvavio.UI {
 		}
 
 		public void AddEdgeForChild(UpgradeCategoryChoice child) {
-			LineRenderer edge = gameObject.AddComponent<LineRenderer>();
+			// An object holds one renderer, so each edge gets its own child object at this origin.
+			LineRenderer edge = NGUITools.AddChild<LineRenderer>(gameObject);
 
 			edge.material = EdgeMaterial;
 			edge.useWorldSpace = false;
