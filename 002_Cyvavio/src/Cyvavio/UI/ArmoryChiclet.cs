@@ -48,10 +48,10 @@ namespace Cyvavio.UI {
         // changed bays, assign a new collection.
         if (_ItemBays != value) {
           _ItemBays = value;
-          foreach (Transform chicklet in Grid.transform) {
-            // Destroy is deferred to the end of the frame, so the old children are still present
-            // while the new slots are added.
-            Destroy(chicklet.gameObject);
+          foreach (Transform chicklet in Grid.GetChildList()) {
+            // NGUITools.Destroy takes each old slot out of the grid at once (the object itself goes
+            // at the end of the frame), so only the new slots are counted below.
+            NGUITools.Destroy(chicklet.gameObject);
           }
           // Every row gets as many slots as the largest bay; Max throws when the collection is
           // empty.
@@ -78,8 +78,7 @@ namespace Cyvavio.UI {
           }
           int rowCount = 2;
           if (DynamicHeight) {
-            // Example: 3 bays with a largest capacity of 4 give 12 slots, which is 3 rows; old
-            // children not yet destroyed also count here.
+            // Example: 3 bays with a largest capacity of 4 give 12 slots, which is 3 rows.
             rowCount = Mathf.CeilToInt(Grid.GetChildList().Count / (float)Grid.maxPerLine);
           }
           Grid.repositionNow = true;

@@ -44,10 +44,10 @@ namespace Cyvavio.UI {
           _Category = value;
 
           // clear existing chiclets
-          foreach (Transform child in Grid.transform) {
-            // Destroy is deferred to frame end, so old children still exist during this setter;
-            // the DynamicHeight row count below may include them.
-            UnityEngine.Object.Destroy(child.gameObject);
+          foreach (Transform child in Grid.GetChildList()) {
+            // NGUITools.Destroy takes each old child out of the grid at once, so the DynamicHeight
+            // row count below counts only the new slots.
+            NGUITools.Destroy(child.gameObject);
           }
 
           _TintColor = SystemColors.ColorForCategory(_Category);
