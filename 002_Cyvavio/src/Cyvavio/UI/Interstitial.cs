@@ -27,6 +27,8 @@ namespace Cyvavio.UI {
       this.gameObject.SetActive(true);
       TweenAlpha tweenAlpha = TweenAlpha.Begin(this.gameObject, duration, 1f);
       tweenAlpha.SetStartToCurrentValue();
+      // A callback still pending on the reused tween (e.g. a Dismiss's) must not run after this fade.
+      tweenAlpha.onFinished.Clear();
 
       if (completionBlock != null) {
         this._DisplayCompletionBlock = new EventDelegate(() => {
@@ -53,7 +55,8 @@ namespace Cyvavio.UI {
 
         EventDelegate.Set(tweenAlpha.onFinished, this._DisplayCompletionBlock);
       } else {
-        this.gameObject.SetActive(false);
+        // Hidden once the fade ends, so the fade plays and the next Show fades in from it.
+        EventDelegate.Set(tweenAlpha.onFinished, new EventDelegate(() => this.gameObject.SetActive(false)));
       }
     }
   }
