@@ -134,7 +134,7 @@ namespace Cyvavio.UI
         {
           for (int i = actualItemCount - (int)_DesiredItemCount; i > 0; i--)
           {
-            _Grid.GetChildList().RemoveAt(actualItemCount - 1);
+            NGUITools.Destroy(_Grid.GetChild(actualItemCount - 1).gameObject);
             actualItemCount--;
           }
         }
@@ -159,8 +159,17 @@ namespace Cyvavio.UI
         }
 
         _ReloadDataCompletionBlock = completionBlock;
-        // The completion block runs once, on the next grid reposition, and then unsubscribes.
-        _Grid.onReposition += HandleReposition;
+        // The completion block runs once, on the reposition requested above (subscribed once however
+        // often this runs before it), or at once when none was requested.
+        _Grid.onReposition -= HandleReposition;
+        if (needToResetCenteredObject && ItemNeedsSetupEvent != null)
+        {
+          _Grid.onReposition += HandleReposition;
+        }
+        else
+        {
+          HandleReposition();
+        }
       }
     }
     private void HandleReposition()
