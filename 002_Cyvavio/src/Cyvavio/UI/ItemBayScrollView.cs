@@ -91,6 +91,12 @@ namespace Cyvavio.UI
           GameObject.Destroy(((Transform) child).gameObject);
         }
       }
+
+      // With no data source (set to null to clear the view) no slots are made.
+      if (_DataSource == null)
+      {
+        return;
+      }
   
       if (!_Expanded)
       {
