@@ -82,8 +82,9 @@ public class HomeScreenAnim : MonoBehaviour {
 	//Build List of sprites to be distributed amongst the car animation prefabs.
 	private void InitCarsList()
 	{
-		// The pool is refilled on every cycle. When there are fewer sprites than cars, it stays
-		// short and SelectASprite can fail.
+		// The pool is emptied and refilled on every cycle, so what the last cycle left does not pile
+		// up. When there are fewer sprites than cars, it stays short and SelectASprite can fail.
+		CarSprites.Clear();
 		if(Cars.Count <= CarArray.Length)
 		{
 			DAS.Info("HomeScene","CarArray.Length: "+CarArray.Length);
