@@ -19,10 +19,9 @@ public class GameTypeHintOverlay : MonoBehaviour {
 	
 	private void OnEnable()
 	{
-		// The listeners are added on every OnEnable and never removed, so each time the overlay is
-		// shown again another handler is added to each button.
-		LeftButton.onClick.Add(new EventDelegate(this,"LeftButtonPressed"));
-		RightButton.onClick.Add(new EventDelegate(this,"RightButtonPressed"));
+		// OnEnable runs each time the overlay is shown; EventDelegate.Add keeps one handler per button.
+		EventDelegate.Add(LeftButton.onClick, new EventDelegate(this,"LeftButtonPressed"));
+		EventDelegate.Add(RightButton.onClick, new EventDelegate(this,"RightButtonPressed"));
 	}
 
 
