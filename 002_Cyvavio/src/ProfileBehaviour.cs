@@ -41,6 +41,7 @@ public class ProfileBehaviour : BaseBehaviour {
 
   protected override void WillTransitionOut() {
     EditNameModule.OnNameChanged -= OnNameChanged;
+    ProfileServiceDataReceiver.OnProfileServiceUpdated -= ReceiveProfileUpdateEvent;
   }
 
   void UpdateUI() {
@@ -112,7 +113,7 @@ public class ProfileBehaviour : BaseBehaviour {
       }
 
       if (whiteSpaceCount == name.Length) {
-        ProfileNameLabel.text = profile.Name.ToUpper();
+        ProfileNameLabel.text = profile.Name == null ? string.Empty : profile.Name.ToUpper();
       }
 
       else {
