@@ -172,8 +172,8 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
         if( !isToggled )
         {
             DisablePushPopup.gameObject.SetActive( true );
-            DisablePushPopup.ResumeButton.onClick.Add( new EventDelegate( this, "OnDisablePushPopupNoPressed" ) );
-            DisablePushPopup.QuitButton.onClick.Add( new EventDelegate( this, "OnDisablePushPopupYesPressed" ) );
+            EventDelegate.Add( DisablePushPopup.ResumeButton.onClick, new EventDelegate( this, "OnDisablePushPopupNoPressed" ) );
+            EventDelegate.Add( DisablePushPopup.QuitButton.onClick, new EventDelegate( this, "OnDisablePushPopupYesPressed" ) );
         }
     }
 
