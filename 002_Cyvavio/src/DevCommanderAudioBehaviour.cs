@@ -26,8 +26,7 @@ public class DevCommanderAudioBehaviour : BaseBehaviour {
 
 		base.WillTransitionIn();
 		Commander = null;
-		// CEE_Max means no emotion has been chosen yet. Playback checks only that a commander is
-		// set.
+		// CEE_Max means no emotion has been chosen yet. Playback waits for both choices.
 		CharacterEmotion = ECharacterEmotionEvent.CEE_Max;
 
 
@@ -95,9 +94,9 @@ public class DevCommanderAudioBehaviour : BaseBehaviour {
 	/// plays the selected emotion for the selected commander
 	/// </summary>
 	public void OnPlayButtonPressed() {
-		// Emotion clicks alone only store the choice. Nothing plays until a commander has been
-		// picked.
-		if (Commander != null) {
+		// A click alone only stores its choice. Nothing plays until a commander and an emotion have
+		// been picked.
+		if (Commander != null && CharacterEmotion != ECharacterEmotionEvent.CEE_Max) {
 			DAS.Info("GameLogBehaviour", "playing " + CharacterEmotion.ToString() + " " + Commander.Name);
 			AudioController.PlayCommanderEmotionEvent(CharacterEmotion, Commander.CommanderId);
 		}
