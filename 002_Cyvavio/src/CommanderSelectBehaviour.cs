@@ -89,7 +89,7 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 	}
 
 	protected override void DidTransitionIn() {
-		this.BackButton.onClick.Add(new EventDelegate(this, "PopScene"));
+		this.BackButton.onClick.Add(new EventDelegate(this, "OnBackPressed"));
 		this.CommanderLockedAlertViewModuleOkButton.onClick.Add(new EventDelegate(this, "DismissCommanderLockedPopup"));
 
 		int previousCommanderIndex = CommandersList.FindIndex((CommanderModule c) => {
