@@ -462,6 +462,11 @@ public class CommanderDetailBehaviour : BaseBehaviour {
 			// Sometimes the HandlePoolContentsChanged is called on the incorrect thread
 			// Dispatch to main and make sure we are not adding a duplicate vehicle, since the AddVehicleToScrollView method of CarSelectBehaviour accepts duplicates
 			DispatchMain(delegate {
+				// Checked again here, as two events for the same vehicle can both pass the check above
+				// before either of these runs.
+				if (DiscoveredVehicles.Contains(vehicle)) {
+					return;
+				}
 				AddVehicleToScrollView(vehicle);
 				// Count - 1 is the index the vehicle was just appended at.
 				UpdateChallengeButtonState(DiscoveredVehicles.Count - 1, vehicle);
