@@ -50,10 +50,12 @@ public class AvatarSelectBehaviour : BaseBehaviour {
         GridCenterOnChild.CenterOn(AvatarModulesList[0].transform);
       }
 
-      // GetCurrentIndex gives -1 when no child is centred.
+      // GetCurrentIndex gives -1 when no child is centred; then no module is focused.
       CurrentIndex = GetCurrentIndex();
       UpdateUI(CurrentIndex * GridCellWidth);
-      AvatarModulesList[CurrentIndex].SetFocused(true);
+      if (CurrentIndex >= 0) {
+        AvatarModulesList[CurrentIndex].SetFocused(true);
+      }
 
     }
     AvatarScrollView.OnDraggingEvent += HandleOnDraggingEvent;
@@ -80,7 +82,9 @@ public class AvatarSelectBehaviour : BaseBehaviour {
   private void HandleDragFinished() {
     CurrentIndex = GetCurrentIndex();
     UpdateUI(CurrentIndex * GridCellWidth);
-    AvatarModulesList[CurrentIndex].SetFocused(true);
+    if (CurrentIndex >= 0) {
+      AvatarModulesList[CurrentIndex].SetFocused(true);
+    }
   }
 
   private int GetCurrentIndex() {
