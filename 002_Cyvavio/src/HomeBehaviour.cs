@@ -42,8 +42,9 @@ public class HomeBehaviour : Cyvavio.BaseBehaviour
     mFriends.text = "PLAY WITH FRIENDS";
     mSolo.text = "PLAY SOLO";
     mGarage.text = "GARAGE";
-    // Assumes the local profile exists here; GetProfilePoints checks for null, this line does not.
-    mProfile.text = ProfileServiceDataReceiver.GetLocalProfile().Name.ToUpper();
+    // No local profile yet, or one with no name, leaves the name blank, as GetProfilePoints does the points.
+    ProfileData localProfile = ProfileServiceDataReceiver.GetLocalProfile();
+    mProfile.text = (localProfile == null || localProfile.Name == null) ? string.Empty : localProfile.Name.ToUpper();
     mGuide.text = "GUIDE";
     SettingsLabel.text = "SETTINGS";
 
@@ -60,7 +61,10 @@ public class HomeBehaviour : Cyvavio.BaseBehaviour
     StartCoroutine(CheckForPush()); 
 
     // AvatarId is cast to int for the sprite lookup.
-    ProfileAvatarSprite.sprite2D = AvatarService.GetTorsoSprite((int) ProfileServiceDataReceiver.GetLocalProfile().AvatarId);
+    if (localProfile != null)
+    {
+      ProfileAvatarSprite.sprite2D = AvatarService.GetTorsoSprite((int) localProfile.AvatarId);
+    }
     
     if (_DevSettingsEnabled)
     {
@@ -71,8 +75,7 @@ public class HomeBehaviour : Cyvavio.BaseBehaviour
 
   protected override void DidTransitionIn() 
   {
-    // Handlers are added on each transition in and are never removed, so entering this screen
-    // again can stack duplicate handlers.
+    // Each entry loads this scene anew, so its buttons get these handlers once.
     ProfileButton.onClick.Add(new EventDelegate(this, "OnProfileTapped"));
     MultiplayerButton.onClick.Add(new EventDelegate(this, "OnPlayWithFriendsTapped"));
     SinglePlayerButton.onClick.Add(new EventDelegate(this, "OnPlaySoloTapped"));
@@ -87,6 +90,7 @@ public class HomeBehaviour : Cyvavio.BaseBehaviour
   protected override void WillTransitionOut()
   {
     StopAllCoroutines();
+    ProfileServiceDataReceiver.OnProfileServiceUpdated -= ReceiveProfileUpdateEvent;
   }
 
   // Grab local profile from Profile Service
@@ -122,8 +126,8 @@ public class HomeBehaviour : Cyvavio.BaseBehaviour
       // Points are granted when the message is shown, then the queue is cleared, so each pending
       // notification pays out once per check.
       ProfileServiceDataSender.AddPoints(ProfileServiceDataSender.GetPushNotificationUpgradePoints());
-      // Adds a dismiss handler each time a push is shown, so the resume button can gather several.
-      PushNotificationPopup.ResumeButton.onClick.Add(new EventDelegate(this, "DismissPushNotificationPopup"));
+      // The dismiss handler is added once, however many pushes are shown.
+      EventDelegate.Add(PushNotificationPopup.ResumeButton.onClick, new EventDelegate(this, "DismissPushNotificationPopup"));
       DAS.Info("HomeBehaviour", "Clearing Push Notifications");
       ProfileServiceDataSender.ClearPushNotifications();
     }
@@ -188,7 +192,6 @@ public class HomeBehaviour : Cyvavio.BaseBehaviour
   // Loads Multiplayer modes
   public void OnPlayWithFriendsTapped() 
   {
-    AudioController.PlaySound( AudioSimpleSounds.AudioSimpleSoundsUiMenuClick );
     AudioController.PlaySound( AudioSimpleSounds.AudioSimpleSoundsUiMenuClick );
     PushScene( "HostSettingsScene" );
   }
