@@ -1,4 +1,7 @@
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class HomeTests {
@@ -48,5 +51,39 @@ public class HomeTests {
     Assert.DoesNotContain ("BONUS", game.Screen ());
     game.Run ("tap ProfileButton", "tap BackButton");
     Assert.Contains ("label PointsLabel: 10", game.Screen ());
+  }
+
+  [Fact]
+  public void HomeStartedBeforeAnyProfileStillSetsUpItsButtons () {
+    Game game = new Game ().Start ("HomeScene");
+    Assert.Contains ("label SettingsLabel: SETTINGS", game.Screen ());
+    game.Run ("tap SettingsButton");
+    Assert.Contains ("Scene: ReleaseSettingsScene", game.Output);
+  }
+
+  // With four car sprites for three cars, each cycle of the car animation gives its cars three different sprites.
+  [Fact]
+  public void CarsOfOneAnimationCycleNeverShareASprite () {
+    Game game = new Game ();
+    string resources = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ());
+    string source = Path.Combine (System.AppContext.BaseDirectory, "Resources");
+    try {
+      foreach (string file in Directory.GetFiles (source, "*", SearchOption.AllDirectories)) {
+        string copy = Path.Combine (resources, Path.GetRelativePath (source, file));
+        Directory.CreateDirectory (Path.GetDirectoryName (copy));
+        File.Copy (file, copy);
+      }
+      string cars = Path.Combine (resources, "Textures", "HomeAnimCars");
+      File.Copy (Path.Combine (cars, "vehicle_rho.png"), Path.Combine (cars, "vehicle_zeta.png"));
+      ((object)game.New ("UnityEngine.Vector2", 0f, 0f)).GetType ().Assembly.GetType ("UnityEngine.Host").GetField ("ResourcesPath").SetValue (null, resources);
+      game.AtHome ("ann").Run ("wait 120");
+      string[] picks = Regex.Matches (game.Output, "InitCarAnimations: (\\w+)").Select (m => m.Groups[1].Value).ToArray ();
+      Assert.True (picks.Length >= 15, string.Join (" ", picks));
+      for (int cycle = 0; cycle + 3 <= picks.Length; cycle += 3) {
+        Assert.Equal (3, picks.Skip (cycle).Take (3).Distinct ().Count ());
+      }
+    } finally {
+      Directory.Delete (resources, true);
+    }
   }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -61,5 +63,14 @@ public class ProfileTests {
     game.Run ("tap CloseButton", "tap MedalPrefab(Clone)#1");
     Assert.Contains ("label MedalTitle: FIRST BLOOD", game.Screen ());
     Assert.Single (System.Text.RegularExpressions.Regex.Matches (game.Screen (), "CountLabel"));
+  }
+
+  // The profile service's update event outlives each screen: a profile screen that was left no longer handles it.
+  [Fact]
+  public void LeftProfileScreensNoLongerHandleProfileUpdates () {
+    Game game = new Game ().AtHome ("ann").Run ("tap ProfileButton", "tap BackButton", "tap ProfileButton", "tap MedalsButton");
+    Type receiver = ((object)game.Call ("ProfileServiceDataReceiver", "GetLocalProfile")).GetType ().Assembly.GetType ("ProfileServiceDataReceiver");
+    Delegate updated = (Delegate)receiver.GetField ("OnProfileServiceUpdated", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
+    Assert.DoesNotContain (updated == null ? new Delegate[0] : updated.GetInvocationList (), handler => handler.Target.GetType ().Name == "ProfileBehaviour");
   }
 }
