@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class SoloSetupTests {
@@ -105,5 +106,21 @@ public class SoloSetupTests {
     Assert.Contains ("label VehicleNameLabel: HADION", cars);
     Assert.DoesNotContain ("KOURAI", cars);
     Assert.DoesNotContain ("ScrollViewButtonRight", cars);
+  }
+
+  // Rook in a battle lobby hints at a race; put away, the hint comes back with the next lobby update, and one press
+  // then acts once.
+  [Fact]
+  public void GameTypeHintShownAgainActsOncePerPress () {
+    Game game = Home ().Run ("tap SinglePlayerButton", "tap NextButton", "tap StartButton", "wait 4", "tap VehicleSelectButton#2",
+      "tap CommanderButton#1", "tap RightArrowButton", "tap RightArrowButton", "tap ChallengeButton", "wait 10", "tap LeftButton");
+    Assert.DoesNotContain ("button RightButton", game.Screen ());
+    game.Call ("GameServiceDataSender", "RequestLobbyUpdate", (byte)0);
+    game.Run ("wait 1");
+    Assert.Contains ("button RightButton", game.Screen ());
+    int mark = game.Output.Length;
+    game.Run ("tap RightButton");
+    Assert.Single (Regex.Matches (game.Output.Substring (mark), "GameTypePopup.Confirm"));
+    Assert.Single (Regex.Matches (game.Output.Substring (mark), "GameTypeSelected: Race to 3"));
   }
 }
