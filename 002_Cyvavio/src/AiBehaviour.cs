@@ -179,6 +179,8 @@ public class AiBehaviour : BaseVehicleSelectBehaviour {
 
   public void AddAI() {
     VehicleConnectRequest vehicleConnectRequest = new VehicleConnectRequest(LastSelectedVehicle.UuId, Difficulty);
+    // ReceiveLobbyUpdate watches the vehicle the AI is added on.
+    AiSelectedVehicle = LastSelectedVehicle.UuId;
     Navigator.GetCurrent().ConnectRequest = vehicleConnectRequest;
     // The connect request is handed over through the navigator, not a bundle.
     PushScene(Navigator.GetCurrent().Next(), null);
