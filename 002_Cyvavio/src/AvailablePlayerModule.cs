@@ -10,9 +10,9 @@ public class AvailablePlayerModule : MonoBehaviour {
 	public void Setup(PlayerData player)
 	{
 		GamePlayerId = player.GamePlayerId;
-		// GetPlayerName can return null for an AI whose commander type is unknown, and ToUpper
-		// would then throw.
-		PlayerName.text = PlayerServiceUtils.GetPlayerName(GamePlayerId).ToUpper();
+		// GetPlayerName returns null for an AI whose commander type is unknown; its row shows no
+		// name.
+		PlayerName.text = (PlayerServiceUtils.GetPlayerName(GamePlayerId) ?? string.Empty).ToUpper();
 		// The spinner shows only while connecting; the checkbox is ticked only when connected.
 		Spinner.gameObject.SetActive(player.ConnectionState == PlayerConnectionState.PlayerConnectionStateConnecting);
 		Checkbox.spriteName = player.ConnectionState == PlayerConnectionState.PlayerConnectionStateConnected ?
