@@ -234,14 +234,16 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
     // Keys are collected first because removing from the dictionary while iterating its keys would
     // throw.
     foreach (byte key in AvailablePlayerObjectsDictionary.Keys) {
-      // Rows whose player vanished, disconnected or became unavailable are removed; connecting
-      // players keep theirs.
+      // Rows whose player vanished or became unavailable are removed, and so is the connected row
+      // of a player who disconnected (the next update lists that player as available again);
+      // available rows of disconnected or connecting players stay.
       if (playerDataDictionary.ContainsKey (key) == false) {
         listOfKeysToDelete.Add (key);
         continue;
       }
       var value = playerDataDictionary [key];
-      if (value.ConnectionState == PlayerConnectionState.PlayerConnectionStateDisconnected ||
+      if ((value.ConnectionState == PlayerConnectionState.PlayerConnectionStateDisconnected &&
+           AvailablePlayerObjectsDictionary [key].transform.parent == ConnectedPlayerGrid.transform) ||
           value.ConnectionState == PlayerConnectionState.PlayerConnectionStateUnavailable) {
         listOfKeysToDelete.Add (key);
       }

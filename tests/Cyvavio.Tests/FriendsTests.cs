@@ -49,11 +49,14 @@ public class FriendsTests {
     Assert.Equal ("PlayerConnectionStateConnected", State (game, 2));
     TapGuest (game, "MAYA");
     Assert.Equal ("PlayerConnectionStateDisconnected", State (game, 2));
-    Assert.DoesNotContain ("MAYA", game.Screen ());
     Assert.Equal (1, LobbySize (game));
+    // A guest sent away is listed again as available, unticked, and can be invited again.
+    screen = game.Screen ();
+    Assert.Single (screen.Split ('\n'), line => line == "label PlayerName: MAYA");
+    Assert.Contains ("label PlayerName: MAYA\nsprite Checkbox: UI_checkbox-button-unselected", screen);
 
-    TapGuest (game, "TOBI");
     TapGuest (game, "MAYA");
+    TapGuest (game, "TOBI");
     Assert.Equal (3, LobbySize (game));
     game.Run ("tap DoneButton");
     Assert.Contains ("scene GameTypeSelectScene", game.Screen ());
