@@ -140,7 +140,8 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
       }
 
       availablePlayers.Setup(tappedPlayer);
-      // The spinner stays until a later update rebuilds or removes the row.
+      // The spinner stays until a later update rebuilds or removes the row; a full lobby sends no
+      // request, so the row is set up again as its state shows.
       availablePlayers.SetSpinner(true);
 
       if (tappedPlayer.ConnectionState == PlayerConnectionState.PlayerConnectionStateConnected) {
@@ -158,6 +159,7 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
       else {
 
         DAS.Error("OnNamePressed", "too many players");
+        availablePlayers.Setup(tappedPlayer);
       }
     }
     else {
