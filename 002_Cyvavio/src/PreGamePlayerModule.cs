@@ -122,13 +122,12 @@ public class PreGamePlayerModule : MonoBehaviour {
   }
 
   /// <summary>
-  /// Red warning state when exactly one of charger and low battery is set, or when a vehicle is
-  /// still being chosen. With both battery flags set and a vehicle chosen, neither branch runs and
-  /// the widgets keep their previous state.
+  /// Red warning state when the car is on the charger or low on battery (or both), or when a
+  /// vehicle is still being chosen.
   /// </summary>
   private void SetStatusState() {
 
-    if (isOnCharger && !isLowBattery || !isOnCharger && isLowBattery || isSelectingVehicle) {
+    if (isOnCharger || isLowBattery || isSelectingVehicle) {
       BGSprite.color = Color.red;
       ProfileLabel.color = Color.red;
       VehicleLabel.enabled = false;
@@ -180,7 +179,7 @@ public class PreGamePlayerModule : MonoBehaviour {
       return;
     }
 
-    if (isOnCharger && !isLowBattery || !isOnCharger && isLowBattery || isSelectingVehicle) {
+    if (isOnCharger || isLowBattery || isSelectingVehicle) {
       ContainterBGSprite.enabled = false;
     }
     else if (!isOnCharger && !isLowBattery && !isSelectingVehicle) {

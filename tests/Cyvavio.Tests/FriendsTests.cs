@@ -62,6 +62,28 @@ public class FriendsTests {
     Assert.Contains ("scene GameTypeSelectScene", game.Screen ());
   }
 
+  // The guest takes the first free car, which is low and on its charger: its lobby slot shows the warning.
+  [Fact]
+  public void GuestCarLowAndOnChargerShowsTheWarningInTheLobby () {
+    string cars = Path.GetTempFileName ();
+    File.WriteAllText (cars, "01c0f1a2b3c40001 1 Red_Kourai 2a10 normal\n02c0f1a2b3c40002 2 Blue_Boson 2a10 low+charging\n");
+    Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", cars);
+    try {
+      Game game = ToHostSettings ().Run ("tap IWillButton");
+      TapGuest (game, "MAYA");
+      game.Run ("tap DoneButton", "tap NextButton", "tap StartButton", "wait 4");
+      Assert.Contains ("label ProfileLabel: MAYA\nlabel VehicleLabel: LEVEL 4 [b]BOSON\nlabel StatusLabel: CAR ON CHARGER", game.Screen ());
+      dynamic slot = ((object[])game.Call ("UnityEngine.Object", "FindObjectsOfType", game.Find ("PreGamePlayerModule").GetType ()))[1];
+      Assert.Equal ("MAYA", slot.ProfileLabel.text);
+      Assert.True (slot.StatusLabel.enabled);
+      Assert.False (slot.VehicleLabel.enabled);
+      Assert.Equal (game.New ("UnityEngine.Color", 1f, 0f, 0f, 1f), slot.ProfileLabel.color);
+    } finally {
+      Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", null);
+      File.Delete (cars);
+    }
+  }
+
   [Fact]
   public void GuestNotInvitedIsLostWhenTheHostStopsChoosingAndBackLeavesSetup () {
     Game game = ToHostSettings ().Run ("tap IWillButton");
