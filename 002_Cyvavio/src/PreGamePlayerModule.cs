@@ -85,8 +85,10 @@ public class PreGamePlayerModule : MonoBehaviour {
       DAS.Info("PreGamePlayerModule", "Setting headshot to: " + ModulePlayer.AvatarId);
       CommanderHeadshotSprite.sprite2D = AvatarService.GetHeadSprite(ModulePlayer.AvatarId);
       // The non-AI branch also reads gamePlayer.Vehicle whether or not the connected check above
-      // passed.
-      VehicleLabel.text = "LEVEL " + gamePlayer.Vehicle.Level + " [b]" + gamePlayer.Vehicle.Model.ToUpper();
+      // passed; a player with no vehicle keeps the empty label set above.
+      if (gamePlayer.Vehicle != null) {
+        VehicleLabel.text = "LEVEL " + gamePlayer.Vehicle.Level + " [b]" + gamePlayer.Vehicle.Model.ToUpper();
+      }
     }
     ShowBGSprite(gamePlayer);
     SetStatusState();
