@@ -494,14 +494,14 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       PreGamePlayerModule playerModuleComponent = playerModule.GetComponent<PreGamePlayerModule>();
       playerModuleComponent.Setup(playerData, gamePlayerData);
 
-      // Only AI cells get the click handler. PlayerModuleClicked removes the AI and opens its
-      // detail page; host and remote cells have no action.
+      // Only AI cells get the click handler, once however many updates arrive. PlayerModuleClicked
+      // removes the AI and opens its detail page; host and remote cells have no action.
       if (type == GamePlayerType.GamePlayerTypeAi) {
         EventDelegate PlayerModuleEvent = new EventDelegate(this, "PlayerModuleClicked");
         // The cell's GameObject is bound as the argument, so the handler can find which
         // PreGamePlayerModule was tapped.
         PlayerModuleEvent.parameters[0] = new EventDelegate.Parameter(playerModule, "value");
-        playerModuleComponent.VehicleSelectButton.onClick.Add(PlayerModuleEvent);
+        EventDelegate.Add(playerModuleComponent.VehicleSelectButton.onClick, PlayerModuleEvent);
       }
     }
 
@@ -545,7 +545,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       if (type == GamePlayerType.GamePlayerTypeAi) {
         EventDelegate PlayerModuleEvent = new EventDelegate(this, "PlayerModuleClicked");
         PlayerModuleEvent.parameters[0] = new EventDelegate.Parameter(playerModule, "value");
-        playerModuleComponent.VehicleSelectButton.onClick.Add(PlayerModuleEvent);
+        EventDelegate.Add(playerModuleComponent.VehicleSelectButton.onClick, PlayerModuleEvent);
       }
     }
 

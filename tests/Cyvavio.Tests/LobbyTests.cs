@@ -51,6 +51,14 @@ public class LobbyTests {
     lobby = game.Screen ();
     Assert.Contains ("label gameTypeButtonLabel: RACE", lobby);
     Assert.DoesNotContain ("TitleLabel", lobby);
+
+    // The switch redrew the lobby; one tap on Rook's cell still removes him once and opens his detail.
+    int mark = game.Output.Length;
+    game.Run ("tap VehicleSelectButton#2");
+    string tap = game.Output.Substring (mark);
+    Assert.Single (tap.Split ('\n'), line => line.Contains ("PreGameLobby.PlayerCell"));
+    Assert.DoesNotContain ("Cell Pressed was Empty", tap);
+    Assert.Contains ("label PageTitle: Rook", game.Screen ());
   }
 
   [Fact]
