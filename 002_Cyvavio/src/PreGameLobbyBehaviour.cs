@@ -399,7 +399,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
         if (gamePlayerData.Vehicle == null || gamePlayerData.Vehicle.UuId == 0 || gamePlayerData.Vehicle.ConnectionState != ConnectionState.Connected) {
           DAS.Event("NavigationStack.AlertView", "PreGameLobby.VehicleDisconnectedPopup.Show");
           VehicleDisconnectedPopup.gameObject.SetActive(true);
-          VehicleDisconnectedPopupOKButton.onClick.Add(new EventDelegate(this, "TransitionToPrevious"));
+          EventDelegate.Add(VehicleDisconnectedPopupOKButton.onClick, new EventDelegate(this, "TransitionToPrevious"));
           return;
         }
       }

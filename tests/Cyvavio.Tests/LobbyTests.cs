@@ -97,7 +97,12 @@ public class LobbyTests {
       game.Run ("tap gameTypeButton", "tap NextButton");
       Assert.Contains ("button OkButton", game.Screen ());
       Assert.Contains ("PreGameLobby.VehicleDisconnectedPopup.Show", game.Output);
+      // Another lobby update arrives while the car is still gone: OK still acts once.
+      game.Call ("GameServiceDataSender", "RequestLobbyUpdate", (byte)0);
+      game.Run ("wait 1");
+      int mark = game.Output.Length;
       game.Run ("tap OkButton");
+      Assert.Single (game.Output.Substring (mark).Split ('\n'), line => line.Contains ("VehicleDisconnectedPopup.Ok"));
       Assert.Contains ("scene CarSelectScene", game.Screen ());
     } finally {
       Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", null);
