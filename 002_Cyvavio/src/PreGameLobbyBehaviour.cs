@@ -171,6 +171,8 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     DAS.Event("NavigationStack.Button", "PreGameLobby.GameType");
     Bundle bundle = new Bundle();
     bundle.PutByte(GameTypeSelectBehaviour.DISPLAY_MODE_KEY, 1);
+    // The lobby scene is loaded anew on return, so this one stops listening as it leaves.
+    ClearEventListeners();
     PushScene("GameTypeSelectScene", bundle);
   }
 

@@ -70,7 +70,11 @@ public class LobbyTests {
 
   [Fact]
   public void GameTypeChangesFromTheLobbyAndBackKeepsIt () {
-    Game game = ToLobby (0, 0).Run ("tap gameTypeButton", "tap RightArrow", "tap NextButton");
+    Game game = ToLobby (0, 0).Run ("tap gameTypeButton");
+    int mark = game.Output.Length;
+    game.Run ("tap RightArrow", "tap NextButton");
+    // The lobby screen that was left hears no lobby update while the game type is chosen.
+    Assert.DoesNotContain ("In PreGameLobbyBehaviour", game.Output.Substring (mark, game.Output.IndexOf ("POP: GameTypeSelectScene", mark) - mark));
     Assert.Contains ("label gameTypeButtonLabel: PRACTICE", game.Screen ());
     game.Run ("tap gameTypeButton", "tap BackButton");
     Assert.Contains ("label gameTypeButtonLabel: PRACTICE", game.Screen ());
