@@ -43,7 +43,10 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     // The lobby is read and the listeners subscribed before the first draw, so updates during the
     // transition are not missed.
     currLobbyData = GameServiceDataReceiver.CurrentLobbyData;
-    GameServiceDataReceiver.UpdateCommanderGameData(GameServiceDataReceiver.CurrentLobbyData.GameDefinitionId);
+    // A missing lobby is left from DidTransitionIn, with no commander data to read.
+    if (currLobbyData != null) {
+      GameServiceDataReceiver.UpdateCommanderGameData(currLobbyData.GameDefinitionId);
+    }
 
     knownPlayersDict = new Dictionary<byte, GameObject>();
     CommanderList = new List<CommanderGameData>();
@@ -67,7 +70,9 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       GameServiceDataSender.SetClientState(ClientLobbyState.ClientLobbyStateInLobby);
     }
 
-    DAS.Info("PreGameLobbyBehaviour", "Game Type Info: " + currLobbyData.GameDefinitionId + " " + currLobbyData.ValueToReach);
+    if (currLobbyData != null) {
+      DAS.Info("PreGameLobbyBehaviour", "Game Type Info: " + currLobbyData.GameDefinitionId + " " + currLobbyData.ValueToReach);
+    }
   }
 
   /// <summary>

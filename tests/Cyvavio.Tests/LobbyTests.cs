@@ -123,6 +123,13 @@ public class LobbyTests {
     Assert.Null (game.Call ("GameServiceDataReceiver", "get_CurrentLobbyData"));
   }
 
+  // Played as the editor plays a chosen scene: no lobby exists, so the screen handles it as a failed game.
+  [Fact]
+  public void LobbyEnteredWithNoLobbyTreatsItAsFailed () {
+    Game game = new Game ().Start ("PreGameLobbyScene").Run ("wait 1");
+    Assert.Contains ("PreGameLobbyBehaviour: Received Lobby Failed Event", game.Output);
+  }
+
   [Fact]
   public void TutorialLobbyHasTwoSlotsAndNoGameTypeButton () {
     Game game = new Game ();
