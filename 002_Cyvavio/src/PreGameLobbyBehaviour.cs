@@ -43,7 +43,10 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     // The lobby is read and the listeners subscribed before the first draw, so updates during the
     // transition are not missed.
     currLobbyData = GameServiceDataReceiver.CurrentLobbyData;
-    GameServiceDataReceiver.UpdateCommanderGameData(GameServiceDataReceiver.CurrentLobbyData.GameDefinitionId);
+    // A missing lobby is left from DidTransitionIn, with no commander data to read.
+    if (currLobbyData != null) {
+      GameServiceDataReceiver.UpdateCommanderGameData(currLobbyData.GameDefinitionId);
+    }
 
     knownPlayersDict = new Dictionary<byte, GameObject>();
     CommanderList = new List<CommanderGameData>();
@@ -67,7 +70,9 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       GameServiceDataSender.SetClientState(ClientLobbyState.ClientLobbyStateInLobby);
     }
 
-    DAS.Info("PreGameLobbyBehaviour", "Game Type Info: " + currLobbyData.GameDefinitionId + " " + currLobbyData.ValueToReach);
+    if (currLobbyData != null) {
+      DAS.Info("PreGameLobbyBehaviour", "Game Type Info: " + currLobbyData.GameDefinitionId + " " + currLobbyData.ValueToReach);
+    }
   }
 
   /// <summary>
@@ -171,6 +176,8 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     DAS.Event("NavigationStack.Button", "PreGameLobby.GameType");
     Bundle bundle = new Bundle();
     bundle.PutByte(GameTypeSelectBehaviour.DISPLAY_MODE_KEY, 1);
+    // The lobby scene is loaded anew on return, so this one stops listening as it leaves.
+    ClearEventListeners();
     PushScene("GameTypeSelectScene", bundle);
   }
 
@@ -399,7 +406,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
         if (gamePlayerData.Vehicle == null || gamePlayerData.Vehicle.UuId == 0 || gamePlayerData.Vehicle.ConnectionState != ConnectionState.Connected) {
           DAS.Event("NavigationStack.AlertView", "PreGameLobby.VehicleDisconnectedPopup.Show");
           VehicleDisconnectedPopup.gameObject.SetActive(true);
-          VehicleDisconnectedPopupOKButton.onClick.Add(new EventDelegate(this, "TransitionToPrevious"));
+          EventDelegate.Add(VehicleDisconnectedPopupOKButton.onClick, new EventDelegate(this, "TransitionToPrevious"));
           return;
         }
       }
@@ -494,14 +501,14 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       PreGamePlayerModule playerModuleComponent = playerModule.GetComponent<PreGamePlayerModule>();
       playerModuleComponent.Setup(playerData, gamePlayerData);
 
-      // Only AI cells get the click handler. PlayerModuleClicked removes the AI and opens its
-      // detail page; host and remote cells have no action.
+      // Only AI cells get the click handler, once however many updates arrive. PlayerModuleClicked
+      // removes the AI and opens its detail page; host and remote cells have no action.
       if (type == GamePlayerType.GamePlayerTypeAi) {
         EventDelegate PlayerModuleEvent = new EventDelegate(this, "PlayerModuleClicked");
         // The cell's GameObject is bound as the argument, so the handler can find which
         // PreGamePlayerModule was tapped.
         PlayerModuleEvent.parameters[0] = new EventDelegate.Parameter(playerModule, "value");
-        playerModuleComponent.VehicleSelectButton.onClick.Add(PlayerModuleEvent);
+        EventDelegate.Add(playerModuleComponent.VehicleSelectButton.onClick, PlayerModuleEvent);
       }
     }
 
@@ -545,7 +552,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       if (type == GamePlayerType.GamePlayerTypeAi) {
         EventDelegate PlayerModuleEvent = new EventDelegate(this, "PlayerModuleClicked");
         PlayerModuleEvent.parameters[0] = new EventDelegate.Parameter(playerModule, "value");
-        playerModuleComponent.VehicleSelectButton.onClick.Add(PlayerModuleEvent);
+        EventDelegate.Add(playerModuleComponent.VehicleSelectButton.onClick, PlayerModuleEvent);
       }
     }
 

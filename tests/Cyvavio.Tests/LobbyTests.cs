@@ -51,6 +51,14 @@ public class LobbyTests {
     lobby = game.Screen ();
     Assert.Contains ("label gameTypeButtonLabel: RACE", lobby);
     Assert.DoesNotContain ("TitleLabel", lobby);
+
+    // The switch redrew the lobby; one tap on Rook's cell still removes him once and opens his detail.
+    int mark = game.Output.Length;
+    game.Run ("tap VehicleSelectButton#2");
+    string tap = game.Output.Substring (mark);
+    Assert.Single (tap.Split ('\n'), line => line.Contains ("PreGameLobby.PlayerCell"));
+    Assert.DoesNotContain ("Cell Pressed was Empty", tap);
+    Assert.Contains ("label PageTitle: Rook", game.Screen ());
   }
 
   [Fact]
@@ -62,7 +70,11 @@ public class LobbyTests {
 
   [Fact]
   public void GameTypeChangesFromTheLobbyAndBackKeepsIt () {
-    Game game = ToLobby (0, 0).Run ("tap gameTypeButton", "tap RightArrow", "tap NextButton");
+    Game game = ToLobby (0, 0).Run ("tap gameTypeButton");
+    int mark = game.Output.Length;
+    game.Run ("tap RightArrow", "tap NextButton");
+    // The lobby screen that was left hears no lobby update while the game type is chosen.
+    Assert.DoesNotContain ("In PreGameLobbyBehaviour", game.Output.Substring (mark, game.Output.IndexOf ("POP: GameTypeSelectScene", mark) - mark));
     Assert.Contains ("label gameTypeButtonLabel: PRACTICE", game.Screen ());
     game.Run ("tap gameTypeButton", "tap BackButton");
     Assert.Contains ("label gameTypeButtonLabel: PRACTICE", game.Screen ());
@@ -89,7 +101,12 @@ public class LobbyTests {
       game.Run ("tap gameTypeButton", "tap NextButton");
       Assert.Contains ("button OkButton", game.Screen ());
       Assert.Contains ("PreGameLobby.VehicleDisconnectedPopup.Show", game.Output);
+      // Another lobby update arrives while the car is still gone: OK still acts once.
+      game.Call ("GameServiceDataSender", "RequestLobbyUpdate", (byte)0);
+      game.Run ("wait 1");
+      int mark = game.Output.Length;
       game.Run ("tap OkButton");
+      Assert.Single (game.Output.Substring (mark).Split ('\n'), line => line.Contains ("VehicleDisconnectedPopup.Ok"));
       Assert.Contains ("scene CarSelectScene", game.Screen ());
     } finally {
       Game.SetNativeEnvironment ("RUSHHOUR_VEHICLES", null);
@@ -104,6 +121,13 @@ public class LobbyTests {
     game.Run ("wait 1");
     Assert.Contains ("scene HomeScene", game.Screen ());
     Assert.Null (game.Call ("GameServiceDataReceiver", "get_CurrentLobbyData"));
+  }
+
+  // Played as the editor plays a chosen scene: no lobby exists, so the screen handles it as a failed game.
+  [Fact]
+  public void LobbyEnteredWithNoLobbyTreatsItAsFailed () {
+    Game game = new Game ().Start ("PreGameLobbyScene").Run ("wait 1");
+    Assert.Contains ("PreGameLobbyBehaviour: Received Lobby Failed Event", game.Output);
   }
 
   [Fact]
