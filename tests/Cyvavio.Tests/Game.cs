@@ -40,8 +40,13 @@ public sealed class Game {
 
   /// Calls a static method of the game's code or of the engine (e.g. "UnityEngine.PlayerPrefs"), as a test's own
   /// setup or check.
+  /// A type of the game's code or of the engine, by its full name.
+  public Type TypeOf (string typeName) {
+    return _Game.GetType (typeName) ?? _Engine.GetType (typeName, true);
+  }
+
   public object Call (string typeName, string method, params object[] args) {
-    Type type = _Game.GetType (typeName) ?? _Engine.GetType (typeName, true);
+    Type type = TypeOf (typeName);
     foreach (MethodInfo info in type.GetMethods (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)) {
       if (info.Name == method && info.GetParameters ().Length == args.Length) {
         return info.Invoke (null, args);
@@ -86,7 +91,7 @@ public sealed class Game {
 
   /// A new object of a game or engine type (e.g. "UnityEngine.Color"), for arguments the game's code takes.
   public dynamic New (string typeName, params object[] args) {
-    return Activator.CreateInstance (_Game.GetType (typeName) ?? _Engine.GetType (typeName, true), args);
+    return Activator.CreateInstance (TypeOf (typeName), args);
   }
 
   /// The component `typeName` placed as a prefab holds it: on a new object of the engine stand-in's placeholders
@@ -95,7 +100,7 @@ public sealed class Game {
   public dynamic Place (string typeName) {
     object gameObject = New ("UnityEngine.GameObject", typeName);
     gameObject.GetType ().GetField ("_Placeholder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (gameObject, true);
-    Type type = _Game.GetType (typeName) ?? _Engine.GetType (typeName, true);
+    Type type = TypeOf (typeName);
     return gameObject.GetType ().GetMethod ("GetComponent", new[] { typeof (Type) }).Invoke (gameObject, new object[] { type });
   }
 

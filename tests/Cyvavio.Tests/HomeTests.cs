@@ -75,7 +75,7 @@ public class HomeTests {
       }
       string cars = Path.Combine (resources, "Textures", "HomeAnimCars");
       File.Copy (Path.Combine (cars, "vehicle_rho.png"), Path.Combine (cars, "vehicle_zeta.png"));
-      ((object)game.New ("UnityEngine.Vector2", 0f, 0f)).GetType ().Assembly.GetType ("UnityEngine.Host").GetField ("ResourcesPath").SetValue (null, resources);
+      game.TypeOf ("UnityEngine.Host").GetField ("ResourcesPath").SetValue (null, resources);
       game.AtHome ("ann").Run ("wait 120");
       string[] picks = Regex.Matches (game.Output, "InitCarAnimations: (\\w+)").Select (m => m.Groups[1].Value).ToArray ();
       Assert.True (picks.Length >= 15, string.Join (" ", picks));

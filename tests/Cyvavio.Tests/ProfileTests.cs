@@ -69,8 +69,7 @@ public class ProfileTests {
   [Fact]
   public void LeftProfileScreensNoLongerHandleProfileUpdates () {
     Game game = new Game ().AtHome ("ann").Run ("tap ProfileButton", "tap BackButton", "tap ProfileButton", "tap MedalsButton");
-    Type receiver = ((object)game.Call ("ProfileServiceDataReceiver", "GetLocalProfile")).GetType ().Assembly.GetType ("ProfileServiceDataReceiver");
-    Delegate updated = (Delegate)receiver.GetField ("OnProfileServiceUpdated", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
+    Delegate updated = (Delegate)game.TypeOf ("ProfileServiceDataReceiver").GetField ("OnProfileServiceUpdated", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
     Assert.DoesNotContain (updated == null ? new Delegate[0] : updated.GetInvocationList (), handler => handler.Target.GetType ().Name == "ProfileBehaviour");
   }
 }

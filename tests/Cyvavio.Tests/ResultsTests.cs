@@ -105,7 +105,7 @@ public class ResultsTests {
   public void TheEndAnimationShowsEachModuleInTurnThenTheTally () {
     Game game = new Game ().AtHome ("ANN");
     dynamic overlay = game.Place ("CommanderEndAnimationOverlay");
-    Type tally = ((object)overlay).GetType ().Assembly.GetType ("CommanderScoreTallyOverlay");
+    Type tally = game.TypeOf ("CommanderScoreTallyOverlay");
     object score = ((dynamic)overlay.ScoreOverlay).GetComponent (tally);          // the results screen's tally of this match
     tally.GetField ("data", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (score, game.New ("GamePlayerResultData"));
     dynamic star = game.New ("CommanderStarData");
