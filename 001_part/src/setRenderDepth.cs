@@ -4,10 +4,6 @@ using UnityEngine;
 [Serializable]
 public partial class setRenderDepth : MonoBehaviour
 {
-    public setRenderDepth()
-    {
-    }
-
     /// <summary>
     /// Reading .material creates a per-object material instance, so only this object's queue
     /// changes.
