@@ -48,7 +48,7 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
     DoneButton.onClick.Add (new EventDelegate (this, "OnDonePressed"));
     DAS.Info("HostSetupBehaviour", "WiFiName: "+GetWiFiSSID());
     // Scanning is stopped only by Done; Back leaves it to whatever scene handles the pop.
-    PlayerServiceDataSender.SendStartScaningForGuests();
+    PlayerServiceDataSender.SendStartScanningForGuests();
     LookingForPlayersLabel.text = GetLookingForClientText();
   }
 
@@ -116,12 +116,12 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
   public void OnNamePressed(GameObject name) {
         
     Dictionary<uint, GamePlayerData> connectedGamePlayers = GameServiceDataReceiver.CurrentLobbyData.GamePlayers;
-    AvailablePlayerModule availablePlayers = name.GetComponent<AvailablePlayerModule>();
+    AvailablePlayerModule availablePlayerModule = name.GetComponent<AvailablePlayerModule>();
     Dictionary<byte, PlayerData> playerData = PlayerServiceDataReceiver.GetPlayerDataDict();
 
-    if (playerData.ContainsKey(availablePlayers.GamePlayerId)) {
+    if (playerData.ContainsKey(availablePlayerModule.GamePlayerId)) {
 
-      PlayerData tappedPlayer = playerData[availablePlayers.GamePlayerId];
+      PlayerData tappedPlayer = playerData[availablePlayerModule.GamePlayerId];
 
       if (playerData.ContainsKey(PlayerServiceDataReceiver.MyPlayerId)) {
         PlayerData localPlayer = playerData[PlayerServiceDataReceiver.MyPlayerId];
@@ -139,32 +139,32 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
         }
       }
 
-      availablePlayers.Setup(tappedPlayer);
+      availablePlayerModule.Setup(tappedPlayer);
       // The spinner stays until a later update rebuilds or removes the row; a full lobby sends no
       // request, so the row is set up again as its state shows.
-      availablePlayers.SetSpinner(true);
+      availablePlayerModule.SetSpinner(true);
 
       if (tappedPlayer.ConnectionState == PlayerConnectionState.PlayerConnectionStateConnected) {
 
-        DAS.Event("NavigationStack.Button", "HostSetup.PlayerDisconnect." + availablePlayers.PlayerName.text);
-        DAS.Event("NavigationStack.LobbyFlow.RemoveRemotePlayerRequest", availablePlayers.PlayerName.text);
-        PlayerServiceDataSender.SendRequestDisconnect(availablePlayers.GamePlayerId);
+        DAS.Event("NavigationStack.Button", "HostSetup.PlayerDisconnect." + availablePlayerModule.PlayerName.text);
+        DAS.Event("NavigationStack.LobbyFlow.RemoveRemotePlayerRequest", availablePlayerModule.PlayerName.text);
+        PlayerServiceDataSender.SendRequestDisconnect(availablePlayerModule.GamePlayerId);
       }
       else if (connectedGamePlayers.Count < MAX_LOBBY_PLAYERS) {
 
-        DAS.Event("NavigationStack.Button", "HostSetup.PlayerConnect." + availablePlayers.PlayerName.text);
-        DAS.Event("NavigationStack.LobbyFlow.AddRemotePlayerRequest", availablePlayers.PlayerName.text);
-        PlayerServiceDataSender.SendRequestConnect(availablePlayers.GamePlayerId);
+        DAS.Event("NavigationStack.Button", "HostSetup.PlayerConnect." + availablePlayerModule.PlayerName.text);
+        DAS.Event("NavigationStack.LobbyFlow.AddRemotePlayerRequest", availablePlayerModule.PlayerName.text);
+        PlayerServiceDataSender.SendRequestConnect(availablePlayerModule.GamePlayerId);
       }
       else {
 
         DAS.Error("OnNamePressed", "too many players");
-        availablePlayers.Setup(tappedPlayer);
+        availablePlayerModule.Setup(tappedPlayer);
       }
     }
     else {
 
-      DAS.Error("OnNamePressed", "player not found " + availablePlayers.GamePlayerId);
+      DAS.Error("OnNamePressed", "player not found " + availablePlayerModule.GamePlayerId);
     }
   }
 
@@ -299,7 +299,7 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
   void OnDonePressed() {
 
     DAS.Event("NavigationStack.Button", "HostSetup.Done");
-    PlayerServiceDataSender.SendStopScaningForGuests ();
+    PlayerServiceDataSender.SendStopScanningForGuests ();
     PushScene(Navigator.GetCurrent().Next());
   }
 
@@ -313,8 +313,6 @@ public class HostSetupBehaviour : Cyvavio.BaseBehaviour {
   }
 
   private string GetWiFiSSID () {
-    string wifiName = string.Empty;
-    wifiName = Cyvavio.Bridge.ApplicationServices.GetWifiSSIDName ();
-    return wifiName;
+    return Cyvavio.Bridge.ApplicationServices.GetWifiSSIDName ();
   }
 }

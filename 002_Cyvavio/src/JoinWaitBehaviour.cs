@@ -106,8 +106,6 @@ public class JoinWaitBehaviour : Cyvavio.BaseBehaviour {
   }
 
   private string GetWiFiSSID () {
-    string wifiName = string.Empty;
-    wifiName = Cyvavio.Bridge.ApplicationServices.GetWifiSSIDName ();
-    return wifiName;
+    return Cyvavio.Bridge.ApplicationServices.GetWifiSSIDName ();
   }
 }

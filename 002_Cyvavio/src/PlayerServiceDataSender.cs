@@ -7,10 +7,10 @@ using System.Runtime.InteropServices;
 public class PlayerServiceDataSender
 {	
 	[DllImport ("rushhour", EntryPoint="NativePlayerServiceStopScanningForGuests")]
-	public static extern void SendStopScaningForGuests();
+	public static extern void SendStopScanningForGuests();
 	
 	[DllImport ("rushhour", EntryPoint="NativePlayerServiceStartScanningForGuests")]
-	public static extern void SendStartScaningForGuests();
+	public static extern void SendStartScanningForGuests();
 	
 	/// <summary>
 	/// Takes the game player id that the receiver uses as its dictionary key.
