@@ -24,12 +24,10 @@ public class AchievementType
 
     public override string ToString()
     {
-        string text =
+        return
             "Achievement type ["
             + AchievementTypeId + "]["
             + Name + "];";
-
-        return text;
     }
 
     /// <summary>

@@ -23,8 +23,6 @@ public class BayButton : MonoBehaviour
     public GameObject LeftArrowSprite;
     public GameObject RightArrowSprite;
 	
-    private int previousIndex;
-    private bool canDrag;
     private bool isDragging;
     private bool isPressed;
     private float PressedTime;
@@ -98,19 +96,18 @@ public class BayButton : MonoBehaviour
         if(itemsCount > 0 && currentItemIndex < items.Count)
         {
             GameItems = items;
-            int currentIndex = currentItemIndex;
             // Wraps around: with 4 items, index 0 has previous 3 and next 1.
             int previousIndex = ( currentItemIndex - 1 >= 0 ) ? currentItemIndex - 1 : itemsCount - 1;
             int nextIndex = ( currentItemIndex + 1 < itemsCount ) ? currentItemIndex + 1 : 0;
 
 			DAS.Info("BayButton", "BayButton: current: " + currentItemIndex + " previous: " + previousIndex + " nextITem: " + nextIndex + " items size: " + itemsCount + " item state: " + state + " bay state: " + bayState);
 
-			CurrentGameItem = items[currentIndex];
+			CurrentGameItem = items[currentItemIndex];
             
             if(isInitialized)
             {
-                scrollItem2.GetComponent<BayScrollItem>().ScrollItemLabel.text = Localization.Get(items[currentIndex].ItemName).ToUpper();
-                scrollItem2.GetComponent<BayScrollItem>().ScrollItemSprite.spriteName = "UI_" + items[currentIndex].IconName;
+                scrollItem2.GetComponent<BayScrollItem>().ScrollItemLabel.text = Localization.Get(items[currentItemIndex].ItemName).ToUpper();
+                scrollItem2.GetComponent<BayScrollItem>().ScrollItemSprite.spriteName = "UI_" + items[currentItemIndex].IconName;
                 
                 // With one item, previous and next would both be the same item, so the side slots
                 // are blanked and the arrows hidden.

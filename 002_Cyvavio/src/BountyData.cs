@@ -6,12 +6,8 @@ public class BountyData
 	public uint PlayerId;
 	public uint Value;
 	
-	public BountyData(){}
-	
 	public override string ToString ()
 	{
-		string returnString = "PlayerId [" + this.PlayerId + "][" + this.Value + "];";
-			
-		return returnString;
+		return "PlayerId [" + this.PlayerId + "][" + this.Value + "];";
 	}
 }

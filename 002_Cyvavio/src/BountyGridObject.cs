@@ -29,8 +29,6 @@ public class BountyGridObject : MonoBehaviour
 	
 	private string GetAILevel(byte player)
 	{
-		string commanderName = string.Empty;
-		
-		return commanderName;
+		return string.Empty;
 	}
 }

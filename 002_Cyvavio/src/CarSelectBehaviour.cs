@@ -87,9 +87,9 @@ public class CarSelectBehaviour : BaseVehicleSelectBehaviour
 		// The lock applies only to this model and depends on the local profile's unlock flag.
 		if (LastSelectedVehicle.ModelId == VehiclePool.MODEL_ID_CORAX)
 		{
-			var coraxUnlocked = ProfileServiceDataReceiver.GetLocalProfile();
+			var profile = ProfileServiceDataReceiver.GetLocalProfile();
 
-			if (coraxUnlocked.CoraxUnlocked)
+			if (profile.CoraxUnlocked)
 			{
 				BaseVehicleCell.NeedsCoraxUnlock = false;
 			}

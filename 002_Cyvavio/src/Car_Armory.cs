@@ -20,35 +20,35 @@ public class Car_Armory : MonoBehaviour {
 		mTitle.text = title;
 		
 		//Top Row
-		List<UISprite> mChicletsTop = new List<UISprite>();
+		List<UISprite> chicletsTop = new List<UISprite>();
 		for(int i = 0; i < maxPointsTop; i++)
 		{
 			GameObject child = NGUITools.AddChild(mRows[0], mChicletPreFab);
 			// Spaced 28 units apart on x; for example, the third chiclet sits at x 56.
 			child.transform.localPosition = new Vector3((i * mChicletSize), mStartY ,0);
 			UISprite chiclet = child.GetComponent<UISprite>(); 
-			mChicletsTop.Add(chiclet);
+			chicletsTop.Add(chiclet);
 		}
 		
 		//Bottom Row
-		List<UISprite> mChicletsBottom = new List<UISprite>();
+		List<UISprite> chicletsBottom = new List<UISprite>();
 		for(int i = 0; i < maxPointsBottom; i++)
 		{	
 			GameObject child = NGUITools.AddChild(mRows[1], mChicletPreFab);
 			child.transform.localPosition = new Vector3((i * mChicletSize), mStartY, 0);
 			UISprite chiclet = child.GetComponent<UISprite>(); 
-			mChicletsBottom.Add(chiclet);
+			chicletsBottom.Add(chiclet);
 		}
 		
 		// currentPoints must not exceed maxPoints for the same row, or indexing the list throws.
 		for(int i = 0; i < currentPointsTop; i++)
 		{
-			mChicletsTop[i].SetAtlasSprite(mAtlas.GetSprite("UI_chiclet_full"));
+			chicletsTop[i].SetAtlasSprite(mAtlas.GetSprite("UI_chiclet_full"));
 		}	
 		
 		for(int i = 0; i < currentPointsBottom; i++)
 		{
-			mChicletsBottom[i].SetAtlasSprite(mAtlas.GetSprite("UI_chiclet_full"));
+			chicletsBottom[i].SetAtlasSprite(mAtlas.GetSprite("UI_chiclet_full"));
 		}
 				
 	}

@@ -51,29 +51,29 @@ public class CommanderChallengesModule : MonoBehaviour {
 	private void SetSprite(string name)
 	{
 		// Loads every headshot on each call to find one by name.
-		Sprite[] spritesToBecomeArray = Resources.LoadAll<Sprite>("Textures/CommanderHeads");
-		//Create a string array that holds all of the names of the sprites in the above spritesToBecomeArray - so we can make use of the IndexOf method.
-		string[] spriteNamesArray = new string[spritesToBecomeArray.Length]; 
+		Sprite[] headshotSprites = Resources.LoadAll<Sprite>("Textures/CommanderHeads");
+		//Create a string array that holds all of the names of the sprites in the above headshotSprites - so we can make use of the IndexOf method.
+		string[] spriteNamesArray = new string[headshotSprites.Length]; 
 		for(int i = 0; i < spriteNamesArray.Length; i++)
 		{
-		    spriteNamesArray[i] = spritesToBecomeArray[i].name;
+		    spriteNamesArray[i] = headshotSprites[i].name;
 		}
 		
 		// IndexOf returns -1 when no sprite has this name, and indexing with it throws.
-		HeadshotSprite.sprite2D = spritesToBecomeArray[System.Array.IndexOf(spriteNamesArray,name)];
+		HeadshotSprite.sprite2D = headshotSprites[System.Array.IndexOf(spriteNamesArray,name)];
 		HeadshotSprite.MakePixelPerfect();
 	}
 	
 	private void SetStarData(ECommanderStarType starType, CommanderType commanderType)
 	{
 		Challenge1Label.text = GetLocalizedDescription(ECommanderStarType.eCST_1, commanderType);
-		ValueLabel1.text = commanderType.GetRewardValues(ECommanderStarType.eCST_1).ToString();
+		ValueLabel1.text = commanderType.GetRewardValue(ECommanderStarType.eCST_1).ToString();
 		
 		Challenge2Label.text = GetLocalizedDescription(ECommanderStarType.eCST_2, commanderType);
-		ValueLabel2.text = commanderType.GetRewardValues(ECommanderStarType.eCST_2).ToString();
+		ValueLabel2.text = commanderType.GetRewardValue(ECommanderStarType.eCST_2).ToString();
 		
 		Challenge3Label.text = GetLocalizedDescription(ECommanderStarType.eCST_3, commanderType);
-		ValueLabel3.text = commanderType.GetRewardValues(ECommanderStarType.eCST_3).ToString();
+		ValueLabel3.text = commanderType.GetRewardValue(ECommanderStarType.eCST_3).ToString();
 		
 		// Stars beyond the earned level are hidden, but never shown again, so reusing the module
 		// at a higher level keeps them hidden.

@@ -108,7 +108,7 @@ public class CommanderDetailBehaviour : BaseBehaviour {
 		bool? showChallenges = b.GetBool(RETURNED_FROM_PREGAME_LOBBY);
 		// Only an explicit true switches the labels to REMOVE and ACCEPT. A missing or false value
 		// keeps BACK and the default challenge label.
-		if (showChallenges != null && showChallenges.HasValue) {
+		if (showChallenges.HasValue) {
 			this.ReturnedFromPreGameLobby = showChallenges.Value;
 			if (ReturnedFromPreGameLobby) {
 				this.BackLabel.text = "REMOVE";
@@ -144,16 +144,16 @@ public class CommanderDetailBehaviour : BaseBehaviour {
 		// Update Earn Stars section when viewing a commander from the pregame lobby
 		// If you are viewing the commander in its preferred mode or as a free roam, chases or cozmo sparring commander don't show the Earn Stars section
 		uint gameModeId = GameServiceDataReceiver.CurrentLobbyData.GameDefinitionId;
-		// Game definitions 4 and 2 hide the Stars button and also suppress the Earn Stars label
-		// below.
-		if( gameModeId == 4 || gameModeId == 2 ) {
+		// The tutorial and practice game definitions hide the Stars button and also suppress the Earn
+		// Stars label below.
+		if( gameModeId == GameType.GAME_DEFINITION_ID_TUTORIAL || gameModeId == GameType.GAME_DEFINITION_ID_PRACTICE ) {
 			// Corax and Vector can't unlock stars, so hide the Stars button and allow animation to play
 			this.StarsButton.gameObject.SetActive(false);
 			this.PressedStateButton.enabled = false;
 		}
 		// The hint is shown only when the lobby's game definition is neither the commander's
-		// preferred one nor 4 or 2.
-		if( gameModeId == CurrentCommanderType.PreferenceGameDefinitionId || gameModeId == 4 || gameModeId == 2 ) {
+		// preferred one nor tutorial or practice.
+		if( gameModeId == CurrentCommanderType.PreferenceGameDefinitionId || gameModeId == GameType.GAME_DEFINITION_ID_TUTORIAL || gameModeId == GameType.GAME_DEFINITION_ID_PRACTICE ) {
 			this.GameModeEarnStarsLabel.gameObject.SetActive(false);
 		} else {
 			this.GameModeEarnStarsLabel.gameObject.SetActive(true);

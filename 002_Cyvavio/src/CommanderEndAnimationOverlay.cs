@@ -54,7 +54,7 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
   {
     DAS.Info("CommanderEndAnimationOverlay","Challenges.Count: " + Challenges.Count);
     GameObject challenge = AddObjectToScene(CommanderChallengePrefab);
-    CommanderChallengesModule challengeModule = (CommanderChallengesModule)challenge.GetComponent<CommanderChallengesModule>();
+    CommanderChallengesModule challengeModule = challenge.GetComponent<CommanderChallengesModule>();
     challengeModule.hideCloseButton = true;
     // Always reads index 0 and removes it, so the lists act as first-in-first-out queues; an empty
     // list here would throw.
@@ -67,7 +67,7 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
   {
     DAS.Info("CommanderEndAnimationOverlay","Unlocks.Count: " + Unlocks.Count);
     GameObject unlock = AddObjectToScene(UnlockPrefab);
-    CommanderUnlockModule unlockModule = (CommanderUnlockModule)unlock.GetComponent<CommanderUnlockModule>();
+    CommanderUnlockModule unlockModule = unlock.GetComponent<CommanderUnlockModule>();
 
     unlockModule.SetupCommander(Unlocks[0], false);
     Unlocks.RemoveAt(0);
@@ -78,7 +78,7 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
   {
     DAS.Info("CommanderEndAnimationOverlay","Corax Unlocked: " + isCoraxUnlocked);
     GameObject unlock = AddObjectToScene(UnlockPrefab);
-    CommanderUnlockModule unlockModule = (CommanderUnlockModule)unlock.GetComponent<CommanderUnlockModule>();
+    CommanderUnlockModule unlockModule = unlock.GetComponent<CommanderUnlockModule>();
 
     unlockModule.SetupCorax(false);
     isCoraxUnlocked = false;
@@ -89,7 +89,7 @@ public class CommanderEndAnimationOverlay : MonoBehaviour
   {
     DAS.Info("CommanderEndAnimationOverlay","No more modules to show, showing next Overlay");
     ScoreOverlay.SetActive(true);
-    CommanderScoreTallyOverlay scoreOverlay = (CommanderScoreTallyOverlay)ScoreOverlay.GetComponent<CommanderScoreTallyOverlay>();
+    CommanderScoreTallyOverlay scoreOverlay = ScoreOverlay.GetComponent<CommanderScoreTallyOverlay>();
     scoreOverlay.InitBountyAnim();
     // Every module has faded out and been destroyed by now.
     gameObject.SetActive(false);

@@ -33,8 +33,8 @@ public class CommanderModule : MonoBehaviour
 	{
 		// NGUI binds this handler by method name, so renaming OnCommanderClicked breaks clicks
 		// without a compile error.
-		var item = new EventDelegate(this, "OnCommanderClicked");
-		CommanderButton.onClick.Add(item);
+		var callback = new EventDelegate(this, "OnCommanderClicked");
+		CommanderButton.onClick.Add(callback);
 		var commanderType = CommanderType.GetCommanderType(data.Id);
 		CommanderLevelLabel.text = "LEVEL " + commanderType.VehicleLevel;
 		Commander = data;
@@ -52,17 +52,17 @@ public class CommanderModule : MonoBehaviour
 
 	private void SetSprite(string name)
 	{
-		var array = Resources.LoadAll<Sprite>("Textures/CommanderFullBody");
-		var array2 = new string[array.Length];
-		for (var i = 0; i < array2.Length; i++)
+		var sprites = Resources.LoadAll<Sprite>("Textures/CommanderFullBody");
+		var spriteNames = new string[sprites.Length];
+		for (var i = 0; i < spriteNames.Length; i++)
 		{
-			DAS.Info("CommanderModule", "texture " + i + " " + array[i]);
-			array2[i] = array[i].name;
+			DAS.Info("CommanderModule", "texture " + i + " " + sprites[i]);
+			spriteNames[i] = sprites[i].name;
 		}
 
 		// If no sprite in the folder has exactly this name, IndexOf returns -1 and the indexer
 		// throws.
-		CommanderSprite.sprite2D = array[Array.IndexOf(array2, name)];
+		CommanderSprite.sprite2D = sprites[Array.IndexOf(spriteNames, name)];
 		CommanderSprite.MakePixelPerfect();
 	}
 

@@ -39,7 +39,7 @@ public class CommanderScoreTallyOverlay : MonoBehaviour
   private uint playerScore;
   private uint bountyScore;
   private uint medalScore;
-  private uint starsScrore;
+  private uint starsScore;
 
   private GamePlayerResultData data;
 
@@ -220,10 +220,10 @@ public class CommanderScoreTallyOverlay : MonoBehaviour
     foreach(MedalData m in medals)
     {
       GameObject obj = NGUITools.AddChild(MedalsGrid.gameObject,MedalObject);
-      UIWidget medalPanel = (UIWidget)obj.GetComponent<UIWidget>();
+      UIWidget medalPanel = obj.GetComponent<UIWidget>();
       // Fixed width so the grid spaces medals evenly before Reposition.
       medalPanel.width = 150;
-      MedalPrefab medalModule = (MedalPrefab)obj.GetComponent<MedalPrefab>();
+      MedalPrefab medalModule = obj.GetComponent<MedalPrefab>();
       medalModule.Setup(m);
       MedalsCreated.Add(obj);
     }
@@ -242,7 +242,7 @@ public class CommanderScoreTallyOverlay : MonoBehaviour
     foreach(CommanderStarData c in commanders)
     {
       GameObject obj = NGUITools.AddChild(CommanderGrid.gameObject, CommanderObject);
-      CommanderMiniPrefab commanderModule = (CommanderMiniPrefab)obj.GetComponent<CommanderMiniPrefab>();
+      CommanderMiniPrefab commanderModule = obj.GetComponent<CommanderMiniPrefab>();
       commanderModule.Setup(c);
       CommandersCreated.Add(obj);
     }

@@ -43,7 +43,7 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 		/// Always get commander data since we mutate it in the list to have locked & unlocked
 		GameServiceDataReceiver.UpdateCommanderGameData(GameServiceDataReceiver.CurrentLobbyData.GameDefinitionId);
 
-		List<CommanderGameData> unlockedChallengerDatas = GameServiceDataReceiver.CurrentCommanderData;
+		List<CommanderGameData> commanderData = GameServiceDataReceiver.CurrentCommanderData;
 
 		// Get all commanders unlocked ids that are currently not the lobby for this user
 		// This is a display only piece of logic, the back end server  will always enforce whether you can chose a challenger that the other player has chosen
@@ -57,8 +57,7 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 			}
 		}
 
-		int listIndex = 0;
-		foreach (CommanderGameData datum in unlockedChallengerDatas) {
+		foreach (CommanderGameData datum in commanderData) {
 			// This is a different version of A/B/C filtering because unlocks also apply here
 			if (currentCommanderIds.Contains(datum.Id)) {
 				continue;
@@ -73,7 +72,6 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 			module.OnCommanderClickedEvent += this.HandleOnCommanderClicked;
 
 			CommandersList.Add(module);
-			listIndex++;
 		}
 		CommanderGrid.Reposition();
 		GridCenterOnChild.Recenter();
@@ -128,7 +126,7 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 		}
 
 		uint? previousCommanderId = b.GetUnsignedInt(COMMANDER_SELECT_PREVIOUSLY_SELECTED_COMMANDER_ID_KEY);
-		if (previousCommanderId != null && previousCommanderId.HasValue) {
+		if (previousCommanderId.HasValue) {
 			StartingCommander = previousCommanderId.Value;
 		}
 	}
@@ -146,8 +144,7 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 	}
 	private CommanderModule GetCurrentCommanderModule() {
 		GameObject centeredObject = GridCenterOnChild.centeredObject;
-		CommanderModule centerModule = centeredObject.GetComponent<CommanderModule>();
-		return centerModule;
+		return centeredObject.GetComponent<CommanderModule>();
 	}
 
 	private int GetCurrentIndex() {
@@ -177,8 +174,8 @@ public class CommanderSelectBehaviour : BaseBehaviour {
 	}
 
 	private void UpdateUI(float currentCenter) {
-		int unlockedCount = CommandersList.Count;
-		for (int i = 0; i < unlockedCount; i++) {
+		int moduleCount = CommandersList.Count;
+		for (int i = 0; i < moduleCount; i++) {
 			CommanderModule module = CommandersList[i];
 			float cellLocation = i * GridCellWidth; // the center coordinate of a given module
 			float distanceFromCenter = Mathf.Abs(cellLocation - currentCenter);

@@ -7,12 +7,8 @@ public class CommanderStarData
 	public uint CommanderId;
 	public ECommanderStarType StarType;
 	
-	public CommanderStarData(){}
-	
 	public override string ToString ()
 	{
-		string returnString = "CommanderId [" + this.CommanderId + "][" + this.StarType + "];";
-			
-		return returnString;
+		return "CommanderId [" + this.CommanderId + "][" + this.StarType + "];";
 	}
 }

@@ -47,7 +47,7 @@ public class CommanderType
     public string GetImageTorso() { return Images[(int)ECommanderImageType.eCIT_Torso]; }
     public string GetImage(ECommanderImageType imageType) { return Images[(int)imageType]; }
     public string GetStarDescription(ECommanderStarType starType) { return StarDescriptions[(int)starType]; }
-    public uint GetRewardValues(ECommanderStarType starType) { return StarRewardValues[(int)starType]; }
+    public uint GetRewardValue(ECommanderStarType starType) { return StarRewardValues[(int)starType]; }
 
     /// <summary>
     /// Star slot 0 is never filled by GetCommanderTypeData, so it prints as an empty description
@@ -139,9 +139,9 @@ public class CommanderType
 
         // The buffer is one slot larger than the reported count. Only the number of ids the native
         // call says it wrote is read. For example, a reported count of 6 gives a 7-slot buffer.
-        uint Count = NativeMetaGameCommanderGetIdCount() + 1;
-        uint[] ids = new uint[Count];
-        uint collectedCount = NativeMetaGameCommanderGetIds(ids, Count);
+        uint capacity = NativeMetaGameCommanderGetIdCount() + 1;
+        uint[] ids = new uint[capacity];
+        uint collectedCount = NativeMetaGameCommanderGetIds(ids, capacity);
         for (uint i = 0; i < collectedCount; ++i)
         {
             CommanderType type = new CommanderType();
@@ -190,8 +190,8 @@ public class CommanderType
 
         uint count = 0;
         // Starts at 1, so star index 0 is neither counted nor filled. NumStarChallenges counts
-        // only stars 1 to ECST_Count - 1 that report a challenge.
-        for (int i = 1; i < (int)ECommanderStarType.eCST_Max; ++i)
+        // only stars 1 to eCST_Max - 1 that report a challenge.
+        for (int i = (int)ECommanderStarType.eCST_Min; i < (int)ECommanderStarType.eCST_Max; ++i)
         {
             if (NativeMetaGameCommanderHasStarChallenge(type.CommanderId, (ECommanderStarType)i))
             {
@@ -215,9 +215,7 @@ public class CommanderType
             return 0;
         }
 
-        uint value = NativeMetaGameCommanderGetRewardForStar(commanderId, starType);
-
-        return value;
+        return NativeMetaGameCommanderGetRewardForStar(commanderId, starType);
     }
 
     private static string GetCommanderTypeName(uint commanderId)

@@ -33,7 +33,7 @@ public class CommanderUnlockOverlay : MonoBehaviour
     foreach (CommanderStarData commander in commanders)
     {
       GameObject challenge = NGUITools.AddChild(CommanderUnlockGrid.gameObject, ChallengePrefab);
-      CommanderChallengesModule challengeModule = (CommanderChallengesModule)challenge.GetComponent<CommanderChallengesModule>();
+      CommanderChallengesModule challengeModule = challenge.GetComponent<CommanderChallengesModule>();
       challengeModule.hideCloseButton = true;
       challengeModule.Setup(commander);
       challengeModule.SetScrollable(true);
@@ -44,7 +44,7 @@ public class CommanderUnlockOverlay : MonoBehaviour
     foreach (uint unlock in unlocks)
     {
       GameObject unlockObject = NGUITools.AddChild(CommanderUnlockGrid.gameObject, UnlockPrefab);
-      CommanderUnlockModule unlockModule = (CommanderUnlockModule)unlockObject.GetComponent<CommanderUnlockModule>();
+      CommanderUnlockModule unlockModule = unlockObject.GetComponent<CommanderUnlockModule>();
 
       unlockModule.SetupCommander(unlock, playAudio);
       UnlockModules.Add(unlockModule);
@@ -52,7 +52,7 @@ public class CommanderUnlockOverlay : MonoBehaviour
     if (coraxUnlocked)
     {
       GameObject unlock = NGUITools.AddChild(CommanderUnlockGrid.gameObject, UnlockPrefab);
-      CommanderUnlockModule unlockModule = (CommanderUnlockModule)unlock.GetComponent<CommanderUnlockModule>();
+      CommanderUnlockModule unlockModule = unlock.GetComponent<CommanderUnlockModule>();
 
       unlockModule.SetupCorax(playAudio);
       UnlockModules.Add(unlockModule);
