@@ -331,8 +331,7 @@ namespace Cyvavio.Bridge
     /// </summary>
     private static byte[] PStringCreate()
     {
-      byte[] pString = new byte[PStringDefaultLength];
-      return pString;
+      return new byte[PStringDefaultLength];
     }
 
     /// <summary>
@@ -357,7 +356,7 @@ namespace Cyvavio.Bridge
       UInt16 length = PStringGetLength(ref pString);
       if (length > 0)
       {
-        return Encoding.UTF8.GetString(pString, PStringLengthFieldSize, PStringGetLength(ref pString));
+        return Encoding.UTF8.GetString(pString, PStringLengthFieldSize, length);
       }
       return string.Empty;
     }

@@ -14,12 +14,12 @@ namespace Cyvavio.Bridge
     public static void DebugDumpVehicleTypes()
     {
       var sb = new System.Text.StringBuilder();
-      byte[] categoryIds = MetaGameServices.GetVehicleTypes();
-      foreach (byte categoryId in categoryIds)
+      byte[] vehicleTypeIds = MetaGameServices.GetVehicleTypes();
+      foreach (byte vehicleTypeId in vehicleTypeIds)
       {
         string typeName, assetName;
-        MetaGameServices.GetVehicleType(categoryId, out typeName, out assetName);
-        sb.Append(string.Format("[{0}]: {1} (image: {2})\n", categoryId, typeName, assetName));
+        MetaGameServices.GetVehicleType(vehicleTypeId, out typeName, out assetName);
+        sb.Append(string.Format("[{0}]: {1} (image: {2})\n", vehicleTypeId, typeName, assetName));
       }
 
       DAS.Info("MetaGameServicesTest", sb.ToString());
@@ -35,7 +35,7 @@ namespace Cyvavio.Bridge
       
       foreach (var categoryId in categoryIds)
       {
-        ushort slotCount = 0;
+        ushort slotCount;
         var categoryName = MetaGameServices.GetVehicleUpgradeCategory(vehicleModelId, categoryId, out slotCount);
         DAS.Info("MetaGameServicesTest", string.Format("Category [{0}] name: {1} slots: {2}",
           categoryId, categoryName, slotCount));
@@ -83,7 +83,7 @@ namespace Cyvavio.Bridge
     /// </summary>
     public static void DebugDumpUpgradeTree(byte vehicleModelId, ushort categoryId)
     {
-      uint choiceCount = 0;
+      uint choiceCount;
       var tree = MetaGameServices.GetVehicleUpgradeTree(vehicleModelId, categoryId, out choiceCount) ?? new Dictionary<ushort, ushort[]>();
       DAS.Info("MetaGameServicesTest", " tree " + tree.Count);
       var sb = new StringBuilder();

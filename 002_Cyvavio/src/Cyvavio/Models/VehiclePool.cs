@@ -88,8 +88,8 @@ namespace Cyvavio.Models
     public static void AddVehicleWithId(UInt64 vehicleId) {
       // The car is stored and announced without running the filters and without being added to
       // DiscoveredVehicleIds, so VehicleList does not return it.
-      Vehicle vehicle = Vehicle.VehicleForUuId((UInt64)vehicleId);     
-      Vehicles[(UInt64)vehicleId] = vehicle;
+      Vehicle vehicle = Vehicle.VehicleForUuId(vehicleId);     
+      Vehicles[vehicleId] = vehicle;
       if (ContentsChangedEvent != null) {
         ContentsChangedEvent(UpdateType.Appeared, vehicle);
       }

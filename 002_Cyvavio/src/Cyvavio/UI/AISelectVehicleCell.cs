@@ -33,22 +33,22 @@ namespace Cyvavio.UI {
           case ConnectionState.Connected:
 
             var players = GameServiceDataReceiver.CurrentLobbyData.GamePlayers;
-            GamePlayerData takenVehicle = null;
+            GamePlayerData occupyingPlayer = null;
             // No break, so if several players list this car, the last match wins.
             foreach (var player in players.Values) {
               if (player.VehicleConnectionUUID == vehicle.UuId) {
-                takenVehicle = player;
+                occupyingPlayer = player;
               }
             }
 
             // When no player holds the car, the status label keeps whatever text it had before.
-            if (takenVehicle != null) {
+            if (occupyingPlayer != null) {
               // AI players show their commander name; human player names are upper-cased.
-              if (PlayerServiceUtils.isAI(takenVehicle.GamePlayerId)) {
-                StatusLabel.text = "OCCUPIED BY " + PlayerServiceUtils.getCommanderName(takenVehicle.GamePlayerId);
+              if (PlayerServiceUtils.isAI(occupyingPlayer.GamePlayerId)) {
+                StatusLabel.text = "OCCUPIED BY " + PlayerServiceUtils.getCommanderName(occupyingPlayer.GamePlayerId);
               }
               else {
-                StatusLabel.text = "OCCUPIED BY " + PlayerServiceUtils.GetPlayerName(takenVehicle.GamePlayerId).ToUpper();
+                StatusLabel.text = "OCCUPIED BY " + PlayerServiceUtils.GetPlayerName(occupyingPlayer.GamePlayerId).ToUpper();
               }
             }
 

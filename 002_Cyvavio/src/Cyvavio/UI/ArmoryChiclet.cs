@@ -48,31 +48,31 @@ namespace Cyvavio.UI {
         // changed bays, assign a new collection.
         if (_ItemBays != value) {
           _ItemBays = value;
-          foreach (Transform chicklet in Grid.GetChildList()) {
+          foreach (Transform chiclet in Grid.GetChildList()) {
             // NGUITools.Destroy takes each old slot out of the grid at once (the object itself goes
             // at the end of the frame), so only the new slots are counted below.
-            NGUITools.Destroy(chicklet.gameObject);
+            NGUITools.Destroy(chiclet.gameObject);
           }
           // Every row gets as many slots as the largest bay; Max throws when the collection is
           // empty.
           Grid.maxPerLine = _ItemBays.Select(b => b.Capacity).Max();
           foreach (ItemBay bay in _ItemBays) {
             for (int i = 0; i < Grid.maxPerLine; i++) {
-              ChicletSlot chicklet = NGUITools.AddChild(Grid.gameObject, ChicletSlot).GetComponent<ChicletSlot>();
+              ChicletSlot chiclet = NGUITools.AddChild(Grid.gameObject, ChicletSlot).GetComponent<ChicletSlot>();
               if (i < bay.Capacity) {
                 if (i < bay.ActiveCount) {
-                  chicklet.Equipped = true;
-                  chicklet.GetComponent<UISprite>().color = SystemColors.EquippedArmorySlot;
+                  chiclet.Equipped = true;
+                  chiclet.GetComponent<UISprite>().color = SystemColors.EquippedArmorySlot;
                 }
                 else {
-                  chicklet.Equipped = false;
-                  chicklet.GetComponent<UISprite>().color = SystemColors.UnequippedArmorySlot;
+                  chiclet.Equipped = false;
+                  chiclet.GetComponent<UISprite>().color = SystemColors.UnequippedArmorySlot;
                 }
               }
               else {
                 // Padding slots beyond a bay's capacity are kept but hidden, so the columns line
                 // up across rows.
-                chicklet.gameObject.SetActive(false);
+                chiclet.gameObject.SetActive(false);
               }
             }
           }

@@ -236,18 +236,17 @@ namespace Cyvavio.UI {
         VehicleImage.MakePixelPerfect();
         // Applied after MakePixelPerfect so that the fixed 1.25 scale replaces the native-size
         // scale; z stays 0.
-        VehicleImage.transform.localScale = SetScale(DEFAULT_SCALE_CONSTANT);
+        VehicleImage.transform.localScale = UniformScale(DEFAULT_SCALE_CONSTANT);
       }
     }
 
     public virtual void DrawUpdate() {
     }
 
-    private Vector3 SetScale(float scale) {
+    private Vector3 UniformScale(float scale) {
       // Negative values are clamped to 0; positive values pass through unchanged.
       float boundedScale = Mathf.Max(0, scale);
-      Vector3 localScale = new Vector3(boundedScale, boundedScale);
-      return localScale;
+      return new Vector3(boundedScale, boundedScale);
     }
   }
 

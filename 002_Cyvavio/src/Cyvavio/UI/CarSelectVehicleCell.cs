@@ -4,9 +4,6 @@ namespace Cyvavio.UI {
   /// </summary>
   public class CarSelectVehicleCell : BaseVehicleCell {
 
-    public CarSelectVehicleCell() : base() {
-    }
-
     /// <summary>
     /// Runs on the main thread through DispatchMain, since connection events may arrive elsewhere;
     /// every branch restarts the background tween from its current alpha so repeated events do not
@@ -92,7 +89,6 @@ namespace Cyvavio.UI {
           Spinner.SetActive(false);
           break;
         }
-        return;
       });
     }
 

@@ -1,6 +1,5 @@
 using Cyvavio.Models;
 using UnityEngine;
-using Cyvavio.UI;
 using System;
 
 namespace Cyvavio.UI {

@@ -52,7 +52,6 @@ namespace Cyvavio.UI {
 
     public void Dismiss(System.Action completion = null) {
       if (null != this.gameObject && this.gameObject.activeSelf) {
-        this.gameObject.SetActive(true);
         TweenAlpha tweenAlpha = TweenAlpha.Begin(this.gameObject, 0.25f, 0f);
         tweenAlpha.SetStartToCurrentValue();
         // The object is deactivated only after the tween finishes, then the completion runs.

@@ -168,8 +168,7 @@ namespace Cyvavio.UI {
                 // Assumes every table child has an ItemBayDetailSlot, which holds when
                 // EditSlotPrefab is that type.
                 foreach (Transform child in this._BayInEditMode.Table.transform) {
-                  GameObject childGameObj = child.gameObject;
-                  ItemBayDetailSlot slot = childGameObj.GetComponent<ItemBayDetailSlot>();
+                  ItemBayDetailSlot slot = child.GetComponent<ItemBayDetailSlot>();
                   slot.TappedTransaction += this.HandleTappedTransaction;
                 }
                 // signal the controller that we are fully set to full edit mode

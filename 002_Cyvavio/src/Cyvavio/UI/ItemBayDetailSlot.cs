@@ -23,7 +23,7 @@ namespace Cyvavio.UI
     public GameObject AnimContainer;
   
     private bool _Transitioning = false;
-    private GameObject AnimPrefab;
+    private GameObject _AnimInstance;
     private SpringPanel _SpringPanel;
     private bool _Expanded = false;
     private EquipState _State;
@@ -47,8 +47,8 @@ namespace Cyvavio.UI
           DetailContainer.gameObject.SetActive(true);
           if (anim != null)
           {
-            AnimPrefab = NGUITools.AddChild(AnimContainer, anim);
-            var sprites = AnimPrefab.GetComponentsInChildren<UISprite>();
+            _AnimInstance = NGUITools.AddChild(AnimContainer, anim);
+            var sprites = _AnimInstance.GetComponentsInChildren<UISprite>();
             // Assumes the animation prefab holds at least one UISprite; the first one is raised to
             // depth 5 so it draws above the slot.
             sprites[0].depth = IMAGE_NGUI_DEPTH;
@@ -59,11 +59,11 @@ namespace Cyvavio.UI
           // move panel to center item
           UIPanel panel = ItemBayScrollView.NGUIScrollView.panel;
           Vector3 panelPosition = -panel.cachedTransform.InverseTransformPoint(transform.position);
-          Vector3 panelTransform = panel.cachedTransform.localPosition;
-          panelPosition.y = panelTransform.y;
+          Vector3 panelLocalPosition = panel.cachedTransform.localPosition;
+          panelPosition.y = panelLocalPosition.y;
           // Offset of 350 + 75 = 425 shifts the content so the slot sits in view once it grows
           // from 350 to 850 wide.
-          panelPosition.x = panelPosition.x - (float) (350 + 75);
+          panelPosition.x = panelPosition.x - (350 + 75);
           // The SpringPanel is kept so collapsing can destroy it and stop the centring motion.
           _SpringPanel = SpringPanel.Begin(panel.cachedGameObject, panelPosition, 6.0f);
           
@@ -95,7 +95,7 @@ namespace Cyvavio.UI
           // Stops any centring spring still running before the slot shrinks.
           Destroy(_SpringPanel);
           EventDelegate shrinkSlotWidthAction = null;
-          EventDelegate completionBlock0 = null;
+          EventDelegate shrinkFinishedAction = null;
           
           // fade in sprite
           TweenAlpha infoSpriteAlphaTween = TweenAlpha.Begin(InfoSprite.gameObject, 0.25f, 1.0f);
@@ -110,14 +110,14 @@ namespace Cyvavio.UI
           shrinkSlotWidthAction = new EventDelegate(() =>
           {
             // hide details
-            if (AnimPrefab != null)
-              NGUITools.DestroyImmediate(AnimPrefab);
+            if (_AnimInstance != null)
+              NGUITools.DestroyImmediate(_AnimInstance);
             DetailContainer.gameObject.SetActive(false);
           
             // shrink width of slot
           
             var slotTween = TweenWidth.Begin(GetComponent<UIWidget>(), 0.25f, 350);
-            completionBlock0 = new EventDelegate((() =>
+            shrinkFinishedAction = new EventDelegate((() =>
             {
               // reposition table
               ItemBayScrollView.Table.Reposition();
@@ -128,8 +128,8 @@ namespace Cyvavio.UI
               _Transitioning = false;
             }));
             slotTween.SetStartToCurrentValue();
-            completionBlock0.oneShot = true;
-            EventDelegate.Set(slotTween.onFinished, completionBlock0);
+            shrinkFinishedAction.oneShot = true;
+            EventDelegate.Set(slotTween.onFinished, shrinkFinishedAction);
           });
           shrinkSlotWidthAction.oneShot = true;
           EventDelegate.Set(detailAlphaTween.onFinished, shrinkSlotWidthAction);

@@ -119,7 +119,7 @@ namespace Cyvavio.UI
           slot.gameObject.GetComponent<UISprite>().flip = Flipped ? UIBasicSprite.Flip.Vertically : UIBasicSprite.Flip.Nothing;
           slot.Tapped = SlotTapped;
   
-          var item = _DataSource.Items.Find((item1) => item1.Slot == index && item1.EquippedBayId == _DataSource.Type);
+          var item = _DataSource.Items.Find((bayItem) => bayItem.Slot == index && bayItem.EquippedBayId == _DataSource.Type);
           if (item != null)
           {
             slot.Item = item;

@@ -114,7 +114,7 @@ namespace Cyvavio.UI
         {
           // Creates only enough to reach two objects, e.g. 5 wanted and 0 present creates 2.
           int newItems = Mathf.Min((int)_DesiredItemCount - actualItemCount, 2 - actualItemCount);
-          int booThang = actualItemCount;
+          int nextItemIndex = actualItemCount;
 
           if (newItems > 0) needToResetCenteredObject = true;
 
@@ -122,12 +122,12 @@ namespace Cyvavio.UI
           {
             Transform newItem = (Instantiate(ItemPrefab.gameObject) as GameObject).transform;
             newItem.parent = _Grid.gameObject.transform;
-            newItem.localPosition = new Vector3(_Grid.cellWidth * booThang, 0, 0);
+            newItem.localPosition = new Vector3(_Grid.cellWidth * nextItemIndex, 0, 0);
             newItem.localRotation = Quaternion.identity;
             newItem.localScale = Vector3.one;
             newItem.gameObject.layer = _Grid.gameObject.layer;
             newItems--;
-            booThang++;
+            nextItemIndex++;
           }
         }
         else if (actualItemCount > _DesiredItemCount)

@@ -48,7 +48,7 @@ namespace Cyvavio.UI {
 						// can find a slot by column and row. For example, with maxPerLine 3 and
 						// ChoiceCount 4 this makes 12 slots, and some of them may stay empty.
 						for(var i=0; i < Grid.maxPerLine * Category.ChoiceCount; i ++){
-							var slot = (UpgradeCategoryChoice)NGUITools.AddChild(Grid.gameObject, ChoicePrefab.gameObject).GetComponent<UpgradeCategoryChoice>();
+							var slot = NGUITools.AddChild(Grid.gameObject, ChoicePrefab.gameObject).GetComponent<UpgradeCategoryChoice>();
 							slot.CategoryColor = SystemColors.ColorForCategory(_Category);
 							slot.EdgeMaterial = EdgeMaterial; 
 
