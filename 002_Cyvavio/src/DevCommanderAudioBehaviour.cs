@@ -34,22 +34,22 @@ public class DevCommanderAudioBehaviour : BaseBehaviour {
 		foreach (KeyValuePair<uint, CommanderType> pair in commanderTypes ) {
 			DAS.Info("DevCommanderAudioBehaviour", "commander " + pair.Key + " " + pair.Value.Name);
 
-			GameObject gameObject = NGUITools.AddChild(CommanderGrid.gameObject, Button.gameObject);
-			gameObject.transform.parent = CommanderGrid.gameObject.transform;
-			DevButton b = gameObject.GetComponent<DevButton>();
+			GameObject buttonObject = NGUITools.AddChild(CommanderGrid.gameObject, Button.gameObject);
+			buttonObject.transform.parent = CommanderGrid.gameObject.transform;
+			DevButton b = buttonObject.GetComponent<DevButton>();
 			b.SetUp(pair.Value, pair.Value.Name);
 			b.OnClickedEvent += (obj) => { this.HandleOnCommanderClickedEvent(obj); };
 		}
 
 		foreach (ECharacterEmotionEvent emotion in System.Enum.GetValues (typeof(ECharacterEmotionEvent)) )
 		{
-			// Only emotions with a value below 25 get a button.
-			if ((int)emotion < 25){
+			// Only emotions with a value below CEE_Max get a button.
+			if (emotion < ECharacterEmotionEvent.CEE_Max){
 				DAS.Info("DevCommanderAudioBehaviour", "event " + emotion.ToString());
 
-				GameObject gameObject = NGUITools.AddChild(EmotionsGrid.gameObject, Button.gameObject);
-				gameObject.transform.parent = EmotionsGrid.gameObject.transform;
-				DevButton b = gameObject.GetComponent<DevButton>();
+				GameObject buttonObject = NGUITools.AddChild(EmotionsGrid.gameObject, Button.gameObject);
+				buttonObject.transform.parent = EmotionsGrid.gameObject.transform;
+				DevButton b = buttonObject.GetComponent<DevButton>();
 				b.SetUp(emotion, emotion.ToString());
 				b.OnClickedEvent += (obj) => { this.HandleOnEmotionClickedEvent(obj); };
 			}

@@ -29,7 +29,7 @@ public class DevCommanderStarsBehaviour : Cyvavio.BaseBehaviour
 
       option.transform.parent = CommanderGrid.gameObject.transform;
 
-      DevButton dev_button = option.GetComponent<DevButton>() as DevButton;
+      DevButton dev_button = option.GetComponent<DevButton>();
 
       dev_button.SetUp( commander.Value, commander.Value.Name );
       dev_button.OnClickedEvent += HandleOnCommanderClickedEvent;
@@ -50,7 +50,7 @@ public class DevCommanderStarsBehaviour : Cyvavio.BaseBehaviour
     if ( Commander != null )
     {
       DAS.Info("GameLogBehaviour", "working on commander " + Commander.Name );
-      GameServiceDataReceiver.UpdateCommanderGameData(0);
+      GameServiceDataReceiver.UpdateCommanderGameData(GameType.GAME_DEFINITION_ID_INVALID);
       List<CommanderGameData> CommanderData_list = GameServiceDataReceiver.CurrentCommanderData;
       if ( CommanderData_list == null )
       {
@@ -111,7 +111,7 @@ public class DevCommanderStarsBehaviour : Cyvavio.BaseBehaviour
     {
       DAS.Info("GameLogBehaviour", "playing " + Commander.Name );
       // Step to the next star rank. When the current rank is the highest, adding one reaches
-      // eST_COUNT, so the rank wraps back to eCST_Invalid.
+      // eCST_Max, so the rank wraps back to eCST_Invalid.
       ECommanderStarType NextStarType = (ECommanderStarType) (((int)CommanderData.StarType)+1);
       if ( NextStarType >= ECommanderStarType.eCST_Max )
       {

@@ -146,7 +146,7 @@ public class DevSettingsBehaviour : Cyvavio.BaseBehaviour
 	private void EnableDASPressed()
 	{
 		// Enable and disable must pass the same argument so they act on the same network setting.
-		DAS.EnableNetwork(2);
+		DAS.EnableNetwork(DAS.InitNetworkFlags.kUseProdAppKey);
 	}
 	
 	private void AddDisableDAS()
@@ -159,7 +159,7 @@ public class DevSettingsBehaviour : Cyvavio.BaseBehaviour
 
 	private void DisableDASPressed()
 	{
-		DAS.DisableNetwork(2);
+		DAS.DisableNetwork(DAS.InitNetworkFlags.kUseProdAppKey);
 	}
 
 	private void AddLockCorax()
@@ -204,7 +204,7 @@ public class DevSettingsBehaviour : Cyvavio.BaseBehaviour
 	/// <summary>
 	/// Halves every coordinate and size, so (100, 40, 200, 80) becomes (50, 20, 100, 40).
 	/// </summary>
-	private Rect GetRext(float x, float y, float width, float height)
+	private Rect GetRect(float x, float y, float width, float height)
 	{
 		float buttonRatio = 0.5f;
 		return new Rect(x * buttonRatio, y * buttonRatio, width * buttonRatio, height * buttonRatio);
@@ -212,11 +212,7 @@ public class DevSettingsBehaviour : Cyvavio.BaseBehaviour
 	
 	protected string GetAppVersionName()
 	{
-		string versionName = string.Empty;
-
-		versionName = Cyvavio.Bridge.ApplicationServices.GetAppDisplayVersion();
-		
-		return versionName;
+		return Cyvavio.Bridge.ApplicationServices.GetAppDisplayVersion();
 	}
 
 	/// <summary>

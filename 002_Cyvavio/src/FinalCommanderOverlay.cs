@@ -22,9 +22,9 @@ public class FinalCommanderOverlay : MonoBehaviour {
 	private void OnContinueButtonPressed()
 	{
 		// The message goes to the UI root, which must have a method named InitUnlockAnimOverlay.
-		GameObject CameraJoint = NGUITools.GetRoot(gameObject);
+		GameObject uiRoot = NGUITools.GetRoot(gameObject);
 		// Add the other animation components to the scene.
-		CameraJoint.SendMessage("InitUnlockAnimOverlay");
+		uiRoot.SendMessage("InitUnlockAnimOverlay");
 		// The overlay is hidden after the next animation has been asked for.
 		gameObject.SetActive(false);
 	}
