@@ -130,10 +130,10 @@ public class GameLogBehaviour : Cyvavio.BaseBehaviour
 	/// </summary>
 	public void OnConfirmButtonPressed()
 	{
-		foreach (var go in _logButtons)
+		foreach (var logButton in _logButtons)
 		{
-			go.DeleteLog();
-			NGUITools.Destroy(go.gameObject);
+			logButton.DeleteLog();
+			NGUITools.Destroy(logButton.gameObject);
 		}
 		_logButtons.Clear();
 		

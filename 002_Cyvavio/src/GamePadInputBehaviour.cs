@@ -99,10 +99,10 @@ public class GamePadInputBehaviour : BaseBehaviour
 
     // Builds one pad per lobby player, keyed by player id. Only the pad matching this device's
     // player id gets the event handlers. Add throws if a player id is repeated.
-    foreach (var gamepad in CurrLobby.GamePlayers.Values)
+    foreach (var gamePlayer in CurrLobby.GamePlayers.Values)
     {
-      var newPad = new GamepadData(gamepad);
-      if (gamepad.GamePlayerId == PlayerServiceDataReceiver.MyPlayerId)
+      var newPad = new GamepadData(gamePlayer);
+      if (gamePlayer.GamePlayerId == PlayerServiceDataReceiver.MyPlayerId)
       {
         LocalPad = newPad;
         LocalPad.OnEnergyUpdateEvent += ReceiveEnergyEvent;
@@ -129,7 +129,7 @@ public class GamePadInputBehaviour : BaseBehaviour
         LocalPad.OnTutorialOverlayEvent += ReceiveTutorialOverlayEvent;
         LocalPad.OnRumbleEvent += ReceiveRumbleEvent;
       }
-      Gamepads.Add(gamepad.GamePlayerId, newPad);
+      Gamepads.Add(gamePlayer.GamePlayerId, newPad);
     }
 
     PadDataReceiver = new GamepadDataReceiver(Gamepads);
@@ -226,10 +226,10 @@ public class GamePadInputBehaviour : BaseBehaviour
   {
     // Each commander column gets an equal share of 1920 units. With 4 players each is 480, and
     // with 3 it is 640 (integer division).
-    var height = 1920 / CurrLobby.GamePlayers.Count;
-    VSCommanderGrid.cellWidth = height;
+    var cellWidth = 1920 / CurrLobby.GamePlayers.Count;
+    VSCommanderGrid.cellWidth = cellWidth;
 
-    var playerCount = 0;
+    var playerIndex = 0;
 
     var playerList = SortPlayerList();
 
@@ -241,13 +241,13 @@ public class GamePadInputBehaviour : BaseBehaviour
 
       VSCommander vsCommander = playerInfo.GetComponent<VSCommander>();
 
-      vsCommander.Setup(playerData, height, playerCount, CurrLobby.GamePlayers.Count);
+      vsCommander.Setup(playerData, cellWidth, playerIndex, CurrLobby.GamePlayers.Count);
 
       if (PlayerServiceUtils.isAI(player.GamePlayerId))
       {
         AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterStartCountdown, PlayerServiceUtils.getCommanderId(player.GamePlayerId).Value);
       }
-      playerCount++;
+      playerIndex++;
     }
 
     VSCommanderGrid.Reposition();
@@ -275,7 +275,7 @@ public class GamePadInputBehaviour : BaseBehaviour
     foreach (var player in players)
     {
       // The grid is repositioned after each add so rows are placed as they appear.
-      GameObject scoreEntry = NGUITools.AddChild(ScoreBoardGridObject, ScoreBoardItem.gameObject);
+      GameObject scoreEntry = NGUITools.AddChild(ScoreBoardGridObject, ScoreBoardItem);
       ScoreBoardGridObject.GetComponent<UIGrid>().Reposition();
 
       var data = scoreEntry.GetComponent<ScoreboardItemData>();
@@ -310,7 +310,7 @@ public class GamePadInputBehaviour : BaseBehaviour
     GamepadDataSender.UserRespondedOK();
     AudioController.OnGameStarted();
 
-    if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
+    if (CurrLobby.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL)
     {
       DemoPanel.SetActive(true);
     }
@@ -337,8 +337,8 @@ public class GamePadInputBehaviour : BaseBehaviour
 
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GAME_DEFINITION_ID_RACE:
-      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
+      case GameType.GAME_DEFINITION_ID_RACE:
+      case GameType.GAME_DEFINITION_ID_BATTLE:
         DisabledPanel.SetActive(true);
         PopulateScoreboard();
         scoreButton.isPressed = true;
@@ -357,8 +357,8 @@ public class GamePadInputBehaviour : BaseBehaviour
 
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GAME_DEFINITION_ID_RACE:
-      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
+      case GameType.GAME_DEFINITION_ID_RACE:
+      case GameType.GAME_DEFINITION_ID_BATTLE:
         DisabledViewModule module = DisabledPanel.GetComponent<DisabledViewModule>();
         module.HideDisabledItems(false);
         scoreButton.isPressed = false;
@@ -402,7 +402,7 @@ public class GamePadInputBehaviour : BaseBehaviour
     module.SetupDisabledView(playerName.ToUpper(), "car_Item_" + GameItem.GetItem(LocalPad.mDisabled.itemTypeId).ImageName, DisabledStringCreator().ToUpper(), LocalPad.mDisabled.duration);
     // The panel stays up for the disabled duration in seconds and is then cleared. A pause stops
     // this wait, and ShowPausePopup does the cleanup instead.
-    yield return new WaitForSeconds((float)LocalPad.mDisabled.duration);
+    yield return new WaitForSeconds(LocalPad.mDisabled.duration);
     while (module.ScoreboardGrid.transform.childCount > 0)
     {
       NGUITools.Destroy(module.ScoreboardGrid.transform.GetChild(0).gameObject);
@@ -414,20 +414,20 @@ public class GamePadInputBehaviour : BaseBehaviour
 
   private string GameInstructionStringCreator()
   {
-    string gameTypeString = string.Empty;
+    string instructionString = string.Empty;
     bool needsNumber = false;
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GAME_DEFINITION_ID_RACE:
-        gameTypeString = Localization.Get("preGameLobby.gameDescLabel.race");
+      case GameType.GAME_DEFINITION_ID_RACE:
+        instructionString = Localization.Get("preGameLobby.gameDescLabel.race");
         needsNumber = true;
         break;
-      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
-        gameTypeString = Localization.Get("preGameLobby.gameDescLabel.battle");
+      case GameType.GAME_DEFINITION_ID_BATTLE:
+        instructionString = Localization.Get("preGameLobby.gameDescLabel.battle");
         needsNumber = true;
         break;
-      case (uint)GameType.GAME_DEFINITION_ID_PRACTICE:
-        gameTypeString = Localization.Get("preGameLobby.gameDescLabel.practice");
+      case GameType.GAME_DEFINITION_ID_PRACTICE:
+        instructionString = Localization.Get("preGameLobby.gameDescLabel.practice");
         needsNumber = true;
         break;
     }
@@ -436,9 +436,9 @@ public class GamePadInputBehaviour : BaseBehaviour
     {
       // Only race, battle and practice texts take the goal value. Any other mode gives an empty
       // string.
-      gameTypeString = string.Format(gameTypeString, CurrLobby.ValueToReach);
+      instructionString = string.Format(instructionString, CurrLobby.ValueToReach);
     }
-    return gameTypeString;
+    return instructionString;
   }
 
   private string GameTypeStringCreator()
@@ -446,13 +446,13 @@ public class GamePadInputBehaviour : BaseBehaviour
     string gameTypeString = string.Empty;
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GAME_DEFINITION_ID_RACE:
+      case GameType.GAME_DEFINITION_ID_RACE:
         gameTypeString = Localization.Get("preGameLobby.gameTypeLabel.race");
         break;
-      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
+      case GameType.GAME_DEFINITION_ID_BATTLE:
         gameTypeString = Localization.Get("preGameLobby.gameTypeLabel.battle");
         break;
-      case (uint)GameType.GAME_DEFINITION_ID_PRACTICE:
+      case GameType.GAME_DEFINITION_ID_PRACTICE:
         gameTypeString = Localization.Get("preGameLobby.gameTypeLabel.practice");
         break;
     }
@@ -464,13 +464,13 @@ public class GamePadInputBehaviour : BaseBehaviour
     string disabledString = string.Empty;
     switch (CurrLobby.GameDefinitionId)
     {
-      case (uint)GameType.GAME_DEFINITION_ID_RACE:
+      case GameType.GAME_DEFINITION_ID_RACE:
         disabledString = Localization.Get("raceReport.gameTypeLabel.race");
         break;
-      case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
+      case GameType.GAME_DEFINITION_ID_BATTLE:
         disabledString = Localization.Get("raceReport.gameTypeLabel.battle");
         break;
-      case (uint)GameType.GAME_DEFINITION_ID_PRACTICE:
+      case GameType.GAME_DEFINITION_ID_PRACTICE:
         disabledString = Localization.Get("preGameLobby.gameTypeLabel.practice");
         break;
       default:
@@ -813,7 +813,7 @@ public class GamePadInputBehaviour : BaseBehaviour
     {
       DAS.Info("GamePadInputBehaviour", "Received goal reached update event");
       AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiTrackCrowdWin);
-      if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_RACE)
+      if (CurrLobby.GameDefinitionId == GameType.GAME_DEFINITION_ID_RACE)
       {
         DispatchMain(() =>
         {
@@ -926,9 +926,9 @@ public class GamePadInputBehaviour : BaseBehaviour
         LocalDelocalizationHandler(LocalPad);
         AIDelocalizedHandler(numberOfAIDeloc != 0);
 
-        // In free play the local delocalization panel is shown if any pad is delocalized, not only
+        // In the tutorial the local delocalization panel is shown if any pad is delocalized, not only
         // the local one.
-        if (numberOfDeloc > 0 && CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
+        if (numberOfDeloc > 0 && CurrLobby.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL)
         {
           LocalDelocalizationPanel.SetActive(true);
         }       
@@ -1198,7 +1198,7 @@ public class GamePadInputBehaviour : BaseBehaviour
             {
               var body = string.Format(Localization.Get("gamepad.alertMessage.remoteVehicleDisconnected"), PlayerServiceUtils.GetPlayerName((byte)LocalPad.mPauseData.originatorId));
               pauseDialog.SetText(Localization.Get("gamepad.alertTitle.vehicleDisconnected"), body);
-              if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
+              if (CurrLobby.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL)
               {
                 pauseDialog.SetText(Localization.Get("gamepad.alertTitle.vehicleDisconnected"), Localization.Get("gamepad.alertMessage.hostVehicleDisconnected"));
                 pauseDialog.ShowQuit(true);
@@ -1270,9 +1270,9 @@ public class GamePadInputBehaviour : BaseBehaviour
         
       AudioController.OnGameDestroyed();
 
-      // Free play pushes the home scene while other modes pop back to it. The branch matches the
+      // The tutorial pushes the home scene while other modes pop back to it. The branch matches the
       // navigation stack each mode builds.
-      if (CurrLobby.GameDefinitionId == (uint)GameType.GAME_DEFINITION_ID_TUTORIAL)
+      if (CurrLobby.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL)
       {
         PushScene(Navigator.GetCurrent().Home(), null);
       }

@@ -22,10 +22,6 @@ public class GamePlayerData {
 
   public Team PlayerTeam;
 
-  public GamePlayerData() {
-
-  }
-
   public bool IsVehicleOwner(Vehicle vehicle) {
     // A player with no vehicle assigned never owns any vehicle, even if the connection UUID would
     // match.

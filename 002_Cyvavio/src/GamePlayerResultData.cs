@@ -24,7 +24,6 @@ public class GamePlayerResultData
 	public List<CommanderStarData> Stars;
 	public List<uint> CommanderUnlocks;
 	public string VehicleImage = null;
-	public GamePlayerResultData (){}
 		
 	public override string ToString ()
 	{
@@ -146,10 +145,10 @@ public class GamePlayerResultData
         clonedResult.Bounties = new List<BountyData>();
         foreach (BountyData bounty in result.Bounties)
         {
-            BountyData tmpMedal = new BountyData();
-	        tmpMedal.PlayerId = bounty.PlayerId;
-	        tmpMedal.Value = bounty.Value;
-            clonedResult.Bounties.Add(tmpMedal);
+            BountyData tmpBounty = new BountyData();
+	        tmpBounty.PlayerId = bounty.PlayerId;
+	        tmpBounty.Value = bounty.Value;
+            clonedResult.Bounties.Add(tmpBounty);
         }
 
         clonedResult.Stars = new List<CommanderStarData>();

@@ -15,8 +15,8 @@ public class GameSceneBehaviour : Cyvavio.BaseBehaviour{
   /// Set the place before transitioning into the scene
   /// </summary>
   protected override void WillTransitionIn() {
-    // The value 3 is passed as written and has no stated meaning here; it is applied before the
-    // scene becomes visible.
+    // Places count from 0, so 3 shows the fourth-place badge; it is set before the scene becomes
+    // visible.
     mPlace.SetPlace(3);
   }
 

@@ -112,11 +112,11 @@ static class GameServiceDataReceiver
 		}
 		// Stale players are removed before the loop below so that the dictionary matches the
 		// incoming id list exactly.
-		List<byte> outsideGamePlayer = new List<byte>(gamePlayerId);
+		List<byte> incomingPlayerIds = new List<byte>(gamePlayerId);
 		List<byte> keysToDelete = new List<byte>();
 		foreach(byte playerId in gameLobbyData.GamePlayers.Keys)
 		{
-			if(!outsideGamePlayer.Contains(playerId))
+			if(!incomingPlayerIds.Contains(playerId))
 			{
 				keysToDelete.Add(playerId);
 			}
@@ -211,7 +211,6 @@ static class GameServiceDataReceiver
                 if (currentGameId == gameId)
                 {
                     CurrentLobbyData = null;
-					continue;
                 }
 			}
 		}
@@ -238,7 +237,7 @@ static class GameServiceDataReceiver
 		for(uint commanderIndex = 0; commanderIndex < outSize; commanderIndex++)
 		{
 			// An unlock value counts as true only when it is exactly 1.
-			CommanderGameData data = new CommanderGameData(outCommanderIdsBuffer[commanderIndex], outIsUnlockedBuffer[commanderIndex] == 1, outStarTypeBuffer[commanderIndex]);
+			CommanderGameData data = new CommanderGameData(outCommanderIdsBuffer[commanderIndex], outIsUnlockedBuffer[commanderIndex] == UNITY_TRUE, outStarTypeBuffer[commanderIndex]);
 			CurrentCommanderData.Add(data);
 		}
 		

@@ -189,7 +189,7 @@ public class GameType
     }
 
     [DllImport("rushhour", EntryPoint = "NativeMetaGameGetGameDefinitionScoreValues")]
-    private static extern uint NativeMetaGameGetGameDefinitionScoreValues(uint def, [Out] uint[] sb, uint arraySize);
+    private static extern uint NativeMetaGameGetGameDefinitionScoreValues(uint def, [Out] uint[] scoreValues, uint arraySize);
     /// <summary>
     /// Same pattern as descriptions: clear, then copy at most five values regardless of the
     /// returned count.
@@ -198,14 +198,14 @@ public class GameType
     {
         scoreOptions.Clear();
 
-        uint[] sb = new uint[MAX_GAME_TYPE_ARRAY_LENGTH];
+        uint[] scoreValues = new uint[MAX_GAME_TYPE_ARRAY_LENGTH];
         uint arraySize = (uint)MAX_GAME_TYPE_ARRAY_LENGTH;
 
-        uint outSize = NativeMetaGameGetGameDefinitionScoreValues(def, sb, arraySize);
+        uint outSize = NativeMetaGameGetGameDefinitionScoreValues(def, scoreValues, arraySize);
 
         for (int i = 0; i < outSize && i < MAX_GAME_TYPE_ARRAY_LENGTH; i++)
         {
-            scoreOptions.Add(sb[i]);
+            scoreOptions.Add(scoreValues[i]);
         }
 
         return outSize;

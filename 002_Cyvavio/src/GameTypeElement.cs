@@ -63,9 +63,9 @@ public class GameTypeElement : MonoBehaviour {
         numPlayers.text = s.ToUpper();
     }
 
-    public void setDescription(string name)
+    public void setDescription(string description)
     {
-        gameDescription.text = name;
+        gameDescription.text = description;
     }
 
     public void setSettings(string settings)

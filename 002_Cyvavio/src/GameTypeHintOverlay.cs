@@ -57,7 +57,7 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		this.newGameTypeId = commander.PreferenceGameDefinitionId;
 		// The index points into the preferred type's ScoreOptions. If the value is not found, it
 		// is 0.
-		this.newThresholdIndex = GetGameTypeIndex(type, commander.PreferenceValueToReach);
+		this.newThresholdIndex = GetThresholdIndex(type, commander.PreferenceValueToReach);
         AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterCantEarnStars, commander.CommanderId);
 	}
 
@@ -95,7 +95,7 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		
 		this.newGameTypeId = commander.PreferenceGameDefinitionId;
 		// This is stored so that RightButtonPressed can apply the same type and index it showed.
-		this.newThresholdIndex = GetGameTypeIndex(type, commander.PreferenceValueToReach);
+		this.newThresholdIndex = GetThresholdIndex(type, commander.PreferenceValueToReach);
         AudioController.PlayCommanderEmotionEvent(ECharacterEmotionEvent.CEE_CharacterCantEarnStars, commander.CommanderId);
 	}
 	
@@ -106,10 +106,10 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		// Types other than race and arena give an empty string.
 		switch(type.GameTypeId)
 		{
-		case (uint)GameType.GAME_DEFINITION_ID_RACE:
+		case GameType.GAME_DEFINITION_ID_RACE:
 			typeText = "Racing";
 			break;
-		case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
+		case GameType.GAME_DEFINITION_ID_BATTLE:
 			typeText = "Battling";
 			break;
 		}
@@ -122,10 +122,10 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		string typeText = string.Empty;
 		switch(type.GameTypeId)
 		{
-		case (uint)GameType.GAME_DEFINITION_ID_RACE:
+		case GameType.GAME_DEFINITION_ID_RACE:
 			typeText = "Laps";
 			break;
-		case (uint)GameType.GAME_DEFINITION_ID_BATTLE:
+		case GameType.GAME_DEFINITION_ID_BATTLE:
 			typeText = "Points";
 			break;
 		}
@@ -170,23 +170,21 @@ public class GameTypeHintOverlay : MonoBehaviour {
 		gameObject.SetActive(false);
 	}
 	
-	private int GetGameTypeIndex(GameType type, int threshold)
+	private int GetThresholdIndex(GameType type, int threshold)
 	{
-		System.Collections.Generic.List<uint> options = new System.Collections.Generic.List<uint>();
-		int getGameTypeIndex = 0;
-		
-		options = type.ScoreOptions;
+		System.Collections.Generic.List<uint> options = type.ScoreOptions;
+		int thresholdIndex = 0;
 		
 		// No break is used, so when a value repeats, the last matching index wins.
 		for (int i = 0; i < options.Count; i++)
 		{
 			if (options[i] == threshold)
 			{
-				getGameTypeIndex = i;
+				thresholdIndex = i;
 			}
 		}
 		
-		return getGameTypeIndex;
+		return thresholdIndex;
 	}
 
 	/// <summary>

@@ -93,14 +93,14 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
       BottomRightButtonLabel.text = "SELECT";
 
       // Populate the list with options
-      int idx = PlayerPrefs.GetInt("GameTypeId");
+      int savedGameTypeId = PlayerPrefs.GetInt("GameTypeId");
       GameTypes = GameType.GetGameTypes();
 
       // If a saved game + option exist, show it first
-      if (idx != 0 && (GameTypes.ContainsKey((uint)idx))) {
+      if (savedGameTypeId != 0 && (GameTypes.ContainsKey((uint)savedGameTypeId))) {
         // The saved game is added first so that the initial Recenter lands on it; 0 from GetInt
         // means nothing has been saved yet.
-        GameType savedGame = GameTypes[(uint)idx];
+        GameType savedGame = GameTypes[(uint)savedGameTypeId];
         GameObject gameElement = NGUITools.AddChild(GameElementContainer, GameElement);
         GameTypeElement element = gameElement.GetComponent<GameTypeElement>();
         element.setup(savedGame.GameTypeId, savedGame.Name, savedGame.Details, 
@@ -109,8 +109,8 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
 
       // Show the other games
       foreach (GameType game in GameTypes.Values) {
-        // Skips the saved game, which was already added, and always leaves out type id 4.
-        if (game.GameTypeId != idx && game.GameTypeId != 4) {
+        // Skips the saved game, which was already added, and always leaves out the tutorial.
+        if (game.GameTypeId != savedGameTypeId && game.GameTypeId != GameType.GAME_DEFINITION_ID_TUTORIAL) {
           GameObject gameElement = NGUITools.AddChild(GameElementContainer, GameElement);
           GameTypeElement element = gameElement.GetComponent<GameTypeElement>();
           element.setup(game.GameTypeId, game.Name, game.Details, 
@@ -125,7 +125,7 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
       UICenterOnChild.Recenter();
 
       //Add Call Back function to update arrows 
-      UIScrollView.onDragFinished += OnSelectionSwype;
+      UIScrollView.onDragFinished += OnSelectionSwipe;
 
       // These handlers are removed in WillTransitionOut; the update handler is also removed once
       // it has navigated, so it never fires twice for one selection.
@@ -198,7 +198,7 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
     #region UI List View Scroll Call backs
 
     //CallBack for UIScrollView/SpringPanel.
-    private void OnSelectionSwype() {
+    private void OnSelectionSwipe() {
       DAS.Event("NavigationStack.Button", "GameSelect.ScrollView.Swype");
       changeArrowState();
     }
@@ -262,7 +262,7 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
       AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiMenuClick);
 
       //GameType on the UI Grid List view.
-      uint CurrentGameType = getCurrentGameTypeId();
+      uint currentGameTypeId = getCurrentGameTypeId();
 
       //Current GameObject/Animation on the UI Grid List view.
       GameObject centeredObject = this.UICenterOnChild.centeredObject;
@@ -270,11 +270,11 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
       int ScoreValueIndex = element.getSettingIndex();
 
       // Saving the choice lets WillTransitionIn show it first on the next visit.
-      PlayerPrefs.SetInt("GameTypeId", (int)CurrentGameType);
+      PlayerPrefs.SetInt("GameTypeId", (int)currentGameTypeId);
       PlayerPrefs.SetInt("ScoreValueIndex", ScoreValueIndex);
       PlayerPrefs.Save();
 
-      GameType type = GameType.GetGameType(CurrentGameType);
+      GameType type = GameType.GetGameType(currentGameTypeId);
       if (type != null) {
         uint scoreValue = 0;
         // An out-of-range or negative score index logs a score value of 0 rather than throwing.
@@ -286,9 +286,9 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
 
       // Set before sending so that the lobby update reply is acted on only after a selection.
       NavState = NavigationState.Next;
-      // GameTypes[CurrentGameType] throws if the centered id is missing from the dictionary built
+      // GameTypes[currentGameTypeId] throws if the centered id is missing from the dictionary built
       // in WillTransitionIn.
-      GameServiceDataSender.SendSelectGameType(GameTypes[CurrentGameType].GameTypeId, ScoreValueIndex);
+      GameServiceDataSender.SendSelectGameType(GameTypes[currentGameTypeId].GameTypeId, ScoreValueIndex);
     }
       
     private void ReceiveLobbyUpdateEvent() {
@@ -296,7 +296,7 @@ public class GameTypeSelectBehaviour : Cyvavio.BaseBehaviour {
       // A GameDefinitionId of 0 is treated as "no game chosen yet", so earlier or unrelated lobby
       // updates are ignored.
       if (NavState == NavigationState.Next
-          && GameServiceDataReceiver.CurrentLobbyData.GameDefinitionId != 0)
+          && GameServiceDataReceiver.CurrentLobbyData.GameDefinitionId != GameType.GAME_DEFINITION_ID_INVALID)
       {
         GameServiceDataReceiver.OnGameLobbyDataUpdated -= ReceiveLobbyUpdateEvent;
         // Navigator is read on the event's thread, but scene changes happen in DispatchMain on the
