@@ -110,8 +110,7 @@ public class GarageItemBayBehaviour : BaseBehaviour
                     DispatchMain(() => {
                         if (ProTipView != null && ProTipView.gameObject != null)
                         {
-                            // The pro tip view is destroyed explicitly before popping, which
-                            // suggests it does not go away with the scene on its own.
+                            // The pro tip view is destroyed explicitly before popping.
                             Destroy(ProTipView.gameObject);
                         }
 
@@ -458,8 +457,8 @@ public class GarageItemBayBehaviour : BaseBehaviour
                 {
                     // Fades out the pro tip while a bay is being edited.
                     // HandleBayOperationModeChanged fades it back in on return to the overview.
-                    var tap = TweenAlpha.Begin(ProTipView.gameObject, _TweenTime, 0);
-                    tap.SetStartToCurrentValue();
+                    var tweenAlpha = TweenAlpha.Begin(ProTipView.gameObject, _TweenTime, 0);
+                    tweenAlpha.SetStartToCurrentValue();
                 }
                 
                 // FocusSlot must be set before OperationMode changes, because the mode-change
@@ -599,11 +598,11 @@ public class GarageItemBayBehaviour : BaseBehaviour
 
             if (ProTipView != null)
             {
-                var tap = TweenAlpha.Begin(ProTipView.gameObject, _TweenTime, 1);
-                tap.SetStartToCurrentValue();
+                var tweenAlpha = TweenAlpha.Begin(ProTipView.gameObject, _TweenTime, 1);
+                tweenAlpha.SetStartToCurrentValue();
                 // Touch is turned back on only when the pro tip finishes fading in; without a pro
                 // tip it is turned back on straight away.
-                EventDelegate.Add(tap.onFinished, new EventDelegate(() => TurnOnTouch()), true);
+                EventDelegate.Add(tweenAlpha.onFinished, new EventDelegate(() => TurnOnTouch()), true);
             }
             else
             {

@@ -63,7 +63,7 @@ public class GarageUpgradeCategoryBehaviour : BaseBehaviour
 
     protected override void DidTransitionIn()
     {
-        // Wired in DidTransitionIn, after layout. Setting Category last is what likely triggers
+        // Wired in DidTransitionIn, after layout. Setting Category last triggers
         // the graph to fill in and refresh.
         Graph.RefreshEvent += HandleGraphUpdate;
         Graph.ParentBehaviour = this;
@@ -84,19 +84,19 @@ public class GarageUpgradeCategoryBehaviour : BaseBehaviour
     /// </summary>
     private void UpdateEffectLevels()
     {
-        Dictionary<string, Upgrade> graphByEffect = new Dictionary<string, Upgrade>();
+        Dictionary<string, Upgrade> upgradeByEffect = new Dictionary<string, Upgrade>();
         foreach (Upgrade upgrade in Category.Upgrades)
         {
             if ((upgrade.State == UpgradeChoiceState.UCS_PURCHASED_SELLABLE
                 || upgrade.State == UpgradeChoiceState.UCS_PURCHASED_NOT_SELLABLE
                 || upgrade.State == UpgradeChoiceState.UCS_DEFAULT_NOT_SELLABLE)
-                && (!graphByEffect.ContainsKey(upgrade.EffectName) || graphByEffect[upgrade.EffectName].Column < upgrade.Column))
+                && (!upgradeByEffect.ContainsKey(upgrade.EffectName) || upgradeByEffect[upgrade.EffectName].Column < upgrade.Column))
             {
-                graphByEffect[upgrade.EffectName] = upgrade;
+                upgradeByEffect[upgrade.EffectName] = upgrade;
             }
         }
 
-        EffectsTable.Upgrades = graphByEffect.Values.ToList();
+        EffectsTable.Upgrades = upgradeByEffect.Values.ToList();
     }
 
     private void HandleGraphUpdate()

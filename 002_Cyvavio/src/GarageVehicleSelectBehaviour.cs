@@ -151,17 +151,17 @@ public class GarageVehicleSelectBehaviour : BaseVehicleSelectBehaviour
       UpdateFirmware( (status) => {
         StartCoroutine( DismissOTADelayed( () => {
           if (status == FirmwareUpdateStatus.Success) {
-            TransitionToUpradeCategories( cell, upgradeCategory );
+            TransitionToUpgradeCategories( cell, upgradeCategory );
           }
         }));
       });
     }
     else {
-      TransitionToUpradeCategories( cell, upgradeCategory );
+      TransitionToUpgradeCategories( cell, upgradeCategory );
     }
   }
   
-  private void TransitionToUpradeCategories(GarageVehicleCell cell, UpgradeCategory category) {
+  private void TransitionToUpgradeCategories(GarageVehicleCell cell, UpgradeCategory category) {
     // Blocks a locked Corax even when it is reached through the firmware update path, which skips
     // the button check.
     if (cell.Vehicle.ModelId == VehiclePool.MODEL_ID_CORAX && !ProfileServiceDataReceiver.GetLocalProfile().CoraxUnlocked) {

@@ -192,19 +192,16 @@ public class HomeScreenAnim : MonoBehaviour {
 	{
 		// The delay ranges from 2 to 5 seconds.
 		float rangedNum = Random.Range(0.0f, 3.0f);
-		float delayAmount = rangedNum + 2.0f;
-		return delayAmount;
+		return rangedNum + 2.0f;
 	}
 	
 	//Randomly select a Sprite from our List that has not been selected yet and Remove its entry.
 	private Sprite SelectASprite(List<Sprite> sprites)
 	{
-		int rangedNum = 0;
-		Sprite selectedSprite = new Sprite();
-		rangedNum = Random.Range(0, sprites.Count);
-		selectedSprite = sprites[rangedNum];
+		int index = Random.Range(0, sprites.Count);
+		Sprite selectedSprite = sprites[index];
 		// The sprite is removed so that later picks in the same cycle cannot repeat it.
-		sprites.RemoveAt(rangedNum);
+		sprites.RemoveAt(index);
 		
 		return selectedSprite;
 	}

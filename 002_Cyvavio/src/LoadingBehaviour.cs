@@ -85,7 +85,7 @@ public class LoadingBehaviour : Cyvavio.BaseBehaviour {
     #endif
     if (profileData.Name == null || (profileData.Name.Length < 1)) {
       DispatchMain (() => {
-        PlayerPrefs.SetInt (VIBRATION_KEY, 1);
+        PlayerPrefs.SetInt (VIBRATION_KEY, UNITY_TRUE);
         PlayerPrefs.Save ();
         DAS.Event ("Tutorial", "no profile yet, pushing to tutorial welcome");
         PlayerPrefs.DeleteKey (TutorialConstants.TutorialSoundSceneKey);

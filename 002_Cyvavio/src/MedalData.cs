@@ -6,12 +6,8 @@ public class MedalData
 	public MedalType Type;
 	public uint Count;
 	
-	public MedalData(){}
-	
 	public override string ToString ()
 	{
-		string returnString = "MedalType [" + this.Type + "][" + this.Count + "];";
-			
-		return returnString;
+		return "MedalType [" + this.Type + "][" + this.Count + "];";
 	}
 }

@@ -162,15 +162,15 @@ public class MedalType
     /// </summary>
     private static void GetMedalData(MedalType medal)
     {
-        uint[] sb = new uint[MAX_GAME_TYPE_ARRAY_LENGTH];
+        uint[] medalValues = new uint[MAX_GAME_TYPE_ARRAY_LENGTH];
         uint size = (uint)MAX_GAME_TYPE_ARRAY_LENGTH;
 
-        NativeMetaGameGetMedalDefinitionData(medal.MedalId, sb, size);
+        NativeMetaGameGetMedalDefinitionData(medal.MedalId, medalValues, size);
 
-        medal.Reward = sb[0];
-        medal.IsTrophy = sb[1] == UNITY_TRUE;
-        medal.SortOrder = sb[2];
-        medal.IsEnabled = sb[3] == UNITY_TRUE;
+        medal.Reward = medalValues[0];
+        medal.IsTrophy = medalValues[1] == UNITY_TRUE;
+        medal.SortOrder = medalValues[2];
+        medal.IsEnabled = medalValues[3] == UNITY_TRUE;
     }
 
 }
