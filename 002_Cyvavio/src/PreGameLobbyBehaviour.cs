@@ -49,7 +49,6 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     }
 
     knownPlayersDict = new Dictionary<byte, GameObject>();
-    CommanderList = new List<CommanderGameData>();
 
     CommanderList = GameServiceDataReceiver.CurrentCommanderData;
     UpdateUI();
@@ -77,8 +76,8 @@ public class PreGameLobbyBehaviour : BaseBehaviour
 
   /// <summary>
   /// Returns true only when the local player's preferred game type differs from the lobby's. It
-  /// returns false for GameDefinitionId 4 or 2, and also when the hint commander already has any
-  /// star type other than NoStar.
+  /// returns false for the tutorial or practice game type, and also when the hint commander
+  /// already has any star type other than eCST_Invalid.
   /// </summary>
   private bool CanChangeGameType() {
     CommanderType hintCommander = currLobbyData.GetCommanderForScoreHint();
@@ -86,7 +85,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       return false;
     }
     uint gameType = currLobbyData.GameDefinitionId;
-    if (gameType == 4 || gameType == 2) {
+    if (gameType == GameType.GAME_DEFINITION_ID_TUTORIAL || gameType == GameType.GAME_DEFINITION_ID_PRACTICE) {
       return false;
     }
     foreach (CommanderGameData commanderData in CommanderList) {
@@ -111,7 +110,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
       return false;
     }
     uint gameType = currLobbyData.GameDefinitionId;
-    if (gameType == 4 || gameType == 2) {
+    if (gameType == GameType.GAME_DEFINITION_ID_TUTORIAL || gameType == GameType.GAME_DEFINITION_ID_PRACTICE) {
       return false;
     }
     foreach (CommanderGameData commanderData in CommanderList) {
@@ -175,7 +174,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
   public void OnGameTypeTapped() {
     DAS.Event("NavigationStack.Button", "PreGameLobby.GameType");
     Bundle bundle = new Bundle();
-    bundle.PutByte(GameTypeSelectBehaviour.DISPLAY_MODE_KEY, 1);
+    bundle.PutByte(GameTypeSelectBehaviour.DISPLAY_MODE_KEY, (byte)GameTypeSelectBehaviour.NavigationStyle.Modal);
     // The lobby scene is loaded anew on return, so this one stops listening as it leaves.
     ClearEventListeners();
     PushScene("GameTypeSelectScene", bundle);
@@ -193,9 +192,9 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     PreGamePlayerModule playerModuleComponent = playerModuleObject.GetComponent<PreGamePlayerModule>();
     PlayerData playerData = playerModuleComponent.ModulePlayer;
 
-    // With GameDefinitionId 4, the vehicle pool is narrowed to the KouraiFilter before either the
+    // In the tutorial, the vehicle pool is narrowed to the KouraiFilter before either the
     // commander-select or the detail scene is opened.
-    if (currLobbyData.GameDefinitionId == 4) {
+    if (currLobbyData.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL) {
       Cyvavio.Models.VehiclePool.Clear();
       Cyvavio.Models.VehiclePool.ClearAllFiltersButCarPool();
       Cyvavio.Models.VehiclePool.FilterDelegateList.Add(Cyvavio.Models.VehiclePool.KouraiFilter);
@@ -414,10 +413,10 @@ public class PreGameLobbyBehaviour : BaseBehaviour
 
     SortPlayerList();
 
-    // A host with GameDefinitionId 4 gets the two-slot layout. Remote clients always get
+    // A host in the tutorial gets the two-slot layout. Remote clients always get
     // UpdateUIForRemote, whatever the game type.
     if (PlayerServiceUtils.isLocalPlayerHost()) {
-      if (currLobbyData.GameDefinitionId == 4) {
+      if (currLobbyData.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL) {
         UpdateUIForTutorial(playerDict);
       }
       else {
@@ -589,7 +588,7 @@ public class PreGameLobbyBehaviour : BaseBehaviour
     }
 
     // The tutorial label replaces any host or remote status text set above.
-    if (currLobbyData != null && currLobbyData.GameDefinitionId == 4) {
+    if (currLobbyData != null && currLobbyData.GameDefinitionId == GameType.GAME_DEFINITION_ID_TUTORIAL) {
       StartStatusLabel.text = "[FF0000]TUTORIAL[-]";
     }
   }

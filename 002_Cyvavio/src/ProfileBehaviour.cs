@@ -105,14 +105,14 @@ public class ProfileBehaviour : BaseBehaviour {
       DAS.Info("ProfileBehaviour", "ChangeProfileName " + name);
 
       // don't allow names with only whitespace
-      int whiteSpaceCount = 0;
+      int spaceCount = 0;
       foreach (char c in name.ToCharArray()) {
         if (c == ' ') {
-          whiteSpaceCount++;
+          spaceCount++;
         }
       }
 
-      if (whiteSpaceCount == name.Length) {
+      if (spaceCount == name.Length) {
         ProfileNameLabel.text = profile.Name == null ? string.Empty : profile.Name.ToUpper();
       }
 

@@ -49,17 +49,17 @@ public class ProfileMedalsBehaviour : BaseBehaviour
             GameObject item = NGUITools.AddChild( MedalsGrid.gameObject, MedalPrefab );
             MedalsGrid.Reposition();
 
-            ProfileMedal profileMedals = item.GetComponent< ProfileMedal >();
+            ProfileMedal profileMedal = item.GetComponent< ProfileMedal >();
 
-            int num = 0;
+            int count = 0;
             // A medal the profile has never earned has no entry in the dictionary and shows a
             // count of 0.
             if ( medals.ContainsKey((ushort)medalType.MedalId) )
             {
-                num = medals[(ushort)medalType.MedalId];
+                count = medals[(ushort)medalType.MedalId];
             }
 
-            profileMedals.Setup( medalType, num );
+            profileMedal.Setup( medalType, count );
 
             UIButton button = item.GetComponent< UIButton >();
             var eventDelegate = new EventDelegate(this, "OnMedalPressed");

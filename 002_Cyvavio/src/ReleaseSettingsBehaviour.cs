@@ -20,7 +20,7 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
     /// Minimum gap between FX preview sounds while the FX slider is being dragged.
     /// </summary>
     private static readonly float SFXTimeDiffSec = 0.4f;
-    private float SFXLastPlayerTimeSec = 0f;
+    private float SFXLastPlayedTimeSec = 0f;
 
     public UISlider MusicSlider;
     public UISlider FXSlider;
@@ -39,7 +39,7 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
         string deviceId = GetDeviceID();
         // Resets the preview throttle so a gap from an earlier visit to this screen does not carry
         // over.
-        SFXLastPlayerTimeSec = 0f;
+        SFXLastPlayedTimeSec = 0f;
         // Shows only the last 12 characters in upper case. A 16-character id shows characters 5 to
         // 16; an id of 12 or fewer characters is shown whole.
         DeviceIDLabel.text = deviceId.Substring(Math.Max(0, deviceId.Length - 12)).ToUpper();
@@ -110,9 +110,9 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
         float now = UnityEngine.Time.time;
         // Throttles the preview. If the last one played at 10.0 s, the next plays only after 10.4
         // s.
-        if (SFXLastPlayerTimeSec + SFXTimeDiffSec < now)
+        if (SFXLastPlayedTimeSec + SFXTimeDiffSec < now)
         {
-            SFXLastPlayerTimeSec = now;
+            SFXLastPlayedTimeSec = now;
             AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiMenuBack);
         }
     }
@@ -123,7 +123,7 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
         AudioController.SetVolumeSounds(AudioController.SoundFXVolume);
 
         float now = UnityEngine.Time.time;
-        SFXLastPlayerTimeSec = now;
+        SFXLastPlayedTimeSec = now;
         AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiMenuBack);
     }
 
@@ -199,8 +199,7 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
 
     protected string GetAppVersionName()
     {
-        string result = string.Empty;
-        result = ApplicationServices.GetAppDisplayVersion();
+        string result = ApplicationServices.GetAppDisplayVersion();
 
         // Shorten for display
         result = "V" + result.Substring( 0, Math.Min( result.Length, 6 ) );
@@ -210,9 +209,7 @@ public class ReleaseSettingsBehaviour : BaseBehaviour
     
     private string GetDeviceID()
     {
-        string result = "FFFFFFFFFFFFFFFF";
-        result = ApplicationServices.GetDeviceID();
-        return result;
+        return ApplicationServices.GetDeviceID();
     }
 
 }

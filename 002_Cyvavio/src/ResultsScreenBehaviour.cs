@@ -79,7 +79,7 @@ public class ResultsScreenBehaviour : BaseBehaviour
         GameLobbyData currentLobby = GameServiceDataReceiver.CurrentLobbyData;
 
          // Rank 0 is first place, so maxRank is the last place in this lobby. PlayResultSound uses
-         // it for game definition 6.
+         // it for the race game type.
          uint maxRank = 0;
          foreach( GamePlayerData data in currentLobby.GamePlayers.Values )
          {
@@ -119,10 +119,10 @@ public class ResultsScreenBehaviour : BaseBehaviour
                 PlayResultSound( result, maxRank, currentLobby.GameDefinitionId );
             }      
 
-            // Game definition 6 shows the finishing time as mm:ss, e.g. 125 s gives "02:05". A
+            // The race game type shows the finishing time as mm:ss, e.g. 125 s gives "02:05". A
             // time of 0 shows laps done out of ValueToReach instead. Other definitions show kills
             // as the score.
-            if (currentLobby.GameDefinitionId == 6u)
+            if (currentLobby.GameDefinitionId == GameType.GAME_DEFINITION_ID_RACE)
             {
                 TimeSpan ts = TimeSpan.FromSeconds((double)result.TotalTimeInMatch);
                 string dt = string.Format("{0:D2}:{1:D2}", ts.Minutes, ts.Seconds);
@@ -363,12 +363,12 @@ public class ResultsScreenBehaviour : BaseBehaviour
     }
 
     /// <summary>
-    /// Game 1 plays the win sound only for rank 0. Game 6 plays it for everyone but the last rank;
+    /// Battle plays the win sound only for rank 0. Race plays it for everyone but the last rank;
     /// with ranks 0 to 3, only rank 3 hears the lose sound. Other definitions play nothing.
     /// </summary>
     private void PlayResultSound( GamePlayerResultData result, uint maxRank, uint gameDefinitionId )
     {
-        if( gameDefinitionId == 1u )
+        if( gameDefinitionId == GameType.GAME_DEFINITION_ID_BATTLE )
         {
             if( 0 == result.Rank )
             {
@@ -379,7 +379,7 @@ public class ResultsScreenBehaviour : BaseBehaviour
                 AudioController.PlaySound(AudioSimpleSounds.AudioSimpleSoundsUiTrackCrowdLose);
             }
         }
-        else if( gameDefinitionId == 6u )
+        else if( gameDefinitionId == GameType.GAME_DEFINITION_ID_RACE )
         {
             if( result.Rank != maxRank )
             {

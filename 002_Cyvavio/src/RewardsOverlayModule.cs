@@ -26,8 +26,6 @@ public class RewardsOverlayModule : MonoBehaviour {
   public UILabel TotalBountyLabel;
   public GameObject BountyObjectPrefab;
 
-  private bool isSetup = false;
-
   private List<GameObject> MedalsCreated;
   private List<GameObject> BountiesCreated;
 
@@ -95,8 +93,8 @@ public class RewardsOverlayModule : MonoBehaviour {
     foreach (var bounty in bounties) {
       DAS.Info("RewardsOverlayModule", "PlayerID: " + bounty.PlayerId + ", BountyValue: " + bounty.Value);
       GameObject bountyItem = NGUITools.AddChild(BountyGrid.gameObject, BountyObjectPrefab);
-      BountyGridObject bSc = bountyItem.GetComponent<BountyGridObject>();
-      bSc.SetupBountyObject(bounty);
+      BountyGridObject bountyObject = bountyItem.GetComponent<BountyGridObject>();
+      bountyObject.SetupBountyObject(bounty);
 
       BountiesCreated.Add(bountyItem);
     }

@@ -18,20 +18,20 @@ public class ScoreButton : MonoBehaviour {
   public bool isPressed;
 
   /// <summary>
-  /// Game type ids 2 and 4 hide the place and score widgets and leave the static text unchanged. Id
-  /// 6 shows laps. Every other id shows score.
+  /// Practice and tutorial hide the place and score widgets and leave the static text unchanged.
+  /// Race shows laps. Every other game type shows score.
   /// </summary>
   public void Setup(string threshold, uint gameTypeId) {
     ScoreMaxLabel.text = threshold;
     switch (gameTypeId) {
-    case 6:
+    case GameType.GAME_DEFINITION_ID_RACE:
       StaticScoreText.text = "LAPS";
       break;
-    case 1:
+    case GameType.GAME_DEFINITION_ID_BATTLE:
       StaticScoreText.text = "SCORE";
       break;
-    case 2:
-    case 4:
+    case GameType.GAME_DEFINITION_ID_PRACTICE:
+    case GameType.GAME_DEFINITION_ID_TUTORIAL:
       PlaceWidget.alpha = 0;
       ScoreWidget.alpha = 0;
       break;

@@ -61,8 +61,8 @@ public class VSCommander : MonoBehaviour {
 
     }
     else {
-      var name = player.AvatarId;
-      CommanderSprite.sprite2D = AvatarService.GetTorsoSprite(name);
+      var avatarId = player.AvatarId;
+      CommanderSprite.sprite2D = AvatarService.GetTorsoSprite(avatarId);
       CommanderSprite.MakePixelPerfect();
     }
   }
